@@ -1,0 +1,17 @@
+using utilities;
+using WinIso2Usb.Utils;
+
+namespace WinIso2Usb.Models
+{
+    public class ManagePrivacyData : Singleton<ManagePrivacyData>
+    {
+        public bool HasPrivacyConsent()
+        {
+            return RegistryHelper.GetPrivacyConsentFlag();
+        }
+        public void SetPrivacyConsentFlag(bool PrivacyConsent)
+        {
+            RegistryHelper.SaveSetting("PrivacyConsent", PrivacyConsent ? 1 : 0);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces
+{
+    public enum InitializationState
+    {
+        Unknown,
+        NotInitialized,
+        Initialized
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mailbox
+{
+    /// <summary>
+    /// The IStorageDestination implementation for flash.
+    /// </summary>
+    internal class FlashStorageDestination : IStorageDestination
+    {
+    }
+}

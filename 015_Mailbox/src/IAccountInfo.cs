@@ -1,0 +1,9 @@
+namespace Mailbox
+{
+    public interface IAccountInfo
+    {
+        bool IsValid();
+        AccountType GetAcctType();
+        string DisplayName { get; }
+    }
+}

@@ -1,0 +1,53 @@
+namespace Jallero.DiskMgmt
+{
+    internal class JalleroSvcSync
+    {
+        public delegate DiskMgmtOperationStatus ApplyChangesType(bool bRebootForce = false);
+        public delegate DiskMgmtOperationStatus UpdateConfigurationType(bool tryRecoverWinInfo = true);
+
+        private readonly object operationLock = new object();
+        private bool busy = false;
+
+        //instead of ref
+        private UpdateConfigurationType m_update;
+        private ApplyChangesType m_apply;
+
+        public JalleroSvcSync(UpdateConfigurationType update, ApplyChangesType apply)
+        {
+            m_update = update;
+            m_apply = apply;
+        }
+
+        public DiskMgmtOperationStatus UpdateConfiguration()
+        {
+            return m_update(true);
+        }
+        public DiskMgmtOperationStatus ApplyChanges(bool bRebootForce)
+        {
+            return m_apply(bRebootForce);
+        }
+
+        public bool TryAqquireEngine()
+        {
+            lock (operationLock)
+            {
+                if (busy)
+                {
+                    return false;
+                }
+                else
+                {
+                    busy = true;
+                    return true;
+                }
+            }
+        }
+        public void ReleaseEngine()
+        {
+            lock (operationLock)
+            {
+                busy = false;
+            }
+        }
+    }
+}

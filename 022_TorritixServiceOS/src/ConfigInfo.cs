@@ -1,0 +1,9 @@
+namespace Torritix.ServiceOS
+{
+
+    public class ConfigInfo
+    {
+        public string name { get; set; }
+        public string value { get; set; }
+    }
+}

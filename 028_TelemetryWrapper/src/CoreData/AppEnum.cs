@@ -1,0 +1,15 @@
+namespace TelemetryWrapper.CoreData
+{
+    /// <summary>
+    /// Application type
+    /// </summary>
+    public enum AppEnum
+    {
+        SOSAPP,
+        AgentService,
+        PostOnce,
+        Utility,
+        OSRI,
+        HelperApp
+    }
+}

@@ -1,0 +1,11 @@
+namespace TelemetryWrapper.CoreData
+{
+    /// <summary>
+    /// Event type enum
+    /// </summary>
+    public enum EventTypeEnum
+    {
+        Action,
+        Status
+    }
+}

@@ -1,0 +1,12 @@
+namespace TelemetryWrapper.TelemetryBackend
+{
+    /// <summary>
+    /// Agent type
+    /// </summary>
+    public enum AgentEnum
+    {
+        DAWS,
+        PLATINUM,
+        RENLABEX
+    }
+}

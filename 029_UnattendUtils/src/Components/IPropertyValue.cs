@@ -1,0 +1,7 @@
+namespace UnattendUtils.Components
+{
+    public interface IPropertyValue
+    {
+        bool IsEqual(string value);
+    }
+}
