@@ -7,8 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 
 using System.Security.Principal;
-using SRSInternal;
-using SRSPublic;
 using NativeWrapper;
 
 namespace SystemHelper
