@@ -83,7 +83,7 @@ namespace Torritix.Pla.P1.MessageClient
         /// </summary>
         private const int Default_DeadLetter_Threshold = 5;
 
-        private static bool CheckPath(string path)
+        internal static bool CheckPath(string path)
         {
             try
             {

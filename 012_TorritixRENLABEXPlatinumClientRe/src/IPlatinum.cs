@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 namespace Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces
 {
     ///<summary>Interface to access existing Platinum functionality on client machines</summary>
-    public interface IPlatinum : Client.Framework.Common.IFrameworkPlugin
+    public interface IPlatinum : global::Torritix.Client.Framework.Common.IFrameworkPlugin
     {
         /// <summary>
         /// Allow Client Platform Plug-ins to log an event or alert to Teleport

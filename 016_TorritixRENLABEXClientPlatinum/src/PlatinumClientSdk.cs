@@ -10,7 +10,6 @@ namespace Torritix.RENLABEX.Client.Platinum
     using Torritix.TechHub.Common.PluginInterfaces.Transmission;
     using Torritix.TechHub.Sdk.Common.Identifiers;
     using Torritix.TechHub.Sdk.Exceptions;
-    using Torritix.TechHub.Sdk.Exceptions.Configuration;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -194,7 +193,7 @@ namespace Torritix.RENLABEX.Client.Platinum
         {
             if (_initialized)
             {
-                _clientRequestHandler.UnregisterObserverAsync(_platinumConfiguration.ClientInfo.ClientAppId).ConfigureAwait(false);
+                _clientRequestHandler.UnregisterObserverAsync(_platinumConfiguration.ClientInfo.ClientAppId, default).ConfigureAwait(false);
             }
         }
 
@@ -219,7 +218,7 @@ namespace Torritix.RENLABEX.Client.Platinum
             {
                 _serviceState = value;
 
-                if (_serviceState == InitializationState.Uninitialized)
+                if (_serviceState == InitializationState.Unknown)
                 {
                     return;
                 }
@@ -579,7 +578,7 @@ namespace Torritix.RENLABEX.Client.Platinum
                 }
                 else
                 {
-                    _initializationState = InitializationState.Unavailable;
+                    _initializationState = InitializationState.NotInitialized;
                 }
             }
         }

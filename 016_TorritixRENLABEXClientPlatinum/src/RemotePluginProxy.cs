@@ -30,7 +30,12 @@ namespace Torritix.RENLABEX.Client.Platinum
             pluginProxy._pluginType = typeof(TService);
             pluginProxy._agent = agent;
 
-            agent.PluginManager.FindPluginByType<TService>(PluginResolution.CheckLoaded);
+            pluginProxy._service = agent.PluginManager.FindPluginByType<TService>(PluginResolution.CheckLoaded);
+            if (pluginProxy._service is IFrameworkPluginConditionNotification runningService)
+            {
+                runningService.PluginConditionChangeHandler += pluginProxy.Condition_PluginConditionChangeHandler;
+                pluginProxy.Condition_PluginConditionChangeHandler(runningService, EventArgs.Empty);
+            }
 
             return service;
         }
