@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests.P1MessageClient
 {
     /// <summary>One class: the tests take turns writing ./Platinum.config, where 008 reads its settings.</summary>
-    public class MessageClientTests
+    public class MessageClientTests : IDisposable
     {
         private static readonly List<KeyValuePair<string, string>> Values =
             new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Step", "burn") };
@@ -25,6 +25,8 @@ namespace Tests.P1MessageClient
                 settings.Append($"<add key=\"{keysAndValues[i]}\" value=\"{keysAndValues[i + 1]}\" />");
             File.WriteAllText("Platinum.config", settings.Append("</appSettings></configuration>").ToString());
         }
+
+        public void Dispose() => File.Delete("Platinum.config");
 
         private static QueueMessageClient Client(string endpoint, string folder, Func<string, string> encryptor = null)
             => QueueMessageClient.GetInstance(new MessageClientConfiguration
