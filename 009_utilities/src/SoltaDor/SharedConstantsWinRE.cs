@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using utilities;
-using SOSPage;
 
 namespace SoltaDor
 {
@@ -32,7 +31,7 @@ namespace SoltaDor
             string retFilePath = null;
 
             string partitionRoot = PartitionInfoMng.GetMountedDriveRoot(PartitionType.TorritixSupport);
-            Path.Combine(partitionRoot, local_mailbox_id_file);
+            retFilePath = Path.Combine(partitionRoot, local_mailbox_id_file);
 
             return retFilePath;
         }

@@ -6,7 +6,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
 using System.Xml.Linq;
-using log;
 
 namespace utilities
 {
@@ -41,7 +40,7 @@ namespace utilities
         #region Public methods
         public void SetSessionFileFolder(string sessionFileFolder)
         {
-            _currentSessionFolder = FileSysUtils.GetValidFullPath(sessionFileFolder);
+            _currentSessionFolder = FileUtils.GetValidFullPath(sessionFileFolder);
             loadSessionData();
             return;
         }

@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
@@ -19,6 +20,12 @@ namespace utilities
         public int top;
         public int right;
         public int bottom;
+    }
+
+    internal struct POINT
+    {
+        public int x;
+        public int y;
     }
 
     [Flags]

@@ -1,7 +1,8 @@
+extern alias OfflineRegistry;
 using System.Collections.Generic;
 using System.IO;
-using Registry;
-using Registry.Abstractions;
+using OfflineRegistry::Registry;
+using OfflineRegistry::Registry.Abstractions;
 
 namespace utilities
 {

@@ -1,5 +1,4 @@
 using DorviNor;
-using log;
 using Microsoft.Dism;
 using Microsoft.Wim;
 using NativeWrapper;
@@ -195,7 +194,7 @@ namespace utilities
                     WimgApi.SetTemporaryPath(wimFile, tempPath);
                     //According to the encountered issue, swm maybe the split part of a whole install.swm image. It should load the other parts of the image to load "install" image successfully.
                     //Get Attribute would return an 'InvalidParameter' exception if the parts are not set.
-                    WimInfo wimInfo = WimgApi.GetAttributes(wimFile);
+                    Microsoft.Wim.WimInfo wimInfo = WimgApi.GetAttributes(wimFile);
                     if (wimInfo.TotalParts>1)
                     {
                         string parentPath = Directory.GetParent(imgPath).ToString();

@@ -13,7 +13,7 @@ namespace utilities
 		{
 			string value = String.Empty;
 
-			for (int i=1; i<stringIndex; i++)
+			for (int i=1; i<=stringIndex; i++)
 			{
 				value = Marshal.PtrToStringAnsi(startPtr);
 				startPtr += (value.Length + 1);
@@ -92,7 +92,7 @@ namespace utilities
 					
 					string strTmp = String.Empty;
 
-					for (int i=1; i<oemString.Count; i++)
+					for (int i=1; i<=oemString.Count; i++)
 					{
 						strTmp = getBIOSTableString(unformatted_ptr, i);
 						if (strTmp.StartsWith("1") )
@@ -159,7 +159,7 @@ namespace utilities
 
 			WinAPI.GetSystemFirmwareTable(
 				provider,
-				0,
+				table,
 				intPtr,
 				ret
 			);

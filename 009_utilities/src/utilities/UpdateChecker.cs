@@ -1,0 +1,50 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+
+namespace utilities
+{
+    /// <summary>
+    /// Checks the signature of the suite's signed XML files (manifests, settings): an enveloping XML signature whose
+    /// Object holds the content (the shape that xmlhelper.SignatureHeader builds), verified against the production
+    /// public keys (ProductionPublicKeys).
+    /// </summary>
+    public static class UpdateChecker
+    {
+        /// <summary>
+        /// True when the file carries one valid signature made with the manifest key, or with the legacy plugin key
+        /// when useLegacyKey is set.
+        /// </summary>
+        public static bool verifyManifest(string file, bool useLegacyKey)
+        {
+            try
+            {
+                var doc = new XmlDocument { PreserveWhitespace = true };
+                doc.Load(file);
+                XmlNodeList signatures = doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
+                if (signatures.Count != 1)
+                {
+                    LogWrapper.Logger.Error("verifyManifest: expected one signature in " + file + ", found " + signatures.Count);
+                    return false;
+                }
+
+                var signedXml = new SignedXml(doc);
+                signedXml.LoadXml((XmlElement)signatures[0]);
+                VerifyForFiletype keyType = useLegacyKey ? VerifyForFiletype.LegacyPluginPublickey : VerifyForFiletype.Manifest;
+                foreach (string key in ProductionPublicKeys.VerifyWithKey(keyType))
+                {
+                    var cert = new X509Certificate2(Convert.FromBase64String(key));
+                    if (signedXml.CheckSignature(cert.PublicKey.Key))
+                        return true;
+                }
+                LogWrapper.Logger.Error("verifyManifest: the signature of " + file + " does not match the " + keyType + " key");
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("verifyManifest: " + file + " could not be checked: " + ex.Message);
+            }
+            return false;
+        }
+    }
+}
