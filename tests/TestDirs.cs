@@ -13,6 +13,19 @@ namespace Tests
             return dir;
         }
 
+        /// <summary>
+        /// Writes a file whose Windows path holds backslashes. Mono's File.Exists takes them as part of the name,
+        /// while its XML readers (XDocument.Load, XmlDocument.Load) turn them into folders: the file is written at both.
+        /// </summary>
+        public static void WriteWindowsPath(string path, string text)
+        {
+            foreach (string target in new[] { path, path.Replace('\\', '/') })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.WriteAllText(target, text);
+            }
+        }
+
         public static string ReadShared(string path)
         {
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))

@@ -74,8 +74,8 @@ namespace Tests
             AddRecord(table, 2, 0x0200, new byte[11] { 1, 0, 0, 2, 0, 1, 0, 0, 0, 10, 0 }, "Torritix Inc.", MotherboardPPID);
             // Type 3: system enclosure (notebook), SerialNumber is string 2.
             AddRecord(table, 3, 0x0300, new byte[15] { 1, 0x0A, 0, 2, 0, 3, 3, 3, 2, 0, 0, 0, 0, 0, 1 }, "Torritix Inc.", ServiceTag);
-            // Type 11: OEM strings, the platform id is tagged "1".
-            AddRecord(table, 11, 0x0B00, new byte[] { 3 }, "Torritix System", "1[" + PlatformId + "]", "34[Feature - 001]");
+            // Type 11: OEM strings, the platform id (tagged "1") is the last one.
+            AddRecord(table, 11, 0x0B00, new byte[] { 3 }, "Torritix System", "34[Feature - 001]", "1[" + PlatformId + "]");
             // Type 0xDA: DA calling interface and its tokens (the Excalibur token 0x800F among them).
             var tokens = new List<byte> { 0xB2, 0x00, 0x00, 0x0F, 0x00, 0x00, 0x00 };
             foreach (ushort[] token in new[] { new ushort[] { 982, 0x0C1, 1 }, new ushort[] { ExcaliburTokenId, 0, 0x0200 }, new ushort[] { 0xFFFF, 0, 0 } })
