@@ -82,7 +82,7 @@ namespace NativeWrapper
                 isPlaying = peak > 0;
                 return true;
             }
-            catch (Exception ex) when (ex is COMException || ex is InvalidCastException || ex is NotImplementedException || ex is NotSupportedException)
+            catch (Exception ex) when (ex is COMException || ex is DllNotFoundException || ex is InvalidCastException)
             {
                 return false;
             }
