@@ -22,13 +22,17 @@ namespace Tests.Utilities
 
             ManifestDumper.dump_dellsupport(src);
             ManifestDumper.dump_basesos(src);
+            string dellSupport = File.ReadAllText(DorviNor.MainOSContents.GetPartLocalManPath("DELLSUPPORT"));
+            string baseSos = File.ReadAllText(DorviNor.MainOSContents.GetPartLocalManPath("BASESOS"));
+            File.Delete(DorviNor.MainOSContents.GetPartLocalManPath("DELLSUPPORT"));
+            File.Delete(DorviNor.MainOSContents.GetPartLocalManPath("BASESOS"));
 
-            XElement md5Node = XDocument.Parse(File.ReadAllText(DorviNor.MainOSContents.GetPartLocalManPath("DELLSUPPORT"))).Root.Element("filenode");
+            XElement md5Node = XDocument.Parse(dellSupport).Root.Element("filenode");
             Assert.Equal("/abc.txt", md5Node.Element("target_path").Value);
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", md5Node.Element("md5").Value);
             Assert.Equal("3", md5Node.Element("size").Value);
 
-            XElement version = XDocument.Parse(File.ReadAllText(DorviNor.MainOSContents.GetPartLocalManPath("BASESOS"))).Root;
+            XElement version = XDocument.Parse(baseSos).Root;
             Assert.Equal("1.4.0.27", version.Attribute("sosversion").Value);
             XElement shaNode = version.Element("localfiles").Elements("filenode").Single();
             Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", shaNode.Element("sha2").Value);
