@@ -1,12 +1,10 @@
 using DorviNor;
-using log;
 using Microsoft.ComponentStudio.ComponentPlatformInterface;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Microsoft.ComponentStudio.ComponentPlatformInterface.Exceptions;
 using UnattendUtils.Components;
 using System.Xml;
 using UnattendUtils.Helper;
@@ -69,6 +67,11 @@ namespace UnattendUtils
                    FirstLogonCommands(synchronousCommand, ConfigurationPass.oobeSystem);
                }
 
+                foreach (AsynchronousCommand asynchronousCommand in unattendElement.LogonCommands)
+                {
+                    LogonCommands(asynchronousCommand, ConfigurationPass.oobeSystem);
+                }
+
                 InternationalCore(unattendElement, ConfigurationPass.oobeSystem);
 
                 foreach (RunSynchronousCommand runSynchronousCommand in unattendElement.RunSynchronousCommandList)
@@ -83,6 +86,7 @@ namespace UnattendUtils
             catch (Exception e)
             {
                 LogWrapper.Logger.Error("CreateAnswerFile failed. Error Message:" + e.ToString());
+                errorMessage = e.Message;
                 return false;
             }
 

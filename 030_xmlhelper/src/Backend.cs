@@ -356,6 +356,7 @@ namespace xmlhelper
                 var localMan = (downloadRootDir.EndsWith(Utils.PATH_SEPARATOR_WINDOWS_STRING)) ?
                         downloadRootDir + manifestConfig._localManifestRelativeName :
                         downloadRootDir + Utils.PATH_SEPARATOR_WINDOWS_STRING + manifestConfig._localManifestRelativeName;
+                localMan = Utils.UnifyFileFullName(localMan);
                 Utils.CreateFileDirectory(localMan);
                 return localMan;
             }

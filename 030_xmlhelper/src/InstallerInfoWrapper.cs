@@ -6,7 +6,6 @@ using utilities;
 using SUF = utilities.Utils;
 using LogWrapper;
 using xmlhelper.Win;
-using Common;
 
 namespace xmlhelper
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using DorviNor;
 using utilities;
-using Common;
 
 namespace xmlhelper
 {

@@ -356,22 +356,22 @@ namespace xmlhelper
                         isDvdSupported = GetIsDvdSupported(node);
                         if (isUsbSupported && isDvdSupported)
                         {
-                            mediaKey = Common.MediaKey.ALL.ToString();
+                            mediaKey = MediaKey.ALL.ToString();
                         }
                         else if (!isUsbSupported && !isDvdSupported)
                         {
-                            mediaKey = Common.MediaKey.NONE.ToString();
+                            mediaKey = MediaKey.NONE.ToString();
                         }
                         else
                         {
-                            mediaKey = isUsbSupported ? Common.MediaKey.USB.ToString() : Common.MediaKey.DVD.ToString();
+                            mediaKey = isUsbSupported ? MediaKey.USB.ToString() : MediaKey.DVD.ToString();
                         }
                     }
                     PlatformInfo info = new PlatformInfo(id, isPluginSupported, isOsriSupported, layout)
                     {
                         PhId = phId ?? string.Empty,
                         Description = desc ?? string.Empty,
-                        MediaKey = mediaKey ?? Common.MediaKey.NONE.ToString()
+                        MediaKey = mediaKey ?? MediaKey.NONE.ToString()
                     };                    
 
                     List<string> aliasIdlList = GetAliasIdList(lnode);

@@ -238,7 +238,8 @@ namespace xmlhelper
                             {
                                 try
                                 {
-                                    string sourcePath = item.Element(NodeTag_copy_source_file).Value;
+                                    XElement sourceFileElement = item.Element(NodeTag_copy_source_file);
+                                    string sourcePath = (sourceFileElement ?? item.Element(NodeTag_copy_source_directory)).Value;
                                     XElement targetPahtElement = item.Element(NodeTag_copy_target_path);
                                     string container = item.Element(NodeTag_copy_container).Value;
                                     XElement driverInjectElement = item.Element(NodeTag_driverInject);
@@ -257,7 +258,7 @@ namespace xmlhelper
                                     string targetPath = targetPahtElement.Value;
                                     string targetPartition = targetPahtElement.Attribute(NodeTag_target_path_attribute_partition).Value;
 
-                                    SOSCopyItem copyItem = new SOSCopyItem(sourcePath, targetPartition, targetPath, container, driverInjectValue, true);
+                                    SOSCopyItem copyItem = new SOSCopyItem(sourcePath, targetPartition, targetPath, container, driverInjectValue, sourceFileElement != null);
                                     driverInjectValue = false;
                                     copies.Add(copyItem);
                                 }
@@ -304,7 +305,7 @@ namespace xmlhelper
                                 }
                                 catch (System.Exception ex)
                                 {
-                                    copies = null;
+                                    delNodes = null;
                                     isSuccess = false;
                                     Logger.Fatal("Parse CopyItem Exception:" + ex);
                                     break;

@@ -75,6 +75,9 @@ namespace NativeWrapper
         public static extern int GetSystemFirmwareTable(Provider FirmwareTableProviderSignature, int FirmwareTableID,
             IntPtr pFirmwareTableBuffer, int BufferSize);
 
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "GetFirmwareEnvironmentVariableW")]
+        public static extern uint GetFirmwareEnvironmentVariable(string lpName, string lpGuid, byte[] pBuffer, uint nSize);
+
         [DllImport("user32.dll", CharSet = CharSet.Unicode, EntryPoint = "MessageBoxTimeoutW")]
         public static extern int MessageBoxTimeout(IntPtr hWnd, string lpText, string lpCaption, int uType,
             short wLanguageId, int dwMilliseconds);

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using NativeWrapper;
 
 namespace utilities
 {
@@ -8,6 +10,34 @@ namespace utilities
     public static class OSUtilities
     {
         private const string SoftwareHive = @"Windows\System32\Config\SOFTWARE";
+        private const string ImageSecurityDatabaseGuid = "{d719b2cb-3d3a-4596-a3bc-dad00e67656f}";
+
+        /// <summary>
+        /// Which Microsoft certificates the UEFI Secure Boot databases (db, dbx) hold. A database that can't be read
+        /// counts as empty.
+        /// </summary>
+        public static SecureBootDatabaseInfo GetSecureBootDatabaseInfo()
+        {
+            byte[] db = ReadImageSecurityDatabase("db");
+            byte[] dbx = ReadImageSecurityDatabase("dbx");
+            return SecureBootDatabaseInfo.ParseBuffer(db, (uint)db.Length, dbx, (uint)dbx.Length);
+        }
+
+        private static byte[] ReadImageSecurityDatabase(string name)
+        {
+            var buffer = new byte[256 * 1024];
+            try
+            {
+                uint size = WinAPI.GetFirmwareEnvironmentVariable(name, ImageSecurityDatabaseGuid, buffer, (uint)buffer.Length);
+                Array.Resize(ref buffer, (int)size);
+                return buffer;
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                LogWrapper.Logger.Warn("GetSecureBootDatabaseInfo: UEFI variable " + name + " can't be read here: " + ex.Message);
+                return new byte[0];
+            }
+        }
 
         /// <summary>
         /// The root (e.g. "C:\") of the first fixed drive that holds a Windows installation, or null. A Service OS

@@ -46,5 +46,35 @@ namespace utilities
             }
             return false;
         }
+
+        /// <summary>
+        /// The content of a signed manifest: the signature's Object element, which holds the manifest's root node
+        /// (sos, windows, action) or, in the driver-set and base-SOS manifests (objectIsRoot), is their root itself.
+        /// Null when the file can't be read or, in a Release build, when its signature does not verify (verifyManifest).
+        /// </summary>
+        public static XmlNode GetSignedManifestContentNode(string file, bool useLegacyKey, bool objectIsRoot)
+        {
+            if (Utils.IsReleaseBuild() && !verifyManifest(file, useLegacyKey))
+                return null;
+            try
+            {
+                var doc = new XmlDocument();
+                using (XmlReader reader = XMLHelper.DisableExternalEntityExpansion(ref doc, file))
+                {
+                    if (reader == null)
+                        return null;
+                    doc.Load(reader);
+                }
+                XmlNode obj = doc.GetElementsByTagName("Object", SignedXml.XmlDsigNamespaceUrl)[0];
+                if (obj == null)
+                    LogWrapper.Logger.Error("GetSignedManifestContentNode: no signature Object in " + file);
+                return obj;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("GetSignedManifestContentNode: " + file + " could not be read: " + ex.Message);
+                return null;
+            }
+        }
     }
 }

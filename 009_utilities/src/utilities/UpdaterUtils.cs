@@ -8,6 +8,75 @@ namespace utilities
     /// </summary>
     public static class UpdaterUtils
     {
+        private const string PluginKey = @"SOFTWARE\TORRITIX\SARemediation\Plugin";
+        private const string PluginDebugKey = PluginKey + @"\Debug";
+        private const string PostInstallerKey = PluginKey + @"\PostInstaller";
+        private const string BackendReleasePathValue = "BackendReleasePath";
+
+        /// <summary>The backend's host, the base of the driver-set and base-SOS manifests' URLs.</summary>
+        public static string BackendDomainURL => "https://updater.example";
+
+        /// <summary>"release", or the debug switch BackendSelector ("staging", "devlocal") in other builds.</summary>
+        public static string getBackendType()
+        {
+            return ExcalDebugSwitcher.getKeyAsString(PluginDebugKey, "BackendSelector", "release");
+        }
+
+        /// <summary>The staging switch: the in-app staging flag of the debug switcher.</summary>
+        public static bool IsStageEnabled()
+        {
+            return ExcalDebugSwitcher.IsInAppStageType();
+        }
+
+        /// <summary>
+        /// The backend base URL: the debug BackendBaseURL for a devlocal backend, else the release path saved by
+        /// SetBackendReleasePath, else defaultURL.
+        /// </summary>
+        public static string BackendURLInRegistry(string defaultURL)
+        {
+            if (getBackendType() == "devlocal")
+                return ExcalDebugSwitcher.getKeyAsString(PluginDebugKey, "BackendBaseURL", defaultURL);
+            object value;
+            if (Utils.GetLocalMachineRegistryString(PluginKey, BackendReleasePathValue, out value, RegistryView.Registry64) &&
+                !string.IsNullOrEmpty(value as string))
+                return (string)value;
+            return defaultURL;
+        }
+
+        /// <summary>Saves the release path's URL (isSet) or removes it.</summary>
+        public static void SetBackendReleasePath(bool isSet, string url = null)
+        {
+            if (isSet)
+            {
+                Utils.SetLocalMachineRegistryKey(PluginKey, BackendReleasePathValue, url ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+                return;
+            }
+            try
+            {
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (RegistryKey key = baseKey.OpenSubKey(PluginKey, true))
+                    key?.DeleteValue(BackendReleasePathValue, false);
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("SetBackendReleasePath(false) failed: " + ex.Message);
+            }
+        }
+
+        /// <summary>How many times the post-install tool with this signature (its MD5) has run.</summary>
+        public static uint GetPostInstallerRunCount(string signature)
+        {
+            object value;
+            if (Utils.GetLocalMachineRegistryString(PostInstallerKey, signature, out value, RegistryView.Registry64) && value is int)
+                return (uint)(int)value;
+            return 0;
+        }
+
+        public static void SetPostInstallerRunCount(string signature, uint count)
+        {
+            Utils.SetLocalMachineRegistryKey(PostInstallerKey, signature, (int)count, RegistryValueKind.DWord, RegistryView.Registry64);
+        }
+
         /// <summary>
         /// The version of the base Service OS installed on this machine, as the installer records it under
         /// HKLM\SOFTWARE\TORRITIX\SARemediation\SOS (value "version", 32-bit view); null when none is recorded.

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+using System.Xml;
 using Microsoft.Win32;
 
 namespace utilities
@@ -106,6 +109,139 @@ namespace utilities
             catch (Exception ex)
             {
                 Log.Error(string.Format("SetLocalMachineRegistryKey({0}, {1}) failed: {2}", path, keyName, ex.Message));
+                return false;
+            }
+        }
+
+        public const string PATH_SEPARATOR_WINDOWS_STRING = "\\";
+        public const string HTTP_URL_PATH_SEPARATOR = "/";
+
+        /// <summary>The child element named tag, whatever its namespace (a signed manifest's content sits in the signature's Object); null when none.</summary>
+        public static XmlNode SelectSingleNode(XmlNode node, string tag)
+        {
+            return node?.SelectSingleNode("*[local-name()='" + tag + "']");
+        }
+
+        /// <summary>The child elements named tag, whatever their namespace; null when there is none.</summary>
+        public static XmlNodeList SelectNodes(XmlNode node, string tag)
+        {
+            XmlNodeList nodes = node?.SelectNodes("*[local-name()='" + tag + "']");
+            return nodes != null && nodes.Count > 0 ? nodes : null;
+        }
+
+        /// <summary>
+        /// XPath, relative to node, of all the elements named tag below it, whatever their namespace; with
+        /// attributeName, only those whose attribute has attributeValue.
+        /// </summary>
+        public static string MakeupAllSubFilesXPathSearchCondition(XmlNode node, string tag, string attributeName, string attributeValue)
+        {
+            string xpath = ".//*[local-name()='" + tag + "']";
+            if (!string.IsNullOrEmpty(attributeName))
+                xpath += attributeValue == null ? "[@" + attributeName + "]" : "[@" + attributeName + "='" + attributeValue + "']";
+            return xpath;
+        }
+
+        /// <summary>The path with '\' and '/' both made this system's separator, and repeated separators made one.</summary>
+        public static string UnifyFileFullName(string path)
+        {
+            return path == null ? null : Regex.Replace(path, @"[\\/]+", Path.DirectorySeparatorChar.ToString());
+        }
+
+        /// <summary>Creates the folder that the file is to be written in; false when it can't be.</summary>
+        public static bool CreateFileDirectory(string fileFullPath)
+        {
+            try
+            {
+                string dir = Path.GetDirectoryName(fileFullPath);
+                if (!string.IsNullOrEmpty(dir))
+                    Directory.CreateDirectory(dir);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("CreateFileDirectory(" + fileFullPath + ") failed: " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>Copies a file over any older one, creating the target folder; false on failure.</summary>
+        public static bool CopyFile(string sourceFile, string targetFile)
+        {
+            try
+            {
+                if (!CreateFileDirectory(targetFile))
+                    return false;
+                File.Copy(sourceFile, targetFile, true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(string.Format("CopyFile({0}, {1}) failed: {2}", sourceFile, targetFile, ex.Message));
+                return false;
+            }
+        }
+
+        /// <summary>True for an absolute http or https URL.</summary>
+        public static bool IsCompleteHttpURL(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+        }
+
+        /// <summary>The platform's name in the backend's file names: its BIOS platform id (SMBIOS).</summary>
+        public static string GetPlatformName()
+        {
+            return SMbios_utils.getPlatformID();
+        }
+
+        /// <summary>A four-part product version gets the build number as its fifth part.</summary>
+        public static bool IsAppendingBuildNumberRequired(string version)
+        {
+            return !string.IsNullOrWhiteSpace(version) && version.Trim().Split('.').Length == 4;
+        }
+
+        /// <summary>The build number of the installed Service OS (value "build" beside its version in the SOS key); 0 when none is recorded.</summary>
+        public static int GetBuildNumber()
+        {
+            object value;
+            int build;
+            if (GetLocalMachineRegistryString(DorviNor.RegistryContents.SOS_HKLM_Regsitry_Entry, "build", out value, RegistryView.Registry32) &&
+                int.TryParse(value.ToString(), out build))
+                return build;
+            return 0;
+        }
+
+        /// <summary>
+        /// True when the file carries an Authenticode signature whose certificate is issued to Torritix and chains
+        /// to a root that this machine trusts.
+        /// </summary>
+        public static bool IsSignedByTorritix(string filePath)
+        {
+            try
+            {
+                var signer = new X509Certificate2(X509Certificate.CreateFromSignedFile(filePath));
+                if (!signer.GetNameInfo(X509NameType.SimpleName, false).StartsWith("Torritix", StringComparison.OrdinalIgnoreCase))
+                    return false;
+                using (var chain = new X509Chain())
+                    return chain.Build(signer);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("IsSignedByTorritix(" + filePath + "): " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>True when the file's MD5 is the given hex string (any case).</summary>
+        public static bool isFileMD5Matched(string filePath, string md5)
+        {
+            try
+            {
+                return isStringEqualIgoreCase(GenerateMD5FromFile(filePath), md5);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("isFileMD5Matched(" + filePath + ") failed: " + ex.Message);
                 return false;
             }
         }

@@ -199,14 +199,14 @@ namespace xmlhelper.MediaConsolidation
             if (apps == null || apps.Count() <= 0)
             {
                 LogWrapper.Logger.Error("Can not find primary applications for current platform.");
-                return MediaContentStatus.NoPrimaryDrivers;
+                return MediaContentStatus.NoPrimaryApps;
             }
             foreach (var app in apps)
             {
                 if (string.IsNullOrWhiteSpace(app?.url))
                 {
                     LogWrapper.Logger.Error("Primary application URL cannot be null or empty!");
-                    return MediaContentStatus.NoPrimaryDrivers;
+                    return MediaContentStatus.NoPrimaryApps;
                 }
                 LogWrapper.Logger.Debug("Primary application: " + app.title + ", version: " + app.vendorversion);
                 var uri = new Uri(app.url);
@@ -215,7 +215,7 @@ namespace xmlhelper.MediaConsolidation
                 if (!File.Exists(fullPath))
                 {
                     LogWrapper.Logger.Error("Can not find primary application file - " + fullPath);
-                    return MediaContentStatus.NoPrimaryDrivers;
+                    return MediaContentStatus.NoPrimaryApps;
                 }
             }
             return MediaContentStatus.Ready;

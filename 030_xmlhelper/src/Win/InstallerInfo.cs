@@ -1,7 +1,6 @@
 using utilities;
 using System.IO;
 using System.Text;
-using Common;
 
 namespace xmlhelper.Win
 {

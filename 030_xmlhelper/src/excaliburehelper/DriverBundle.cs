@@ -1,4 +1,3 @@
-using Torritix.CEBuildLibrary;
 using DorviNor;
 using System;
 using System.Collections.Generic;
