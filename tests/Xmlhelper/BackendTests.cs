@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using Microsoft.Win32;
 using utilities;
 using xmlhelper;
 using Xunit;
@@ -80,6 +81,39 @@ namespace Tests.Xmlhelper
 
             Assert.Equal("4.2.0.1.57", ManifestConfig.GetBackendSOSVersion(file).ToString());
             Assert.Equal(new DateTime(2024, 5, 6, 13, 45, 0), ManifestConfig.GetBackendSOSReleaseDate(file));
+        }
+
+        [Fact]
+        public void WindowsManifest_SkipsInstallersWhoseProgramIsInstalledAtThatVersion()
+        {
+            const string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\sartests-installed";
+            string Installer(string name, string version) => "<installer><program><DisplayName>" + name + "</DisplayName><DisplayVersion>" + version +
+                "</DisplayVersion><Publisher>Torritix</Publisher></program><filenode><target_path>" + name + ".exe</target_path><md5>01</md5><url>w/" + name +
+                ".exe</url></filenode><arguments>/s</arguments><priority>3</priority></installer>";
+            string file = Manifests.Write(Path.Combine(TestDirs.Create(), "manifest_windows.xml"),
+                "<windows>" + Installer("SarTestsCurrent", "2.0.0") + Installer("SarTestsOlder", "2.1.0") + Installer("SarTestsNew", "1.0") + "</windows>");
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            {
+                foreach (var (suffix, name, version) in new[] { ("1", "SarTestsCurrent", "2.0.0"), ("2", "SarTestsOlder", "2.0.5") })
+                    using (RegistryKey app = baseKey.CreateSubKey(key + suffix))
+                    {
+                        app.SetValue("DisplayName", name);
+                        app.SetValue("DisplayVersion", version);
+                    }
+                try
+                {
+                    XmlNode windows = Utils.SelectSingleNode(UpdateChecker.GetSignedManifestContentNode(file, false, false), "windows");
+                    Assert.True(Backend.PartitionConfig.GetPartitionConfig(PartitionType.Windows).ParseAllSubFiles(windows, out List<BackendFileInfo> files, out _, out _));
+                    Assert.Equal(new[] { "SarTestsOlder.exe", "SarTestsNew.exe" }, files.Select(f => f.FileInfo.TargetPath));
+                    var installer = (xmlhelper.Win.InstallerInfo)files[0].FileInfo;
+                    Assert.Equal(("2.1.0", "/s", 3), (installer.Program.DisplayVersion, installer.Arguments, installer.Priority));
+                }
+                finally
+                {
+                    baseKey.DeleteSubKey(key + "1");
+                    baseKey.DeleteSubKey(key + "2");
+                }
+            }
         }
 
         [Fact]
