@@ -141,7 +141,7 @@ namespace diskmgmt
                 switch (GptType)
                 {
                     case GptType.System_Partition:
-                        if (!string.IsNullOrWhiteSpace (Label) && Label.Equals (ReservedPartitionNames.DSP, StringComparison.CurrentCultureIgnoreCase))
+                        if (!string.IsNullOrWhiteSpace (Label) && Label.Equals (ReservedPartitionNames.ESP, StringComparison.CurrentCultureIgnoreCase))
                         {
                             partitionClass = PartitionClass.ESP;
                         }
@@ -390,7 +390,7 @@ namespace diskmgmt
                 }
             }
 
-            await WMI.SetFileSystemLabel (_volumeObject, $"{DriveLetter}:").ContinueWith (res =>
+            await WMI.SetFileSystemLabel (_volumeObject, label).ContinueWith (res =>
             {
                 result = res != null && res.Result;
 

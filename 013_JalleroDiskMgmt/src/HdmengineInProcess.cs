@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
-using Jallero.DiskMgmtUtil;
 using System.Reflection;
 
 namespace Jallero.DiskMgmt

@@ -417,7 +417,7 @@ namespace Jallero.DiskMgmt
                 if (status == (uint)DiskMgmtOperationStatus.SERR_SUCCESS 
                     && rebootRequired)
                 {
-                    status = (uint)DiskMgmtOperationStatus.SERR_RESTART_REQUIRED;
+                    status = (uint)DiskMgmtOperationStatus.SERR_NEEDRESTART;
                 }
 
                 if (m_logger != null) m_logger.Info(String.Format("Hdmengine closed | status: {0}",status));
@@ -476,7 +476,7 @@ namespace Jallero.DiskMgmt
                 switch ((DiskMgmtOperationStatus)status)
                 {
                     case DiskMgmtOperationStatus.SERR_SUCCESS:
-                    case DiskMgmtOperationStatus.SERR_RESTART_REQUIRED:
+                    case DiskMgmtOperationStatus.SERR_NEEDRESTART:
                         m_logger.Info(String.Format("Hdmengine apply success"));
                         break;
                     default:
@@ -484,7 +484,7 @@ namespace Jallero.DiskMgmt
                         break;
                 }
             
-                if (status == (uint)DiskMgmtOperationStatus.SERR_RESTART_REQUIRED)
+                if (status == (uint)DiskMgmtOperationStatus.SERR_NEEDRESTART)
                 {
                     m_logger.Info(String.Format("Need restart"));
                 }

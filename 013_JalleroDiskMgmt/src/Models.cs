@@ -181,7 +181,7 @@ namespace Jallero.DiskMgmt
         ChangeReadonlyAttribute
     }
 
-    public enum DiskBusType
+    public enum StorageBusType
     {
         Unknown,
         Scsi,

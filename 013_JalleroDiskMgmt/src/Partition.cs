@@ -1,6 +1,5 @@
 namespace Jallero.DiskMgmt
 {
-    using Jallero.HdmEngineAPI;
     using System;
     using System.Collections.Generic;
 
@@ -873,7 +872,7 @@ namespace Jallero.DiskMgmt
                     {
                         Boolean hasFound = false;
 
-                        foreach (Partition partition in blocks)
+                        foreach (Partition partition in blocks.FindAll(b => b is Partition))
                         {
                             if (partition.DiskNumber == partInfo.DiskNumber && partition.PartitionNumber == partInfo.PartitionNumber)
                             {

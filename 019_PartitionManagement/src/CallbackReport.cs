@@ -60,7 +60,7 @@ namespace PartitionManagement
         public uint AllowActionCallback(Guid taskId, ProgressAllowActionType operation)
         {
             _logger.Info($"AllowActionCallback: {taskId}, operation: {operation}");
-            if (operation == ProgressAllowActionType.PA_ACTION_PAUSE)
+            if (operation == ProgressAllowActionType.RebootRequiredAndDisabled)
                 return 0;
             return 1;
         }

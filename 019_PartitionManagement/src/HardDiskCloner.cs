@@ -13,7 +13,7 @@ namespace PartitionManagement
     /// </summary>
     internal class HardDiskCloner : IHardDiskCloner
     {
-        private static DiskMgmtOperationStatus _diskLoadStatus = DiskMgmtOperationStatus.not_initialized;
+        private static DiskMgmtOperationStatus _diskLoadStatus = DiskMgmtOperationStatus.SERR_STUB_INIT;
         private JalleroLogger _logger;
         private CallbackReport _callbackReport;
         private readonly object _mutex = new object();
@@ -62,7 +62,7 @@ namespace PartitionManagement
                 var jalleroSvc = Jallero.DiskMgmt.JalleroSvc.GetInstance();
 
                 _diskLoadStatus = jalleroSvc.InitLoadDisks();
-                if (_diskLoadStatus != DiskMgmtOperationStatus.ok)
+                if (_diskLoadStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     DiskCloningContinueFlag = false;
                     _logger.Error($"Load disk error with code:{_diskLoadStatus.ToString()} , DiskCloningContinueFlag={DiskCloningContinueFlag}  ");
@@ -86,9 +86,9 @@ namespace PartitionManagement
                 }
 
                 _logger.Info("clone start...");
-                DiskMgmtOperationStatus result = dstDisk.Copy(_callbackReport, srcDisk, 0, DiskCopyLayoutStyle.dk_lay_sectors, true, true);
+                DiskMgmtOperationStatus result = dstDisk.Copy(_callbackReport, srcDisk, 0, DiskCopyLayoutStyle.Source, true, true);
                 _logger.Info("dstDisk.Copy result:" + result);
-                if (result != DiskMgmtOperationStatus.ok)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     DiskCloningContinueFlag = false;
                     _logger.Error($"Failed to clone disk with error code:{result.ToString()} , DiskCloningContinueFlag={DiskCloningContinueFlag}");
@@ -97,10 +97,10 @@ namespace PartitionManagement
 
                 result = jalleroSvc.ApplyChanges(false);
                 _logger.Info("ApplyChanges result: " + result);
-                if (result != DiskMgmtOperationStatus.ok)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     DiskCloningContinueFlag = false;
-                    if ((result.Equals(DiskMgmtOperationStatus.ok_remount_needed) || string.Format("0x{0:X}", result).StartsWith("0xC00")))
+                    if ((result.Equals(DiskMgmtOperationStatus.SERR_NEEDRESTART) || string.Format("0x{0:X}", result).StartsWith("0xC00")))
                     {
                         string errorMessage = JalleroSvc.GetInstance().GetUtils().GetErrorInternalDescription((uint)result);
                         _logger.Error($"Failed to apply changes with error code:{errorMessage},DiskCloningContinueFlag={DiskCloningContinueFlag}");
@@ -117,7 +117,7 @@ namespace PartitionManagement
 
                 result = jalleroSvc.ReloadAllDisks(false);
                 _logger.Info("ReloadAllDisks result: " + result);
-                if (result != DiskMgmtOperationStatus.ok)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     DiskCloningContinueFlag = false;
                     _logger.Error($"Failed to reload disks with error code:{result.ToString()},DiskCloningContinueFlag={DiskCloningContinueFlag}");
@@ -132,7 +132,7 @@ namespace PartitionManagement
                 MountPartitionsLetters(dstDisk);
                 progressHandler?.Invoke("MountPartitionsLetters()", 2d);
                 result = jalleroSvc.ReloadAllDisks(false);
-                if (result != DiskMgmtOperationStatus.ok)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     DiskCloningContinueFlag = false;
                     _logger.Error($"Failed to reload disks with error code:{result.ToString()}, DiskCloningContinueFlag={DiskCloningContinueFlag}");
@@ -176,7 +176,7 @@ namespace PartitionManagement
             _callbackReport?.UnRegisterCallbackHandler(handler, statisticsHandler);
             try
             {
-                JalleroSvc.GetInstance().AbortPendingChanges(false);
+                JalleroSvc.GetInstance().AbortPendingChanges(false, false);
             }
             catch (Exception e)
             {
@@ -214,10 +214,10 @@ namespace PartitionManagement
                 {
                     Jallero.DiskMgmt.JalleroSvc jalleroSvc =
                                    Jallero.DiskMgmt.JalleroSvc.GetInstance();
-                    if (_diskLoadStatus != DiskMgmtOperationStatus.ok)
+                    if (_diskLoadStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                     {
                         _diskLoadStatus = jalleroSvc.InitLoadDisks();
-                        if (_diskLoadStatus != DiskMgmtOperationStatus.ok)
+                        if (_diskLoadStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                         {
                             _logger.Error($"Load disk error with code: " + _diskLoadStatus.ToString());
                         }
@@ -261,14 +261,14 @@ namespace PartitionManagement
                         char mountLetter = availableLetters.Except(mountedLetters).FirstOrDefault();
                         var rv = partition.MountLetter(_callbackReport, mountLetter, true);
 
-                        if (rv != DiskMgmtOperationStatus.ok)
+                        if (rv != DiskMgmtOperationStatus.SERR_SUCCESS)
                         {
                             _logger.Error($"Cannot mount letter {mountLetter} for the partition: {partition.DisplayName}");
                         }
                         else
                         {
                             // need to apply the changes, otherwise these changes will be discarded by jallero
-                            if (JalleroSvc.GetInstance().ApplyChanges(false) != DiskMgmtOperationStatus.ok)
+                            if (JalleroSvc.GetInstance().ApplyChanges(false) != DiskMgmtOperationStatus.SERR_SUCCESS)
                             {
                                 _logger.Error($"Failed to mount partition letter {mountLetter} for the partition {partition.DisplayName} on disk {disk.DisplayName}.");
                             }
@@ -283,7 +283,7 @@ namespace PartitionManagement
                             // applying the changes to mount letter will re-enumerate the disk and re-order the index,
                             // so we need to get the disk again
                             var diskStatus = JalleroSvc.GetInstance().ReloadAllDisks(false);
-                            if (diskStatus != DiskMgmtOperationStatus.ok)
+                            if (diskStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                             {
                                 _logger.Error("Failed to reload disks with error code: " + diskStatus.ToString());
                                 return;

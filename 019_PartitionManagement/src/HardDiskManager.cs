@@ -9,6 +9,7 @@ using Microsoft.Win32;
 
 using Jallero.DiskMgmt;
 using diskmgmt;
+using Partition = Jallero.DiskMgmt.Partition;
 
 
 namespace PartitionManagement
@@ -142,12 +143,12 @@ namespace PartitionManagement
                 // init Jallero service
                 s_jalleroSvc = JalleroSvc.GetInstance();
 
-                LayoutSettingsLogsWriteMode logMode = LayoutSettingsLogsWriteMode.NEVER;
+                LayoutSettingsLogsWriteMode logMode = LayoutSettingsLogsWriteMode.Off;
 
                 if (!utilities.Utils.IsReleaseBuild())
                 {
                     s_logger.Debug("Setting HDM Log Mode to Always");
-                    logMode = LayoutSettingsLogsWriteMode.ALWAYS;
+                    logMode = LayoutSettingsLogsWriteMode.Always;
                 }
 
                 DiskMgmtOperationStatus jalleroResult = s_jalleroSvc.Init(s_logger, s_callbackReport, s_configDir,
@@ -156,12 +157,12 @@ namespace PartitionManagement
                       VENDOR_NAME,
                       PRODUCT_NAME,
                       logMode,
-                      LayoutSettingsLogsTraceLevel.DEFAULT,
-                      LayoutSettingsDataLossProtectionPolicy.ENABLED,
+                      LayoutSettingsLogsTraceLevel.Brief,
+                      LayoutSettingsDataLossProtectionPolicy.Safe,
                       true,
                       false);
 
-                if (jalleroResult != DiskMgmtOperationStatus.SUCCESS)
+                if (jalleroResult != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("InitializeJallero failed: " + jalleroResult.ToDescriptionString());
                     return false;
@@ -194,7 +195,7 @@ namespace PartitionManagement
 
                     DiskMgmtOperationStatus initLoadDisksStatus = s_jalleroSvc.InitLoadDisks();
 
-                    if (initLoadDisksStatus != DiskMgmtOperationStatus.SUCCESS)
+                    if (initLoadDisksStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                     {
                         string errorDescription = JalleroSvc.GetInstance().GetUtils().GetErrorInternalDescription((uint)initLoadDisksStatus);
                         s_logger.Error($"Failed to read system disks due to error '0x{initLoadDisksStatus:X} - {errorDescription ?? String.Empty}'");
@@ -261,11 +262,11 @@ namespace PartitionManagement
             }
             else
             {
-                if (s_DSPPartition.FsType == PartitionFsType.UNFORMATTED)
+                if (s_DSPPartition.FsType == PartitionFsType.Unformatted)
                 {
                     s_logger.Warn("DSP is unformatted.");
-                    if (!FormatPartition(ref s_DSPPartition, "DELLSUPPORT", PartitionFsType.NTFS, s_applyChangeAfterEachOperation))
-                        precheckResult = PartitionPrecheckResult.NOT_ENOUGH_SIZE_DSP_PARTITION;
+                    if (!FormatPartition(ref s_DSPPartition, "DELLSUPPORT", PartitionFsType.Ntfs, s_applyChangeAfterEachOperation))
+                        precheckResult |= PartitionPrecheckResult.NOT_ENOUGH_SIZE_DSP_PARTITION;
                 }
                 if (s_DSPPartition.SizeBytes < HardDiskManagerConstants.SIZE_DELLSUPPORT_PARTITION)
                 {
@@ -300,7 +301,7 @@ namespace PartitionManagement
                 ulong newSize = s_partition.SizeBytes - desiredShrinkSize;
 
                 DiskMgmtOperationStatus result = s_partition.MoveResize(s_callbackReport, 0, newSize, 0, false);
-                if (result != DiskMgmtOperationStatus.SUCCESS)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("ShrinkOSPartitionBySize error: " + result.ToDescriptionString());
                     return false;
@@ -326,7 +327,7 @@ namespace PartitionManagement
                 var lastP = s_mainDisk?.GetPartitions().LastOrDefault();
                 var newP = CreatePartition(ref s_mainDisk, HardDiskManagerConstants.SIZE_DELLSUPPORT_PARTITION, lastP, applyChange);
                 var result = newP != null &&
-                            FormatPartition(ref newP, "DELLSUPPORT", PartitionFsType.NTFS, applyChange);
+                            FormatPartition(ref newP, "DELLSUPPORT", PartitionFsType.Ntfs, applyChange);
 
                 RefreshMainDisk();
 
@@ -358,7 +359,7 @@ namespace PartitionManagement
                 if ((emptyBlock.SizeBytes + partition.SizeBytes) >= partSizeBytes)
                 {
                     DiskMgmtOperationStatus result = partition.MoveResize(s_callbackReport, 0, partSizeBytes, 0, false);
-                    if (result != DiskMgmtOperationStatus.SUCCESS)
+                    if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                     {
                         s_logger.Error("ExtendPartition failed: " + result.ToDescriptionString());
                         return false;
@@ -386,7 +387,7 @@ namespace PartitionManagement
                 s_logger.Info("ApplyChanges: " + result);
                 // a reboot is required when the result is SUCCESS_WITH_WARN_REASON_TOO_MANY_RESTARTS.
 
-                if (result != DiskMgmtOperationStatus.SUCCESS_WITH_WARN_REASON_TOO_MANY_RESTARTS && result != DiskMgmtOperationStatus.SUCCESS)
+                if (result != DiskMgmtOperationStatus.SERR_NEEDRESTART && result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("ApplyChanges failed: " + result.ToDescriptionString());
                     return false;
@@ -473,7 +474,7 @@ namespace PartitionManagement
                 }
 
                 DiskMgmtOperationStatus result = emptyBlock.Create(s_callbackReport, 0, size);
-                if (result != DiskMgmtOperationStatus.SUCCESS)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("CreatePartition failed: " + result.ToDescriptionString());
                     return null;
@@ -506,7 +507,7 @@ namespace PartitionManagement
             try
             {
                 DiskMgmtOperationStatus result = partition.SetGptType(s_callbackReport, gptType);
-                if (result != DiskMgmtOperationStatus.SUCCESS)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("SetOEMGuidForPartition failed: " + result.ToDescriptionString());
                     return false;
@@ -537,7 +538,7 @@ namespace PartitionManagement
             {
                 DiskMgmtOperationStatus result = partition.Format(s_callbackReport, fsType, label, 0, true, false);
 
-                if (result != DiskMgmtOperationStatus.SUCCESS)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("FormatPartition failed: " + result.ToDescriptionString());
                     return false;
@@ -571,7 +572,7 @@ namespace PartitionManagement
                     FirstOrDefault(p => p.PartitionNumber == emptyBlock.PartitionNumber + 1);
 
             DiskMgmtOperationStatus result = nextPartition.MoveResize(s_callbackReport, emptyBlock.StartOffset, 0, 0, false);
-            if (result != DiskMgmtOperationStatus.SUCCESS)
+            if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
             {
                 s_logger.Error("MoveUnallocatedBlockToRight failed: " + result.ToDescriptionString());
                 return false;
@@ -622,7 +623,7 @@ namespace PartitionManagement
                                                     (emptyBlock.EndBytes - srcPartition.SizeBytes + 1),
                                                     0, false, false);
 
-                if (result != DiskMgmtOperationStatus.SUCCESS)
+                if (result != DiskMgmtOperationStatus.SERR_SUCCESS)
                 {
                     s_logger.Error("ClonePartitionToUnallocatedBlock failed: " + result.ToDescriptionString());
                     return null;
@@ -640,7 +641,7 @@ namespace PartitionManagement
                     if (osClonePartition != null)
                     {
                         DiskMgmtOperationStatus setLabelResult = osClonePartition.SetLabel(s_callbackReport, srcPartition.Label);
-                        if (setLabelResult != DiskMgmtOperationStatus.SUCCESS)
+                        if (setLabelResult != DiskMgmtOperationStatus.SERR_SUCCESS)
                         {
                             s_logger.Error("ClonePartitionToUnallocatedBlock failed to copy the source partition's label " + srcPartition.Label
                                 + " to the cloned partition with the error: " + setLabelResult.ToDescriptionString());
@@ -735,12 +736,12 @@ namespace PartitionManagement
                 }
                 else if (precheckResult.HasFlag(PartitionPrecheckResult.NO_DSP_PARTITION))
                 {
-                    SOSInstallerPartitioning.PartitioningReason = utilities.PartitioningReason.CreateDSP.ToString();
+                    SOSInstallerPartitioning.PartitioningReason = utilities.PartitioningReason.DSP_CREATION.ToString();
                     isSuccessful = isSuccessful && CreateDSPScenario();
                 }
                 else if (precheckResult.HasFlag(PartitionPrecheckResult.NOT_ENOUGH_SIZE_DSP_PARTITION))
                 {
-                    SOSInstallerPartitioning.PartitioningReason = utilities.PartitioningReason.ResizeDSP.ToString();
+                    SOSInstallerPartitioning.PartitioningReason = utilities.PartitioningReason.DSP_RESIZE.ToString();
                     s_logger.Debug("DSP resize detected but skipping resize operation. Treating as successful.");
                     isSuccessful = true;
                 }
@@ -794,10 +795,10 @@ namespace PartitionManagement
                     RestartOperationInfoExtracted restartInfo;
                     JalleroSvc.GetInstance().GetRestartOperationInfo(out restartInfo);
 
-                    if (restartInfo.operationStatus == RestartOperationStatus.PENDING)
+                    if (restartInfo.operationStatus == RestartOperationStatus.FoundCannotResume)
                     {
                         DiskMgmtOperationStatus discardStatus = JalleroSvc.GetInstance().DiscardAllTasks();
-                        if (discardStatus == DiskMgmtOperationStatus.SUCCESS)
+                        if (discardStatus == DiskMgmtOperationStatus.SERR_SUCCESS)
                         {
                             s_logger.Debug("Discard all tasks and retry to get restart operation info.");
                             JalleroSvc.GetInstance().GetRestartOperationInfo(out restartInfo);
@@ -813,8 +814,8 @@ namespace PartitionManagement
 
                     if (!userConsent)
                     {
-                        if (restartInfo.operationStatus == RestartOperationStatus.INTERRUPTED ||
-                            restartInfo.operationStatus == RestartOperationStatus.INTERRUPTED_NOTHING_TO_RESUME)
+                        if (restartInfo.operationStatus == RestartOperationStatus.FoundCanResume ||
+                            restartInfo.operationStatus == RestartOperationStatus.FoundResumeNotNeeded)
                         {
                             s_logger.Info("Partitioning process was interrupted last time. Returning PRESETUP_INTERRUPTED.");
                             JalleroSvc.GetInstance().GetUtils().ClearBluescreenResult();
@@ -835,7 +836,7 @@ namespace PartitionManagement
                     }
 
                     DiskMgmtOperationStatus bluescreenReadStatus = JalleroSvc.GetInstance().GetUtils().GetBluescreenError(out operationStatus);
-                    if (bluescreenReadStatus != DiskMgmtOperationStatus.SUCCESS)
+                    if (bluescreenReadStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                     {
                         s_logger.Warn("Couldn't read Preboot Partition Management last result: " + bluescreenReadStatus.ToDescriptionString());
                         return OSRecoveryPreSetupStatusResult.PRESETUP_FAILED;
@@ -843,23 +844,23 @@ namespace PartitionManagement
 
                     switch (operationStatus)
                     {
-                        case DiskMgmtOperationStatus.SUCCESS:
+                        case DiskMgmtOperationStatus.SERR_SUCCESS:
                             s_logger.Info("Partitioning operation completed after reboot.");
                             preSetupResult = OSRecoveryPreSetupStatusResult.PRESETUP_DONE;
                             JalleroSvc.GetInstance().GetUtils().ClearBluescreenResult();
                             break;
 
-                        case DiskMgmtOperationStatus.ERR_PREBOOT_OPERATION_FAILED:
+                        case DiskMgmtOperationStatus.SERR_AFTER_RESTART:
                             s_logger.Info("Partitioning operation failed after reboot. Now save the fail time.");
                             saveLastFailureTime();
                             JalleroSvc.GetInstance().GetUtils().ClearBluescreenResult();
                             preSetupResult = OSRecoveryPreSetupStatusResult.PRESETUP_FAILED;
                             break;
 
-                        case DiskMgmtOperationStatus.WARN_NO_PREBOOT_RESULT:
+                        case DiskMgmtOperationStatus.SERR_NORESTARTLOG:
                             if (IsPartitionLayoutCorrect())
                             {
-                                if (restartInfo.operationStatus != RestartOperationStatus.NONE)
+                                if (restartInfo.operationStatus != RestartOperationStatus.NotFound)
                                 {
                                     s_logger.Info("Partitioning process was interrupted last time, but was able to complete it anyway.");
                                 }
@@ -871,11 +872,11 @@ namespace PartitionManagement
                             {
                                 SOSInstallerPartitioning = new utilities.SOSInstallerPartitioning();
 
-                                if (restartInfo.operationStatus == RestartOperationStatus.INTERRUPTED)
+                                if (restartInfo.operationStatus == RestartOperationStatus.FoundCanResume)
                                 {
                                     s_logger.Info("Partitioning process was interrupted last time, trying to resume remaining operation.");
                                     operationStatus = JalleroSvc.GetInstance().ResumeRestartOperation();
-                                    if (operationStatus != DiskMgmtOperationStatus.SUCCESS)
+                                    if (operationStatus != DiskMgmtOperationStatus.SERR_SUCCESS)
                                     {
                                         s_logger.Info("Resuming interrupted partitioning operation failed, then return fail result.");
                                         DiscardRestartOperation();
@@ -883,7 +884,7 @@ namespace PartitionManagement
                                     }
                                     s_logger.Info("Interrupted partitioning operation was completed successfully. Now will finish remaining operations.");
                                 }
-                                else if (restartInfo.operationStatus == RestartOperationStatus.INTERRUPTED_NOTHING_TO_RESUME)
+                                else if (restartInfo.operationStatus == RestartOperationStatus.FoundResumeNotNeeded)
                                 {
                                     s_logger.Info("Partitioning process was interrupted last time, but no interrupted operation needs to resume. Will continue with pending operations.");
                                 }
@@ -909,7 +910,7 @@ namespace PartitionManagement
                                     JalleroSvc.GetInstance().QueuedOperationsRequireRestart(out rebootRequirement);
                                     s_logger.Info("Partitioning operations requirement: " + rebootRequirement + ".");
 
-                                    if (rebootRequirement == IsRebootRequiredType.REQUIRED_NOT_POSSIBLE)
+                                    if (rebootRequirement == IsRebootRequiredType.RebootRequiredButNotPossible)
                                     {
                                         SOSInstallerPartitioning = null;
                                         preSetupResult = OSRecoveryPreSetupStatusResult.PRESETUP_FAILED;
@@ -927,11 +928,11 @@ namespace PartitionManagement
                                             (int)((double)s_mainDisk.DiskSizeBytes / utilities.Utils.SIZE_GB));
                                         PrintBlocksDetails(s_mainDisk);
 
-                                        if (operationStatus == DiskMgmtOperationStatus.SUCCESS)
+                                        if (operationStatus == DiskMgmtOperationStatus.SERR_SUCCESS)
                                         {
                                             preSetupResult = OSRecoveryPreSetupStatusResult.PRESETUP_DONE;
                                         }
-                                        else if (operationStatus == DiskMgmtOperationStatus.SUCCESS_WITH_WARN_REASON_TOO_MANY_RESTARTS)
+                                        else if (operationStatus == DiskMgmtOperationStatus.SERR_NEEDRESTART)
                                         {
                                             preSetupResult = OSRecoveryPreSetupStatusResult.REBOOT_NEEDED;
                                         }
@@ -957,7 +958,7 @@ namespace PartitionManagement
                                 s_logger.Info("Partitioning operations requirement: " + rebootRequirement);
                                 JalleroSvc.GetInstance().DiscardAllTasks();
 
-                                if (rebootRequirement == IsRebootRequiredType.NOT_REQUIRED || rebootRequirement == IsRebootRequiredType.REQUIRED)
+                                if (rebootRequirement == IsRebootRequiredType.RebootNotRequired || rebootRequirement == IsRebootRequiredType.RebootRequired)
                                 {
                                     preSetupResult = OSRecoveryPreSetupStatusResult.PRESETUP_NEEDED;
                                     s_logger.Info("Executing partitioning operations is possible.");
@@ -1012,7 +1013,7 @@ namespace PartitionManagement
                 var partitions = disk?.GetPartitions();
 
                 Partition newPartition = CreatePartition(ref disk, disk.DiskSizeBytes, partitions.LastOrDefault(), false);
-                bool formatResult = FormatPartition(ref newPartition, "New Volume", PartitionFsType.NTFS, false);
+                bool formatResult = FormatPartition(ref newPartition, "New Volume", PartitionFsType.Ntfs, false);
                 bool formatResultApplyChanges = ApplyChanges(false);
                 RefreshInfo(ref disk, ref newPartition);
 
@@ -1044,7 +1045,7 @@ namespace PartitionManagement
             try
             {
                 DiskMgmtOperationStatus result = JalleroSvc.GetInstance().DiscardRestartOperation();
-                isDiscarded = result == DiskMgmtOperationStatus.SUCCESS;
+                isDiscarded = result == DiskMgmtOperationStatus.SERR_SUCCESS;
                 if (isDiscarded)
                 {
                     s_logger.Info("Discarding restart operation status was successful.");
@@ -1123,7 +1124,7 @@ namespace PartitionManagement
             {
                 result = JalleroSvc.GetInstance().ReloadAllDisks(engineReload);
             }
-            if (result == DiskMgmtOperationStatus.SUCCESS)
+            if (result == DiskMgmtOperationStatus.SERR_SUCCESS)
             {
                 List<IDisk> disksList = JalleroSvc.GetInstance().GetDisksList();
                 if (disksList == null || disksList.Count == 0)
@@ -1155,7 +1156,7 @@ namespace PartitionManagement
                             entry.LetterNumber = p.Letter;
                             entry.HasInstalledOS = p.HasInstalledOS;
                             entry.IsGptLayout = p.GetLayoutType() == DiskLayoutType.GPT;
-                            entry.IsNTFSFormat = p.FsType == PartitionFsType.NTFS;
+                            entry.IsNTFSFormat = p.FsType == PartitionFsType.Ntfs;
                             entry.PartTypeId = p.GptInfoPartType;
                             total_partitionused += p.VolumeUsedSizeBytes;
                             diskInfo.Partitions.Add(entry);
@@ -1186,7 +1187,7 @@ namespace PartitionManagement
             {
                 return DiskType.Virtual;
             }
-            bool isHddDisk = !IsSSDDisk(disk) && !IsVirtualDisk(disk) && ((int)IDisk.IDiskFlags.NO_HOTPLUG_CAPABILITY != ((int)disk.Flags & (int)IDisk.IDiskFlags.NO_HOTPLUG_CAPABILITY));
+            bool isHddDisk = !IsSSDDisk(disk) && !IsVirtualDisk(disk) && ((int)DiskFlags.Hotplug != ((int)disk.Flags & (int)DiskFlags.Hotplug));
             if (isHddDisk)
             {
                 return DiskType.HDD;
@@ -1201,7 +1202,7 @@ namespace PartitionManagement
 
         private bool IsVirtualDisk(IDisk disk)
         {
-            return ((int)IDisk.IDiskFlags.VIRTUAL == ((int)disk.Flags & (int)IDisk.IDiskFlags.VIRTUAL));
+            return ((int)DiskFlags.VirtualDrive == ((int)disk.Flags & (int)DiskFlags.VirtualDrive));
         }
 
         private bool CreateDSPScenario()
@@ -1212,7 +1213,7 @@ namespace PartitionManagement
             s_logger.Info($"Required space to create DSP and reserve block is {Math.Round((double)rSpace / utilities.Utils.SIZE_MB, 2)} MB");
 
             var lastBlock = s_mainDisk.GetAllBlocks().LastOrDefault();
-            if (lastBlock != null && (lastBlock.ActFlags & HiddenAreaFlags.BLK_ACT_FREE_SPACE) == HiddenAreaFlags.BLK_ACT_FREE_SPACE)
+            if (lastBlock != null && (lastBlock.Flags & PartitionFlags.Free) == PartitionFlags.Free)
             {
                 s_logger.Info("Last block has unallocated space: " + lastBlock.DisplayName);
 
@@ -1409,6 +1410,7 @@ namespace PartitionManagement
                     // last failure time should be in 24 hours
                     bool result = (DateTimeOffset.UtcNow - lastFailureTimestamp).TotalDays <= 1;
                     LogWrapper.Logger.Info($"Last failure time is(utc): {lastFailureTimestamp} which is in one day? {result}");
+                    return result;
                 }
                 return false;
             }
@@ -1423,7 +1425,7 @@ namespace PartitionManagement
         {
             try
             {
-                RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)?.OpenSubKey(SOS_HDM_LIB_REGISTRY_KEY, true);
+                RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)?.CreateSubKey(SOS_HDM_LIB_REGISTRY_KEY);
                 key?.SetValue(SOS_HDM_LIB_OSP_SETUP_LAST_FAILURE_TIME, DateTimeOffset.UtcNow, RegistryValueKind.String);
                 return true;
             }

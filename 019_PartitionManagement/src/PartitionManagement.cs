@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using static PartitionManagement.CallbackReport;
+using diskmgmt;
 
 namespace PartitionManagement
 {

@@ -1,19 +1,22 @@
 using System;
 
+namespace diskmgmt
+{
+    public enum DiskType
+    {
+        HDD = 0,
+        SSD,
+        Virtual,
+        Unknown
+    }
+}
+
 namespace PartitionManagement
 {
     public enum OperatingSystem
     {
         Windows = 0,
         Linux,
-        Unknown
-    }
-
-    public enum DiskType
-    {
-        HDD = 0,
-        SSD,
-        Virtual,
         Unknown
     }
 

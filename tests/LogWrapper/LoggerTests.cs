@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Tests.LogWrapper
 {
+    [Collection("Process-wide logger and settings")]
     public class LoggerTests
     {
         [Fact]

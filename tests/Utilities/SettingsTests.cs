@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests.Utilities
 {
+    [Collection("Process-wide logger and settings")]
     public class SettingsTests
     {
         private enum DownloadStyle { Http, Bits }
@@ -29,6 +30,7 @@ namespace Tests.Utilities
             try
             {
                 SysWinSettingsParser settings = SysWinSettingsParser.GetInstace();
+                settings.Reload();
 
                 Assert.Equal(9, settings.GetIntValue("RETRY.count", 0));
                 Assert.Equal("yes", settings.GetValue("group.only"));

@@ -99,5 +99,17 @@ namespace utilities
             }
             return null;
         }
+
+        /// <summary>Debug builds: the debug value ForcePartitioningFailure makes the support-partition setup fail.</summary>
+        public static bool ShouldForcePartitioningFailure(bool defaultValue)
+        {
+            return ExcalDebugSwitcher.getKeyAsBoolean(ExcalDebugSwitcher.Common_Debug_HKLM_Regsitry_Entry, "ForcePartitioningFailure", defaultValue);
+        }
+
+        /// <summary>Debug builds: the debug value ForcePreBootPartitioning makes the partitioning run before Windows boots.</summary>
+        public static bool ShouldForcePreBootPartitioning(bool defaultValue)
+        {
+            return ExcalDebugSwitcher.getKeyAsBoolean(ExcalDebugSwitcher.Common_Debug_HKLM_Regsitry_Entry, "ForcePreBootPartitioning", defaultValue);
+        }
     }
 }

@@ -27,6 +27,15 @@ namespace utilities
 #endif
         }
 
+        public const long SIZE_MB = 1024 * 1024;
+        public const long SIZE_GB = 1024 * SIZE_MB;
+
+        /// <summary>A GPT GUID in the form the suite compares: upper case, without braces.</summary>
+        public static string NormalizeGPTID(string gptId)
+        {
+            return gptId.Trim().TrimStart('{').TrimEnd('}').ToUpperInvariant();
+        }
+
         /// <summary>True on a Cyberel (formerly Alware) branded system: its BIOS version string says so.</summary>
         public static bool IsCyberel()
         {

@@ -1,0 +1,15 @@
+namespace diskmgmt
+{
+    /// <summary>
+    /// File system of a volume, named as Windows Storage WMI names it (MSFT_Volume.FileSystem).
+    /// </summary>
+    public enum FileSystem
+    {
+        Unknown,
+        FAT,
+        FAT32,
+        exFAT,
+        NTFS,
+        ReFS
+    }
+}
