@@ -9,6 +9,7 @@ using Kind = EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServi
 
 namespace Tests.EsupportServiceClientLib
 {
+    [Collection("Process-wide logger and settings")]
     public class EsupportServiceClientTests
     {
         private const string Tag = TestMachine.ServiceTag;

@@ -2,17 +2,18 @@ using System;
 using System.Windows.Forms;
 using utilities;
 
-namespace WinIso2Usb.Controls
+namespace utilities
 {
     public static class FilePicker
     {
-        public static string OpenSingleFileDialog(string filterFormat)
+        public static string OpenSingleFileDialog(string filterFormat, string initialDirectory = null)
         {
             string result = string.Empty;
             try
             {
                 Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
                 dialog.Filter = filterFormat;
+                dialog.InitialDirectory = initialDirectory;
 
                 if (dialog.ShowDialog() == true)
                 {
@@ -21,7 +22,7 @@ namespace WinIso2Usb.Controls
             }
             catch (System.Runtime.InteropServices.COMException)
             {
-                result = OpenFileDialogByWindowsForms(filterFormat);
+                result = OpenFileDialogByWindowsForms(filterFormat, initialDirectory);
             }
             catch (Exception Ex)
             {
@@ -31,7 +32,13 @@ namespace WinIso2Usb.Controls
             return result;
         }
 
-        private static string OpenFileDialogByWindowsForms(string filterFormat)
+        /// <summary>The Windows Forms dialog, which lays itself out right to left in such languages.</summary>
+        public static string OpenFormFileDialogWithRTL(string filterFormat, string initialDirectory = null)
+        {
+            return OpenFileDialogByWindowsForms(filterFormat, initialDirectory);
+        }
+
+        private static string OpenFileDialogByWindowsForms(string filterFormat, string initialDirectory)
         {
             string result = string.Empty;
             try
@@ -39,6 +46,7 @@ namespace WinIso2Usb.Controls
                 using (OpenFileDialog dialog = new OpenFileDialog())
                 {
                     dialog.Filter = filterFormat;
+                    dialog.InitialDirectory = initialDirectory;
                     dialog.AutoUpgradeEnabled = false;
                     if (dialog.ShowDialog() == DialogResult.OK)
                     {

@@ -61,7 +61,7 @@ namespace WinIso2Usb.Converters
             string text = string.Empty;
             switch (runningMode)
             {
-                case RunningMode.Cloud:
+                case RunningMode.Auto:
                     if ((parameter?.ToString() == "Paging"))
                     {
                         text = Resources.STR_AUTOMATED_MODE;

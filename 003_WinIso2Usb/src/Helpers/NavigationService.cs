@@ -15,14 +15,14 @@ namespace WinIso2Usb.Helpers
         //CanBack: in current selection, whether node can back
         //CanForward: in current selection, whether node can forward
 
-        public NavigationNode(string navName, string uriString, NavigationType navType = NavigationType.Step, bool canGoBack = true, bool canGoForward = true, uint pageIndicatorNumber = 0)
+        public NavigationNode(string navName, string uriString, NavigationType navType = NavigationType.Step, bool needsPop = true, bool hasIndex = true, uint pageIndcatorNumber = 0)
         {
             Name = navName;
             LinkUri = new Uri(uriString, UriKind.RelativeOrAbsolute);
             NavType = navType;
-            CanGoBack = canGoBack;
-            CanGoForward = canGoForward;
-            PageIndicatorNumber = pageIndicatorNumber;
+            CanGoBack = needsPop;
+            CanGoForward = hasIndex;
+            PageIndicatorNumber = pageIndcatorNumber;
         }
 
         /// <summary> property Name </summary>
@@ -202,11 +202,11 @@ namespace WinIso2Usb.Helpers
                             privacyFrame.Visibility = Visibility.Visible;
                             if (navParameter == null)
                             {
-                                MainFrame.Navigate(node.LinkUri);
+                                privacyFrame.Navigate(node.LinkUri);
                             }
                             else
                             {
-                                MainFrame.Navigate(node.LinkUri, navParameter);
+                                privacyFrame.Navigate(node.LinkUri, navParameter);
                             }
                         });
                         break;

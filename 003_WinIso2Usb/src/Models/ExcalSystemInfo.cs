@@ -17,6 +17,7 @@ using WinIso2Usb.Utils;
 using WinIso2Usb.Utils.ExcaliburUtils;
 using utilities;
 using WinIso2Usb.Resx;
+using RegistryHelper = WinIso2Usb.Utils.RegistryHelper;
 
 namespace WinIso2Usb.Models
 {

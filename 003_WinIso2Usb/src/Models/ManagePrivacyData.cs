@@ -1,5 +1,6 @@
 using utilities;
 using WinIso2Usb.Utils;
+using RegistryHelper = WinIso2Usb.Utils.RegistryHelper;
 
 namespace WinIso2Usb.Models
 {

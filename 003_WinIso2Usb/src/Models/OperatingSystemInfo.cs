@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using log;
 using utilities;
 using Toqe.Downloader.Business;
 using Toqe.Downloader.Business.Contract;
@@ -1074,7 +1073,7 @@ public class OperatingSystemInfo : ObservableObject
 
 	public void ExcalDownloadProgressCallback(object sender, ExcaliburDownloadProgressEventArgs e)
 	{
-		if (e.State == DownloadState.Ready)
+		if (e.State == DownloadState.Start)
 		{
 			if (e.DownloadFile.Type != ExcalFileType.Ubuntu && e.DownloadFile.Type != ExcalFileType.SysSetting)
 			{
@@ -1118,7 +1117,7 @@ public class OperatingSystemInfo : ObservableObject
 			this.IsCompleted = true;
 			this.DownloadProgress = 100;
 		}
-		else if (e.Result == DownloadResult.Pending)
+		else if (e.Result == DownloadResult.CancellationPending)
 		{
 			this.Cancel();
 		}

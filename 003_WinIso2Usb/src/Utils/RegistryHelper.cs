@@ -7,7 +7,7 @@ namespace WinIso2Usb.Utils
     public static class RegistryHelper
     {
         static readonly RegistryKey DefaultBaseKey = Registry.LocalMachine;
-        static readonly String AppName = Assembly.GetEntryAssembly().GetName().Name;
+        static readonly String AppName = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name;
 
         const String ManufacturerName = "Torritix";
         static readonly String DefaultSubKey = String.Format("SOFTWARE\\{0}\\{1}", ManufacturerName, AppName);

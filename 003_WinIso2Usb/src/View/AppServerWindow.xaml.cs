@@ -8,11 +8,11 @@ using System.Windows.Controls;
 using WinIso2Usb.Models;
 using WinIso2Usb.Utils;
 using WinIso2Usb.Utils.ExcaliburUtils;
-using WinIso2Usb.Utils.CatalogUtils;
 using System.CodeDom;
 using utilities;
 using System.Windows.Forms;
 using EsupportServiceClientLib;
+using RegistryHelper = WinIso2Usb.Utils.RegistryHelper;
 
 namespace WinIso2Usb.View
 {
@@ -98,14 +98,14 @@ namespace WinIso2Usb.View
             {
                 EApiConfiguration.Instance.ServerUrl = "https://sit.service.example/";
                 this.ServerURL.IsEnabled = false;
-                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Sit;
+                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.SIT;
             }
             if (this.rbSTAGING.IsChecked.GetValueOrDefault())
             {
                 EApiConfiguration.Instance.ServerUrl = "https://staging.gateway.example";
                 EApiConfiguration.Instance.StagingVerison = "4.0.0.0";
                 this.ServerURL.IsEnabled = false;
-                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Staging;
+                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.STAGING;
             }
             if (this.rbPROD.IsChecked.GetValueOrDefault())
             {
@@ -128,7 +128,7 @@ namespace WinIso2Usb.View
                 this.ServerURL.IsEnabled = false;
                 this.IsUseFullEAPI.Visibility = Visibility.Visible;
                 this.IsEnableStaging.Visibility = Visibility.Hidden;
-                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Archer;
+                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.ARCHER;
             }
 
             if (this.rbCUSTOM.IsChecked.GetValueOrDefault())
@@ -164,9 +164,9 @@ namespace WinIso2Usb.View
         private void Select_StagingType()
         {
             if (cbSTAGING.SelectedIndex == 0)
-                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Staging;
+                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.STAGING;
             if (cbSTAGING.SelectedIndex == 1)
-                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Staging2;
+                ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.UATArcher;
         }
 
         private void SetRadio(string url)
@@ -177,7 +177,7 @@ namespace WinIso2Usb.View
                     this.rbSIT.IsChecked = true;
                     this.ServerURL.IsEnabled = false;
                     this.IsUseFullEAPI.Visibility = Visibility.Hidden;
-                    ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Sit;
+                    ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.SIT;
                     break;
                 case "https://staging.gateway.example":
                     this.rbSTAGING.IsChecked = true;
@@ -197,7 +197,7 @@ namespace WinIso2Usb.View
                     this.ServerURL.IsEnabled = false;
                     this.IsUseFullEAPI.Visibility = Visibility.Visible;
                     this.IsEnableStaging.Visibility = Visibility.Hidden;
-                    ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Archer;
+                    ExcalDownloadSettings.esupportServiceEnvironmentKind = EsupportServiceClientFactory.EsupportServiceEnvironmentKind.ARCHER;
                     break;
                 default:
                     this.rbCUSTOM.IsChecked = true;

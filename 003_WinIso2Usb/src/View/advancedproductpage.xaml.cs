@@ -29,7 +29,7 @@ namespace WinIso2Usb.View
             String filter = "ISO Images (.iso)|*.iso";
             String fileName = String.Empty;
 
-            if (Utils.IsRightToLeft(System.Threading.Thread.CurrentThread.CurrentUICulture))
+            if (utilities.Utils.IsRightToLeft(System.Threading.Thread.CurrentThread.CurrentUICulture))
             {
                 fileName = FilePicker.OpenFormFileDialogWithRTL(filter, null);
             }

@@ -10,7 +10,6 @@ using utilities;
 using WinIso2Usb.Constants;
 using WinIso2Usb.Models;
 using WinIso2Usb.Resx;
-using WinIso2Usb.Services;
 using WinIso2Usb.Telemetry;
 using WinIso2Usb.Utils;
 

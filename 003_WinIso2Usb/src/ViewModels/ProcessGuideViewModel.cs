@@ -65,7 +65,7 @@ namespace WinIso2Usb.ViewModels
         {
             get
             {
-                if (Singleton<ExcalSystemInfo>.Instance.IsCyberel == true)
+                if (Singleton<ExcalSystemInfo>.Instance.IsAlienware == true)
                 {
                     return Resources.STR_GUIDE_GROUP_LABEL_2_3_CYBEREL;
                 }

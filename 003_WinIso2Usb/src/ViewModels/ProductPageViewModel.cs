@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
-using CommandLine;
 using EsupportServiceClientLib;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -22,7 +21,6 @@ using WinIso2Usb.Constants;
 using WinIso2Usb.Models;
 using WinIso2Usb.Telemetry;
 using WinIso2Usb.Utils;
-using WinIso2Usb.Controls.Base;
 
 namespace WinIso2Usb.ViewModels
 {
@@ -809,7 +807,7 @@ namespace WinIso2Usb.ViewModels
 
                 // call the esupport service ws
                 EsupportResponse imageResult = await EsupportServiceClientFactory.
-                    CreateEApiServiceClient(Utils.ExcaliburUtils.ExcalDownloadSettings.esupportServiceEnvironmentKind, EsupportServiceClientFactory.EsupportServiceRevisionKind.V1).
+                    CreateEApiServiceClient(Utils.ExcaliburUtils.ExcalDownloadSettings.esupportServiceEnvironmentKind, EsupportServiceClientFactory.EsupportServiceRevisionKind.production).
                     GetImagesV1Async(st, token);
 
                 if (IsThisDeviceChecked != null)
@@ -1083,7 +1081,7 @@ namespace WinIso2Usb.ViewModels
             try
             {
                 var imageResult = await EsupportServiceClientFactory.
-                    CreateEApiServiceClient(Utils.ExcaliburUtils.ExcalDownloadSettings.esupportServiceEnvironmentKind, EsupportServiceClientFactory.EsupportServiceRevisionKind.V1).
+                    CreateEApiServiceClient(Utils.ExcaliburUtils.ExcalDownloadSettings.esupportServiceEnvironmentKind, EsupportServiceClientFactory.EsupportServiceRevisionKind.production).
                     GetImagesV1Async(serviceTag, cts.Token);
 
                 LogWrapper.Logger.Debug($"ProductPageViewModel GetImageResponse, serviceTag is {serviceTag}, errorCode is {imageResult?.errorCode}");

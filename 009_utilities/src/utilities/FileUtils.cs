@@ -96,5 +96,13 @@ namespace utilities
         {
             return new FileInfo(filePath).Length;
         }
+    
+        /// <summary>Moves the file, replacing the destination when it exists.</summary>
+        public static void MoveFile(string sourceFile, string destFile)
+        {
+            if (File.Exists(destFile))
+                File.Delete(destFile);
+            File.Move(sourceFile, destFile);
+        }
     }
 }

@@ -54,5 +54,62 @@ namespace utilities
             LogWrapper.Logger.Warn("GetMainOSPartitionLetter: no Windows installation found");
             return null;
         }
+    
+        /// <summary>The version of the Service OS installed on the support partition, or empty.</summary>
+        public static string GetMainSOSVersion()
+        {
+            return UpdaterUtils.GetLocalBaseSOSWimVersion()?.ToString() ?? string.Empty;
+        }
+
+        /// <summary>Restarts the computer now.</summary>
+        public static void Reboot()
+        {
+            Reboot(0);
+        }
+
+        /// <summary>Restarts the computer after the delay in seconds (shutdown.exe).</summary>
+        public static void Reboot(int delaySeconds)
+        {
+            try
+            {
+                ProcessHelper.LaunchApp(Path.Combine(System.Environment.SystemDirectory, "shutdown.exe"), "/r /t " + delaySeconds, 30);
+            }
+            catch (System.Exception ex)
+            {
+                LogWrapper.Logger.Error("Reboot failed: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Makes the support partition's firmware boot entry (its description names SupportAssist) the next boot, once
+        /// (bcdedit bootsequence); false when there is none or bcdedit fails.
+        /// </summary>
+        public static bool SetBootToDSP()
+        {
+            try
+            {
+                string bcdedit = Path.Combine(System.Environment.SystemDirectory, "bcdedit.exe");
+                var list = new System.Diagnostics.ProcessStartInfo(bcdedit, "/enum firmware /v") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
+                string output;
+                using (var process = System.Diagnostics.Process.Start(list))
+                {
+                    output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                }
+
+                foreach (string entry in output.Split(new[] { "\r\n\r\n" }, System.StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var id = System.Text.RegularExpressions.Regex.Match(entry, @"identifier\s+(\{[0-9a-fA-F-]+\})");
+                    if (id.Success && entry.IndexOf("SupportAssist", System.StringComparison.OrdinalIgnoreCase) >= 0)
+                        return ProcessHelper.LaunchApp(bcdedit, "/set {fwbootmgr} bootsequence " + id.Groups[1].Value, 60) == 0;
+                }
+                LogWrapper.Logger.Warn("SetBootToDSP: no support partition boot entry");
+            }
+            catch (System.Exception ex)
+            {
+                LogWrapper.Logger.Error("SetBootToDSP failed: " + ex.Message);
+            }
+            return false;
+        }
     }
 }

@@ -49,5 +49,33 @@ namespace utilities
             return SystemHelperFactory.Instance?.SystemInfo
                 ?? throw new InvalidOperationException("SystemHelperFactory is not started: call Initializer first.");
         }
+    
+        /// <summary>The name of the user running the program.</summary>
+        public static string GetCurrentLogonName()
+        {
+            return Environment.UserName;
+        }
+
+        /// <summary>True on Windows 10 or later (the version that the registry gives, which no manifest hides).</summary>
+        public static bool IsWin10orLater()
+        {
+            Version version;
+            return Version.TryParse(GetOsVer(), out version) && version.Major >= 10;
+        }
+
+        /// <summary>The computer's model name (SMBIOS system product name as Windows records it), or empty.</summary>
+        public static string GetPlatformName()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS"))
+                    return key?.GetValue("SystemProductName") as string ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("GetPlatformName failed: " + ex.Message);
+                return string.Empty;
+            }
+        }
     }
 }

@@ -260,6 +260,12 @@ namespace utilities
             return BitConverter.ToString(hash).Replace("-", "");
         }
 
+        /// <summary>True when the language is written right to left (Arabic, Hebrew...).</summary>
+        public static bool IsRightToLeft(System.Globalization.CultureInfo culture)
+        {
+            return culture != null && culture.TextInfo.IsRightToLeft;
+        }
+
         /// <summary>Masks personal data before it is logged.</summary>
         public static class ObfuscateMsg
         {

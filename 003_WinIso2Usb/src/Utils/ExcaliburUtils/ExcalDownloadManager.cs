@@ -218,7 +218,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
                 return;
             }
 
-            if (utilities.Singleton<ExcalSystemInfo>.Instance.ExcaliburDownloadStyle == ExcalSystemInfo.ExcalDownloadStyle.Osri)
+            if (utilities.Singleton<ExcalSystemInfo>.Instance.ExcaliburDownloadStyle == ExcalSystemInfo.ExcalDownloadStyle.Manifest)
             {
                 ExcalDownloadSourceGroup groupInfo = ExcalDownloadCheck.CheckOsriSysSettings(sysSettingsFile.DstFullPath);
                 if (groupInfo == null)

@@ -13,6 +13,17 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
     {
         internal const string SYSTEM_IMAGE_FILE_NAME = "system_image.png";
         private const string DefaultRemoteHost = "https://updater.example/";
+
+        /// <summary>The setting (environment variable) that, when set, replaces DefaultRemoteHost, e.g. with a server on this machine.</summary>
+        public const string REMOTE_HOST_SETTING = "SAR_UPDATER_BASE_URI";
+        private static string RemoteHost
+        {
+            get
+            {
+                string setting = Environment.GetEnvironmentVariable(REMOTE_HOST_SETTING);
+                return string.IsNullOrWhiteSpace(setting) ? DefaultRemoteHost : setting.TrimEnd('/') + "/";
+            }
+        }
         private const string OSRIMediaReleasePath = "non_du/supportassist/saremediation/releases/osrimedia/";
         private const string OSRIMediaStagingPath = "non_du/supportassist/saremediation/staging/osrimedia/";
         private const string OSRIReleasePath = "non_du/supportassist/saremediation/releases/latest/osri/";
@@ -26,7 +37,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
         private static List<ExcalSourceFileInfo> _sosDriverDownloadList = new List<ExcalSourceFileInfo>();
         private static List<ExcalSourceFileInfo> _serviceOSDownloadList = new List<ExcalSourceFileInfo>();
 
-        public static EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceEnvironmentKind esupportServiceEnvironmentKind = EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Dev;
+        public static EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceEnvironmentKind esupportServiceEnvironmentKind = GetEsupportServiceEnvironmentKind();
         public static bool ManifestSwitcher { get; set; }
         static ExcalDownloadSettings()
         {
@@ -136,7 +147,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
                 rPath = IsStagingEnabled ? sPath : OSRIReleasePath;
             }
 
-            return DefaultRemoteHost + rPath;
+            return RemoteHost + rPath;
         }
 
         private static string GetDownloadUrlPrefix(bool osrimedia)
@@ -167,7 +178,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
                 }
             }
 
-            return DefaultRemoteHost + path;
+            return RemoteHost + path;
         }
 
         public static string GenDownloadFullPath(string group, string url)
@@ -341,7 +352,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
         {
             var sosOptions = new List<OperatingSystemInfo>();
             var eapiCli = EsupportServiceClientLib.EsupportServiceClientFactory.CreateEApiServiceClient(esupportServiceEnvironmentKind
-                                                                   , EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceRevisionKind.Released);
+                                                                   , EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceRevisionKind.production);
             var resp = eapiCli.GetSosImagesV1(Singleton<ExcalSystemInfo>.Instance.ServiceTag, "production");
             if (ExcalDownloadSettings.HasSOSOption(resp?.images))
             {
@@ -404,7 +415,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
                 return EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Production;
             }
 
-            return EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceEnvironmentKind.Staging;
+            return EsupportServiceClientLib.EsupportServiceClientFactory.EsupportServiceEnvironmentKind.STAGING;
         }
     }
 

@@ -43,6 +43,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
                     if (System.IO.File.Exists(file))
                     {
                         SysSosSettingsParser.ReSetFile(file);
+                        SysSosSettingsParser.GetInstace().Reload();
                         getBackEndMinVersion = SysSosSettingsParser.GetInstace().GetValue("osritool.minversion");
                         System.IO.File.Delete(file);
                     }

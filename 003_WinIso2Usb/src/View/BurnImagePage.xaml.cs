@@ -1,0 +1,11 @@
+namespace WinIso2Usb.View
+{
+    public partial class BurnImagePage : OSRIStepBasePage
+    {
+        public BurnImagePage()
+        {
+            InitializeComponent();
+            Loaded += (sender, e) => (DataContext as ViewModels.BurnImageViewModel)?.LoadedCommand.Execute(null);
+        }
+    }
+}
