@@ -4,6 +4,8 @@ using System.Linq;
 using System.Xml;
 using utilities;
 using WinIso2Usb.Models;
+using xmlhelper;
+using ExcalCloudOSRI = xmlhelper.CloudOSRI;
 
 namespace WinIso2Usb.Utils.ExcaliburUtils
 {
@@ -15,8 +17,9 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
     {
         private static readonly Dictionary<string, ExcalFileType> GroupTypes = new Dictionary<string, ExcalFileType>
         {
-            { "serviceos", ExcalFileType.ServiceOS }, { "drivers", ExcalFileType.Drivers }, { "images", ExcalFileType.Images },
-            { "apps", ExcalFileType.Apps }, { "configs", ExcalFileType.Configs }
+            { CloudOsriConstant.NodeTagSosSet, ExcalFileType.ServiceOS }, { CloudOsriConstant.NodeTagDrvs, ExcalFileType.Drivers },
+            { CloudOsriConstant.NodeTagImages, ExcalFileType.Images }, { CloudOsriConstant.NodeTagApps, ExcalFileType.Apps },
+            { CloudOsriConstant.NodeTagConifigSet, ExcalFileType.Configs }
         };
 
         /// <summary>True when the files come from the support API's lists (ExcalDownloadSettings), false when from the OSRI manifest.</summary>

@@ -7,6 +7,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
     using Toqe.Downloader.Business.DownloadManagerAPI;
     using Toqe.Downloader.Business.Contract.Enums;
     using Toqe.Downloader.Business.Contract;
+    using ExcalCloudOSRI = xmlhelper.CloudOSRI;
 
     public class ExcalDownloadManager
     {
