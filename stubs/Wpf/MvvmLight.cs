@@ -125,48 +125,7 @@ namespace GalaSoft.MvvmLight.Command
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
-
-        public virtual void Execute(object parameter)
-        {
-            if (CanExecute(parameter))
-            {
-                _execute();
-            }
-        }
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-    }
-}
-
-namespace GalaSoft.MvvmLight.CommandWpf
-{
-    using System.Windows.Input;
-
-    /// <summary>A relay command whose CanExecuteChanged follows WPF's CommandManager.</summary>
-    public class RelayCommand : ICommand
-    {
-        private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
-
-        public RelayCommand(Action execute, bool keepTargetAlive = false)
-            : this(execute, null, keepTargetAlive)
-        {
-        }
-
-        public RelayCommand(Action execute, Func<bool> canExecute, bool keepTargetAlive = false)
-        {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add => CommandManager.RequerySuggested += value;
-            remove => CommandManager.RequerySuggested -= value;
-        }
+        public virtual event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
 
@@ -178,7 +137,34 @@ namespace GalaSoft.MvvmLight.CommandWpf
             }
         }
 
-        public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
+        public virtual void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+}
+
+namespace GalaSoft.MvvmLight.CommandWpf
+{
+    using System.Windows.Input;
+
+    /// <summary>A relay command whose CanExecuteChanged follows WPF's CommandManager.</summary>
+    public class RelayCommand : Command.RelayCommand
+    {
+        public RelayCommand(Action execute, bool keepTargetAlive = false)
+            : base(execute, keepTargetAlive)
+        {
+        }
+
+        public RelayCommand(Action execute, Func<bool> canExecute, bool keepTargetAlive = false)
+            : base(execute, canExecute, keepTargetAlive)
+        {
+        }
+
+        public override event EventHandler CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
+
+        public override void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
     }
 
     public class RelayCommand<T> : ICommand

@@ -46,7 +46,7 @@ namespace Tests.WinIso2Usb
                 EsupportResponse response = await client.GetImagesV1Async(Tag, CancellationToken.None);
                 await info.UpdateAsync(response, CancellationToken.None);
 
-                Assert.Equal(("200", "0A5C", "Latitude 14", true), (response.errorCode, info.BiosID, info.Model, info.IsExcaliburCapable));
+                Assert.Equal(("200", "0A5C", "Latitude 14", "Not available", true), (response.errorCode, info.BiosID, info.Model, info.ModelId, info.IsExcaliburCapable));
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Utility.GetSystemImageLocalPath(Tag)));
 
                 esupport.Replies["/PROD/serviceos/api/v1/osri/imageinfo/" + Tag] = Tuple.Create(200, reply("ja"));

@@ -16,6 +16,7 @@ namespace WinIso2Usb.Helpers
 
         public DialogService()
         {
+            vmLocator = Application.Current?.TryFindResource("mainViewModelLocator") as ViewModelLocator;
             this.PopupLayerViewModel = new PopupLayerViewModel();
             this.StartupLayerViewModel = new StartupLayerViewModel();
         }
