@@ -117,6 +117,8 @@ namespace Torritix.Client.Framework.Interfaces
         string ProductVersion { get; }
 
         object CreateLog(string logId, Type owner);
+
+        IFrameworkPlugin FindPluginByType(Type pluginType);
     }
 
     /// <summary>A plug-in that the agent starts and stops.</summary>
@@ -153,6 +155,12 @@ namespace Torritix.Client.Framework.Interfaces
 
 namespace Torritix.Client.Framework.Agent
 {
+    /// <summary>The agent of this process, once it has started; null in a program that runs without one.</summary>
+    public static class AgentInstance
+    {
+        public static IAgent Current { get; set; }
+    }
+
     /// <summary>The host: holds the plug-ins handed to Add and starts them with Start.</summary>
     public class AgentStandIn : IAgent, IPluginManager
     {
@@ -183,6 +191,7 @@ namespace Torritix.Client.Framework.Agent
         /// <summary>Starts the plug-ins not started yet, then tells every listener which ones started.</summary>
         public void Start()
         {
+            AgentInstance.Current = this;
             List<IFrameworkPlugin> starting;
             lock (_plugins) starting = _plugins.Where(_started.Add).ToList();
             foreach (IAgentPlugin plugin in starting.OfType<IAgentPlugin>())
@@ -192,6 +201,8 @@ namespace Torritix.Client.Framework.Agent
 
             PluginsStarted?.Invoke(this, new PluginsStartedEventArgs(starting));
         }
+
+        public IFrameworkPlugin FindPluginByType(Type pluginType) => FindPluginByType(pluginType, PluginResolution.CheckLoaded);
 
         public T FindPluginByType<T>(PluginResolution resolution) where T : IFrameworkPlugin
             => (T)FindPluginByType(typeof(T), resolution);

@@ -143,9 +143,13 @@ namespace Torritix.Pla.P1.MessageClient
             }
         }
 
-        /// <summary>Stops sending; returns once a batch in flight is done. Queued messages stay.</summary>
+        /// <summary>
+        /// Sends what is queued (when started), then stops sending; returns once a batch in flight is done. What
+        /// can't be sent stays queued.
+        /// </summary>
         public void ScheduleStop()
         {
+            SendQueuedMessages();
             Interlocked.Exchange(ref _scheduler, null)?.Dispose();
             lock (_sendLock)
             {

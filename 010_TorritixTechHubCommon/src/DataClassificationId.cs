@@ -47,6 +47,9 @@ namespace Torritix.TechHub.Common
         /// Key privacy requirements must be met.
         /// Torritix’s government customers may require protection at this level.
         /// </summary>
-        HighlyRestricted = 40
+        HighlyRestricted = 40,
+
+        /// <summary>Operational metrics of an application's telemetry (Internal level).</summary>
+        TelemetryOperationalMetricData = 21
     }
 }

@@ -29,5 +29,14 @@ namespace Torritix.TechHub.Common
         ///  In the cancelled state, transmission of the data was unsuccessful because the transmission has been cancelled.
         /// </summary>
         Cancelled = 5,
+
+        /// <summary>Being sent (the Lite SDK's state).</summary>
+        Sending = 6,
+
+        /// <summary>Sent (the Lite SDK's state).</summary>
+        Sent = 7,
+
+        /// <summary>Not sent; the caller keeps the data.</summary>
+        Failed = 8,
     }
 }

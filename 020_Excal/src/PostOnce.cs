@@ -170,7 +170,7 @@ namespace Excal
                 telemetryFolderPath = Path.Combine(_ds_mp, "telemetry");
             }
 
-            IDictionary<string, string> configData = ConfigurationData.GetConfigData(AppEnum.Diagnostics, telemetryFolderPath, Path.Combine(TelemetryPathInfo.LocalTelemetryFolderInMainOS, "logs\\Last_Posted.xml"));
+            IDictionary<string, string> configData = ConfigurationData.GetConfigData(AppEnum.PostOnce, telemetryFolderPath, Path.Combine(TelemetryPathInfo.LocalTelemetryFolderInMainOS, "logs\\Last_Posted.xml"));
             TelemetryService.Instance.Init(configData);
         }
 

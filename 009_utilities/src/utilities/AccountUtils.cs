@@ -1,6 +1,8 @@
 using System;
 using System.DirectoryServices.AccountManagement;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
 using System.Security.Principal;
 using Microsoft.Win32;
 
@@ -98,6 +100,23 @@ namespace utilities
             finally
             {
                 WTSFreeMemory(buffer);
+            }
+        }
+    
+        /// <summary>Grants the user full control of the file; false when its ACL can't be changed.</summary>
+        public static bool AddFullControlToUser(string filePath, SecurityIdentifier user)
+        {
+            try
+            {
+                FileSecurity security = File.GetAccessControl(filePath);
+                security.AddAccessRule(new FileSystemAccessRule(user, FileSystemRights.FullControl, AccessControlType.Allow));
+                File.SetAccessControl(filePath, security);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Warn(string.Format("AddFullControlToUser {0} failed: {1}", filePath, ex.Message));
+                return false;
             }
         }
     }

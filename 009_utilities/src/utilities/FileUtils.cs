@@ -92,6 +92,13 @@ namespace utilities
             }
         }
 
+        /// <summary>True when path is a valid path; fullPath is its absolute form.</summary>
+        public static bool IsValidPath(string path, out string fullPath)
+        {
+            fullPath = GetValidFullPath(path);
+            return fullPath != null;
+        }
+
         public static long GetFileLength(string filePath)
         {
             return new FileInfo(filePath).Length;

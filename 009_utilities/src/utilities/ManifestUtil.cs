@@ -85,7 +85,7 @@ namespace utilities
         /// <param name="ns">XmlSerializerNamespaces object of needed XmlQualifiedName, normaly use "" as prefix and "" as namespace</param>
         /// <returns>return serialized xml data, empty string if faield</returns>
         /// <exception cref="System.Exception"/>
-        public static string SerializeToXmlData<T>(T obj, XmlSerializerNamespaces ns) where T: class
+        public static string SerializeToXmlData<T>(T obj, XmlSerializerNamespaces ns = null) where T: class
         {
             string xmlData = string.Empty;
             XmlSerializer serializer = new XmlSerializer(typeof(T));
@@ -117,7 +117,7 @@ namespace utilities
         /// <param name="defaultNamespace">The default namespace for the Xml document has to match the particular namespace in xdata</param>
         /// <returns>The dserialized object from xdata, null if failed</returns>
         /// <exception cref="System.Exception"/>
-        public static T DeserializeForXmlData<T>(XElement xelement, string defaultNamespace) where T : class
+        public static T DeserializeForXmlData<T>(XElement xelement, string defaultNamespace = null) where T : class
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T), defaultNamespace);
             object obj = null;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using NativeWrapper;
 
 namespace utilities
@@ -21,6 +22,61 @@ namespace utilities
             byte[] db = ReadImageSecurityDatabase("db");
             byte[] dbx = ReadImageSecurityDatabase("dbx");
             return SecureBootDatabaseInfo.ParseBuffer(db, (uint)db.Length, dbx, (uint)dbx.Length);
+        }
+
+        /// <summary>
+        /// Reads the UEFI variable name {guid} into buffer (allocated with maxLength bytes when null); returns its
+        /// length, 0 when it can't be read.
+        /// </summary>
+        public static uint ReadUEFIVariable(string name, string guid, int maxLength, ref byte[] buffer)
+        {
+            buffer = buffer ?? new byte[maxLength];
+            try
+            {
+                return WinAPI.GetFirmwareEnvironmentVariable(name, guid, buffer, (uint)buffer.Length);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                LogWrapper.Logger.Warn("ReadUEFIVariable: " + name + " can't be read here: " + ex.Message);
+                return 0;
+            }
+        }
+
+        private static readonly object SystemChangedLock = new object();
+        private static SystemChangedEventHandler s_systemChanged;
+
+        /// <summary>Calls the handler when Windows shuts down (the session ends for a shutdown).</summary>
+        public static void RegisterSystemChangedEvent(SystemChangedEventHandler handler)
+        {
+            lock (SystemChangedLock)
+            {
+                if (s_systemChanged == null)
+                {
+                    try
+                    {
+                        SystemEvents.SessionEnding += OnSessionEnding;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogWrapper.Logger.Warn("RegisterSystemChangedEvent: no session notifications here: " + ex.Message);
+                    }
+                }
+                s_systemChanged += handler;
+            }
+        }
+
+        public static void UnRegisterSystemChangedEvent(SystemChangedEventHandler handler)
+        {
+            lock (SystemChangedLock)
+            {
+                s_systemChanged -= handler;
+            }
+        }
+
+        private static void OnSessionEnding(object sender, SessionEndingEventArgs e)
+        {
+            if (e.Reason == SessionEndReasons.SystemShutdown)
+                s_systemChanged?.Invoke(new SystemChangedEventArgs(SystemChangedEventArgs.SystemStatus.Shutdown));
         }
 
         private static byte[] ReadImageSecurityDatabase(string name)

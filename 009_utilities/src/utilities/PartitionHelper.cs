@@ -14,14 +14,16 @@ namespace utilities
         /// <summary>The partitions that the suite mounts.</summary>
         public enum CompID
         {
-            SOS
+            SOS,
+            ESP
         }
 
         private const string StorageScope = @"\\.\root\Microsoft\Windows\Storage";
 
         private static readonly Dictionary<CompID, Guid> GptTypes = new Dictionary<CompID, Guid>
         {
-            { CompID.SOS, SOSProfile.TORRITIX_SUPPORT_OEM_GUID }
+            { CompID.SOS, SOSProfile.TORRITIX_SUPPORT_OEM_GUID },
+            { CompID.ESP, SOSProfile.PARTITION_SYSTEM_GUID }
         };
 
         /// <summary>
@@ -69,6 +71,43 @@ namespace utilities
                 LogWrapper.Logger.Error(string.Format("TryUnmountPartition {0} at {1} failed: {2}", part, path, ex.Message));
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Mounts the support partition at mountPoint; with checkKeyFiles, each of keyFiles (relative paths) must be
+        /// on it. Throws IOException when it can't be mounted or a key file is missing (it is unmounted again).
+        /// </summary>
+        public static void mount_dellsupport(string mountPoint, ManagementObject partition = null, bool checkKeyFiles = false, List<string> keyFiles = null)
+        {
+            if (!TryMountPartition(CompID.SOS, mountPoint, partition))
+                throw new IOException("The support partition can't be mounted at " + mountPoint);
+            string missing = checkKeyFiles && keyFiles != null ? keyFiles.Find(file => !File.Exists(Path.Combine(mountPoint, file))) : null;
+            if (missing != null)
+            {
+                TryUnmountPartition(CompID.SOS, mountPoint);
+                throw new IOException("The support partition lacks " + missing);
+            }
+        }
+
+        /// <summary>Mounts the EFI system partition at mountPoint; throws IOException when it can't.</summary>
+        public static void mount_esp(string mountPoint)
+        {
+            if (!TryMountPartition(CompID.ESP, mountPoint))
+                throw new IOException("The EFI system partition can't be mounted at " + mountPoint);
+        }
+
+        /// <summary>Unmounts the support partition from mountPoint; throws IOException when it stays mounted.</summary>
+        public static void umount_dellsupport(string mountPoint)
+        {
+            if (!TryUnmountPartition(CompID.SOS, mountPoint))
+                throw new IOException("The support partition can't be unmounted from " + mountPoint);
+        }
+
+        /// <summary>Unmounts the EFI system partition from mountPoint; throws IOException when it stays mounted.</summary>
+        public static void umount_esp(string mountPoint)
+        {
+            if (!TryUnmountPartition(CompID.ESP, mountPoint))
+                throw new IOException("The EFI system partition can't be unmounted from " + mountPoint);
         }
 
         private static ManagementObject FindPartition(CompID part)

@@ -266,6 +266,48 @@ namespace utilities
             return culture != null && culture.TextInfo.IsRightToLeft;
         }
 
+        private const string WinPEKey = @"SYSTEM\CurrentControlSet\Control\MiniNT";
+
+        /// <summary>True in the Service OS (Windows PE: HKLM\SYSTEM\CurrentControlSet\Control\MiniNT exists).</summary>
+        public static bool IsSOSEnvironment()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(WinPEKey))
+                    return key != null;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("IsSOSEnvironment failed: " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>True when the system settings (sys_settings_win or, in the Service OS, sys_settings_sos) say telemetry.disabled.</summary>
+        public static bool ShouldDisableTelemetryPosting()
+        {
+            SysSettingsParser settings = IsSOSEnvironment() ? (SysSettingsParser)SysSosSettingsParser.GetInstace() : SysWinSettingsParser.GetInstace();
+            return settings.GetBoolValue(SysSettingsConstants.TelemetryDisableTag, false);
+        }
+
+        /// <summary>Internal testing (debug builds): an adapted CFI restore runs in the Service OS; no telemetry is posted.</summary>
+        public static bool IsAdaptCFIRestore
+        {
+            get { return ExcalDebugSwitcher.getKeyAsBoolean(ExcalDebugSwitcher.Common_Debug_HKLM_Regsitry_Entry, "AdaptCFIRestore", false); }
+        }
+
+        /// <summary>Internal testing (debug builds): an adapted CFI restore runs in Windows; no telemetry is posted.</summary>
+        public static bool IsAdaptCFIRestoreInWin
+        {
+            get { return ExcalDebugSwitcher.getKeyAsBoolean(ExcalDebugSwitcher.Common_Debug_HKLM_Regsitry_Entry, "AdaptCFIRestoreInWin", false); }
+        }
+
+        /// <summary>True when telemetry goes to the staging servers (the debug switch StagingDawsBackend).</summary>
+        public static bool ShouldUseStagingTelemetryBackend()
+        {
+            return ExcalDebugSwitcher.GetDawsBackendType();
+        }
+
         /// <summary>Masks personal data before it is logged.</summary>
         public static class ObfuscateMsg
         {
@@ -286,6 +328,26 @@ namespace utilities
             public static void Error(string message)
             {
                 LogWrapper.Logger.Error(message);
+            }
+
+            public static void Debug(string message)
+            {
+                LogWrapper.Logger.Debug(message);
+            }
+
+            public static void Info(string message)
+            {
+                LogWrapper.Logger.Info(message);
+            }
+
+            public static void Warn(string message)
+            {
+                LogWrapper.Logger.Warn(message);
+            }
+
+            public static void Fatal(string message)
+            {
+                LogWrapper.Logger.Fatal(message);
             }
         }
     }

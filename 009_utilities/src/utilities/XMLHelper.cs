@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -36,6 +37,65 @@ namespace utilities
                 Directory.CreateDirectory(folder);
             using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = indent }))
                 new XmlSerializer(typeof(T)).Serialize(writer, obj);
+        }
+
+        /// <summary>
+        /// The XML file's document, or a new one with an empty root element when the file doesn't exist yet; null
+        /// when the file can't be read or its root element is not root.
+        /// </summary>
+        public static XmlDocument LoadXMLFile(string file, string root)
+        {
+            var doc = new XmlDocument();
+            if (!File.Exists(file))
+            {
+                doc.AppendChild(doc.CreateElement(root));
+                return doc;
+            }
+
+            try
+            {
+                using (XmlReader reader = DisableExternalEntityExpansion(ref doc, file))
+                {
+                    doc.Load(reader);
+                }
+                return doc.DocumentElement?.Name == root ? doc : null;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("LoadXMLFile: " + file + " can't be read: " + ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>Appends an element name with the text and the attributes (name to value) to parent.</summary>
+        public static XmlNode CreateNode(XmlDocument doc, XmlNode parent, string name, string innerText, Hashtable attributes)
+        {
+            XmlElement element = doc.CreateElement(name);
+            element.InnerText = innerText ?? string.Empty;
+            if (attributes != null)
+            {
+                foreach (DictionaryEntry attribute in attributes)
+                    element.SetAttribute(attribute.Key.ToString(), Convert.ToString(attribute.Value));
+            }
+            return parent.AppendChild(element);
+        }
+
+        /// <summary>Saves the document, creating the file's folder; false when it can't be written.</summary>
+        public static bool SaveXMLFile(XmlDocument doc, string file)
+        {
+            try
+            {
+                string folder = Path.GetDirectoryName(file);
+                if (!string.IsNullOrEmpty(folder))
+                    Directory.CreateDirectory(folder);
+                doc.Save(file);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("SaveXMLFile: " + file + " can't be written: " + ex.Message);
+                return false;
+            }
         }
     }
 }

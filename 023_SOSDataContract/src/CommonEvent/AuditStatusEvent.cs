@@ -27,7 +27,7 @@ namespace SOSDataContract.CommonEvent
 		public override List<KeyPair> GetLastDataFieldCollection()
 		{
 			List<KeyPair> dataFieldCollection = new List<KeyPair>();
-			GetMemberDataList(CollectDataTpe.StatusCollectData)?.ForEach(p => dataFieldCollection.Add(new KeyPair(p.Key, p.Value)));
+			GetMemberDataList(CollectDataTpe.StatusData)?.ForEach(p => dataFieldCollection.Add(new KeyPair(p.Key, p.Value)));
 			return dataFieldCollection;
 		}
 
@@ -36,7 +36,7 @@ namespace SOSDataContract.CommonEvent
 		/// </summary>
 		public override List<KeyValuePair<string, string>> GetFieldCollection()
 		{
-			return GetMemberDataList(CollectDataTpe.DataCollectData);
+			return GetMemberDataList(CollectDataTpe.ActionData);
 		}
 
 		public override void GenerateDummyData()
@@ -50,7 +50,7 @@ namespace SOSDataContract.CommonEvent
 		/// </summary>
 		private List<KeyValuePair<string, string>> GetMemberDataList(CollectDataTpe collectDataTpe)
 		{
-			List<KeyValuePair<string, string>> memberDataList = (CollectDataTpe.DataCollectData == collectDataTpe) ? AuditStatusEvents : new List<KeyValuePair<string, string>>();
+			List<KeyValuePair<string, string>> memberDataList = (CollectDataTpe.ActionData == collectDataTpe) ? AuditStatusEvents : new List<KeyValuePair<string, string>>();
 			try
 			{
 				foreach (var member in this.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance).Where(p => p is System.Reflection.PropertyInfo || p is System.Reflection.FieldInfo))
@@ -95,12 +95,12 @@ namespace SOSDataContract.CommonEvent
 							{
 								memberName = telEventAttr.Name;
 							}
-							if (collectDataTpe == CollectDataTpe.DataCollectData && telEventAttr.IsEventData)
+							if (collectDataTpe == CollectDataTpe.ActionData && telEventAttr.IsEventData)
 							{
 								memberDataList.Add(new KeyValuePair<string, string>(memberName, memberValObj));
 								break;
 							}
-							else if (CollectDataTpe.StatusCollectData == collectDataTpe && telEventAttr.IsStatusEvent)
+							else if (CollectDataTpe.StatusData == collectDataTpe && telEventAttr.IsStatusEvent)
 							{
 								memberDataList.Add(new KeyValuePair<string, string>(memberName, memberValObj));
 								break;
@@ -109,7 +109,7 @@ namespace SOSDataContract.CommonEvent
 						}
 						continue;
 					}
-					if (collectDataTpe == CollectDataTpe.DataCollectData)
+					if (collectDataTpe == CollectDataTpe.ActionData)
 					{
 						memberDataList.Add(new KeyValuePair<string, string>(memberName, memberValObj));
 					}

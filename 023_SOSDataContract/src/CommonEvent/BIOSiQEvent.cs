@@ -69,18 +69,18 @@ namespace SOSDataContract.CommonEvent
         public override List<KeyPair> GetLastDataFieldCollection()
         {
             List<KeyPair> Keypairs = new List<KeyPair>();
-            GetMemberDataList(CollectDataTpe.TelemetryField)?.ForEach(p => { Keypairs.Add(new KeyPair(p.Key, p.Value)); });
+            GetMemberDataList(CollectDataTpe.StatusData)?.ForEach(p => { Keypairs.Add(new KeyPair(p.Key, p.Value)); });
             return Keypairs;
         }
 
         public override List<KeyValuePair<string, string>> GetFieldCollection()
         {
-            return GetMemberDataList(CollectDataTpe.LogField);
+            return GetMemberDataList(CollectDataTpe.ActionData);
         }
 
         private List<KeyValuePair<string, string>> GetMemberDataList(CollectDataTpe collectDataTpe)
         {
-            List<KeyValuePair<string, string>> GetKeyValuePairs = (collectDataTpe == CollectDataTpe.LogField) ? BIOSIQEvents : new List<KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> GetKeyValuePairs = (collectDataTpe == CollectDataTpe.ActionData) ? BIOSIQEvents : new List<KeyValuePair<string, string>>();
 
             var thisClass = this;
             try
@@ -128,13 +128,13 @@ namespace SOSDataContract.CommonEvent
                             if (!String.IsNullOrEmpty(attribute.Name))
                                 name = attribute.Name;
 
-                            if (collectDataTpe == CollectDataTpe.LogField && attribute.IsEventData)
+                            if (collectDataTpe == CollectDataTpe.ActionData && attribute.IsEventData)
                             {
                                 GetKeyValuePairs.Add(new KeyValuePair<string, string>(name, toString));
                                 break;
                             }
 
-                            if (collectDataTpe == CollectDataTpe.TelemetryField && attribute.IsStatusEvent)
+                            if (collectDataTpe == CollectDataTpe.StatusData && attribute.IsStatusEvent)
                             {
                                 GetKeyValuePairs.Add(new KeyValuePair<string, string>(name, toString));
                                 break;
@@ -142,7 +142,7 @@ namespace SOSDataContract.CommonEvent
                             break;
                         }
                     }
-                    else if (collectDataTpe == CollectDataTpe.LogField)
+                    else if (collectDataTpe == CollectDataTpe.ActionData)
                         GetKeyValuePairs.Add(new KeyValuePair<string, string>(name, toString));
                 }
             }

@@ -70,7 +70,7 @@ namespace SOSDataContract.CommonEvent
         public string RAIDMode { get; set; }
 
         [TelemetryEvent(Name = "PrimaryDiskType", IsEventData = true)]
-        public diskmgmt.DiskType PrimaryDiskType { get; set; }
+        public PartitionManagement.DiskType PrimaryDiskType { get; set; }
 
         [TelemetryEvent(Name = "PrimaryDiskSize", IsEventData = true)]
         public int PrimaryDiskSize { get; set; }

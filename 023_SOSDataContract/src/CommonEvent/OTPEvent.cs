@@ -19,7 +19,7 @@ namespace SOSDataContract.CommonEvent
         {
             EventName = EVENT_NAME;
             EventType = EventTypeEnum.Mixed;
-            SoftwareEventType = BaseEvent.SoftwareEventTypeEnum.Operation;
+            SoftwareEventType = BaseEvent.SoftwareEventTypeEnum.OTP;
         }
 
         public override void GenerateDummyData()

@@ -10,6 +10,7 @@ namespace TelemetryWrapper.CoreData
         PostOnce,
         Utility,
         OSRI,
-        HelperApp
+        HelperApp,
+        Plugin
     }
 }

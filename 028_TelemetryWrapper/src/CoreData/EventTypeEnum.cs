@@ -6,6 +6,12 @@ namespace TelemetryWrapper.CoreData
     public enum EventTypeEnum
     {
         Action,
-        Status
+        Status,
+        Success,
+        EVENT,
+        Info,
+        Alert,
+        Mixed,
+        Error
     }
 }

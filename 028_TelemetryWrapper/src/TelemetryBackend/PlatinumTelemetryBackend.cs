@@ -25,16 +25,6 @@ namespace TelemetryWrapper.TelemetryBackend
                 return false;
             }
 
-            var internalKvList = eventData.GetFieldCollection();
-            if (eventData.EventValue != null)
-            {
-                eventData.EventValue.AddRange(internalKvList);
-            }
-            else
-            {
-                eventData.EventValue = internalKvList;
-            }
-
             return Singleton<SpoolerLib>.Instance.SpoolEvent(eventData);
         }
 

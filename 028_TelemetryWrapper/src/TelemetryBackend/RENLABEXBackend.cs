@@ -152,7 +152,7 @@ namespace TelemetryWrapper.TelemetryBackend
             System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(renlabexLiteConfigDir);
             _renlabexLiteSDK = new PlatinumLiteClientSdk(_sdkLogger, renlabexLiteConfigDir);
             string excaliburExeVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            var platinumConfig = new Torritix.TechHub.Common.Transmission.PlatinumConfiguration(new Torritix.TechHub.Common.Transmission.ClientInformation(new ClientAppId(new Guid("00000000-0000-0000-0000-000000000001")), "Excalibur", excaliburExeVersion),
+            var platinumConfig = new Torritix.RENLABEX.Platinum.ClientRequestHandler.Interfaces.PlatinumConfiguration(new Torritix.TechHub.Common.ClientInformation(new ClientAppId(new Guid("00000000-0000-0000-0000-000000000001")), "Excalibur", excaliburExeVersion),
                 Guid.Parse("00000000-0000-0000-0000-000000000002"),
                 "1.0.0");
             _renlabexLiteSDK.InitializeAsync(platinumConfig, directoryInfo, environmentName, default(CancellationToken)).Wait();
@@ -162,7 +162,7 @@ namespace TelemetryWrapper.TelemetryBackend
 
         private string GetRENLABEXLiteConfigDir()
         {
-            string torritixSupportDriveRoot = PartitionInfoMng.GetMountedDriveRoot(SOSSession.IsBootDriveLocal ? PartitionType.LocalBootDrive : PartitionType.SOSBootDrive); ;
+            string torritixSupportDriveRoot = PartitionInfoMng.GetMountedDriveRoot(SOSSession.IsBootDriveLocal ? PartitionType.TorritixSupport : PartitionType.HDDTorritixSupport); ;
             LogWrapper.Logger.Info("GetRENLABEXLiteConfigDir: DSP partition drive is: " + torritixSupportDriveRoot);
             return System.IO.Path.Combine(torritixSupportDriveRoot, _telemetryDirectory, _renlabexLiteHelperDataDirectory);
         }
@@ -256,7 +256,7 @@ namespace TelemetryWrapper.TelemetryBackend
 
         private bool SendEventUsingRENLABEXLiteSDK(BaseEvent eventData)
         {
-            TransmissionId transmitId = _renlabexLiteSDK.LogEventAsync(eventData.EventName, eventData.EventValue, Torritix.TechHub.Common.Transmission.DataClassificationId.TelemetryOperationalMetricData, CancellationToken.None).GetAwaiter().GetResult();
+            TransmissionId transmitId = _renlabexLiteSDK.LogEventAsync(eventData.EventName, eventData.EventValue, Torritix.TechHub.Common.DataClassificationId.TelemetryOperationalMetricData, CancellationToken.None).GetAwaiter().GetResult();
             LogWrapper.Logger.Info(string.Format("Logged {0} event with transmission Id:{1}", eventData.EventName, transmitId));
             if (!string.IsNullOrEmpty(transmitId.ToString()))
             {
