@@ -1,5 +1,7 @@
 using System;
 using System.Management;
+using System.Runtime.InteropServices;
+using System.Text;
 
 namespace diskmgmt
 {
@@ -9,6 +11,29 @@ namespace diskmgmt
     public static class PartitionUtils
     {
         internal const string StorageScope = @"\\.\root\Microsoft\Windows\Storage";
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern uint QueryDosDevice(string lpDeviceName, StringBuilder lpTargetPath, int ucchMax);
+
+        /// <summary>The drive ("X:\") whose DOS device is devicePath (e.g. \device\SOSRamDisk); null when none is.</summary>
+        public static string GetDrivePath(string devicePath)
+        {
+            var target = new StringBuilder(1024);
+            try
+            {
+                for (char letter = 'A'; letter <= 'Z'; letter++)
+                {
+                    if (QueryDosDevice(letter + ":", target, target.Capacity) != 0 &&
+                        string.Equals(target.ToString(), devicePath, StringComparison.OrdinalIgnoreCase))
+                        return letter + ":\\";
+                }
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                LogWrapper.Logger.Warn("GetDrivePath: DOS devices can't be read here: " + ex.Message);
+            }
+            return null;
+        }
 
         /// <summary>
         /// The partition partitionIndex of disk diskIndex (WMI's DiskNumber and PartitionNumber), with its volume;

@@ -39,7 +39,7 @@ namespace SOSCore
             var sysRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
 
             var S = SoltaDor.PartitionInfoMng.GetSourceDrive();
-            var D = SoltaDor.PartitionInfoMng.GetMountedDriveRoot(SoltaDor.PartitionType.Data);
+            var D = SoltaDor.PartitionInfoMng.GetMountedDriveRoot(SoltaDor.PartitionType.TorritixSupport);
 
             LogWrapper.Logger.Debug("SOSSession--> root=" + root + ", sysRoot=" + sysRoot + ", SourceDrive=" + S + ", DSP Partition=" + D);
 

@@ -16,6 +16,16 @@ namespace Microsoft.WMI.Storage
             PrivateLateBoundObject = theObject ?? throw new ArgumentNullException(nameof(theObject));
         }
 
+        /// <summary>The partition at the path (as MSFT_PartitionToVolume.Partition names it).</summary>
+        public MSFT_PARTITION(ManagementPath path) : this(new ManagementObject(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), path, null))
+        {
+        }
+
+        public uint DiskNumber
+        {
+            get { return Convert.ToUInt32(PrivateLateBoundObject["DiskNumber"]); }
+        }
+
         /// <summary>Adds a mount point or drive letter ("X:") to the partition; 0 on success, else the WMI error code.</summary>
         public uint AddAccessPath(string AccessPath, bool AssignDriveLetter, out ManagementBaseObject ExtendedStatus)
         {

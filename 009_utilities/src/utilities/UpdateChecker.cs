@@ -16,6 +16,12 @@ namespace utilities
         /// True when the file carries one valid signature made with the manifest key, or with the legacy plugin key
         /// when useLegacyKey is set.
         /// </summary>
+        /// <summary>True when the manifest file is there and, in a Release build, its signature verifies.</summary>
+        public static bool VerifyManifest(string file)
+        {
+            return System.IO.File.Exists(file) && (!Utils.IsReleaseBuild() || verifyManifest(file, false));
+        }
+
         public static bool verifyManifest(string file, bool useLegacyKey)
         {
             try

@@ -70,7 +70,7 @@ namespace SOSDataContract.CommonEvent
         public string RAIDMode { get; set; }
 
         [TelemetryEvent(Name = "PrimaryDiskType", IsEventData = true)]
-        public PartitionManagement.DiskType PrimaryDiskType { get; set; }
+        public diskmgmt.DiskType PrimaryDiskType { get; set; }
 
         [TelemetryEvent(Name = "PrimaryDiskSize", IsEventData = true)]
         public int PrimaryDiskSize { get; set; }
