@@ -12,13 +12,17 @@ using Xunit;
 
 namespace Tests.P1MessageClient
 {
-    /// <summary>One class: the tests take turns writing ./Platinum.config, where 008 reads its settings.</summary>
+    /// <summary>One collection: the tests take turns writing ./Platinum.config, where 008 reads its settings.</summary>
+    [Collection(PlatinumConfig)]
     public class MessageClientTests : IDisposable
     {
+        /// <summary>The collection of the tests that write ./Platinum.config.</summary>
+        public const string PlatinumConfig = "Platinum.config";
+
         private static readonly List<KeyValuePair<string, string>> Values =
             new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Step", "burn") };
 
-        private static void WriteSettings(params string[] keysAndValues)
+        internal static void WriteSettings(params string[] keysAndValues)
         {
             var settings = new StringBuilder("<configuration><appSettings>");
             for (int i = 0; i < keysAndValues.Length; i += 2)
