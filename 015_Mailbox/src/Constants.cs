@@ -59,6 +59,9 @@ namespace Mailbox
 
         public const int MaxDiagsLogNumLen = 10;
 
+        /// <summary>What the repair-session getters answer when the mailbox gives no value</summary>
+        public const uint SELF_HEAL_SESSION_ID_ERROR = uint.MaxValue;
+
         /// <summary>Common Variable Values Ends</summary>
     }
 

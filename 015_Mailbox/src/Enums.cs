@@ -5,7 +5,7 @@ namespace Mailbox
         Unkonwn = 0,
         Local = 1,
         MSA = 2,
-        Last = 3,
+        MaximumCount = 3,
     }
 
     public enum MailboxType { Json, ProtoBuffer, Unknown };
@@ -29,7 +29,8 @@ namespace Mailbox
         Passed,
         Failed,
         Inprogress,
-        Canceled
+        Canceled,
+        SelfHealType_Unknown
     }
 
     public enum WifiSecurity
@@ -48,6 +49,6 @@ namespace Mailbox
         Guest = 1,
         User = 2,
         Admin = 3,
-        Last = 4
+        MaximumCount = 4
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using CommonUtils;
-using Vanguard.Logging;
 
 namespace Mailbox
 {

@@ -8,7 +8,6 @@ using MailboxProtobuf;
 using CryptoUtilities;
 
 using utilities;
-using log;
 
 
 namespace Mailbox
@@ -390,7 +389,7 @@ namespace Mailbox
             }
 
             // hasUserAcceptedELULA
-            string hasUserAcceptedELULA = mailboxData.HasUserAcceptedEULA();
+            bool hasUserAcceptedELULA = mailboxData.HasUserAcceptedEULA();
             mboxBld.SetHasUserAcceptedEULA(hasUserAcceptedELULA);
 
             // isSAEulaAccepted

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using CryptoUtilities;
 using LogWrapper;
-using mailbox.Protocols.Proxy;
 using utilities;
 
 namespace Mailbox

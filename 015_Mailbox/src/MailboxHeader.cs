@@ -19,6 +19,7 @@ namespace Mailbox
             {Constants.MailboxFormatString_GoogleProtoBuffer, MailboxType.ProtoBuffer},
         };
         private const char FieldDelimitter = ':';
+        public const int MAX_HEADER_BYTES = Constants.MaxStringLengthMailboxHeader;
         public string FormatString
         {
             get

@@ -64,7 +64,7 @@ namespace Mailbox
         /// </summary>
         private void Init()
         {
-            bool bUseLocalFileForMailbox = ExcalDebugSwitcher.ShouldUseLocalFileSysForMailbox();
+            bool bUseLocalFileForMailbox = ExcalDebugSwitcher.ShouldUseLocalFileSysForMailbox(false);
             string flushMailboxToLocalFilePath = string.Empty;
             if (bUseLocalFileForMailbox)
             {
@@ -1616,7 +1616,7 @@ namespace Mailbox
         private void OnMailboxDataUpdated()
         {
             _updateCounter++;
-            if (ExcalDebugSwitcher.FlushMailboxDataAtOnceIfChanged())
+            if (ExcalDebugSwitcher.FlushMailboxDataAtOnceIfChanged(false))
             {
                 bool ret = FlushData(_flushTargetStorage, _flushTargetFormatType);
                 LogWrapper.Logger.Info($"FlushMailboxDataAtOnceIfChanged is true, FlushData at once. Successful:{ret}");

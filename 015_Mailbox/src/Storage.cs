@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CryptoUtils;
 using Mailbox;
 using utilities;
 

@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
@@ -86,6 +92,104 @@ namespace utilities
         public static bool isStringEqualIgoreCase(string a, string b)
         {
             return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Set once the SupportAssist EULA is known to be accepted (the mailbox holds the flag).</summary>
+        public static bool IsEulaAccepted { get; set; }
+
+        /// <summary>True once Windows has left setup (audit mode, OOBE): its ImageState is IMAGE_STATE_COMPLETE.</summary>
+        public static bool IsInUserMode()
+        {
+            object imageState;
+            return GetLocalMachineRegistryString(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Setup\State", "ImageState",
+                out imageState, RegistryView.Default) && "IMAGE_STATE_COMPLETE".Equals(imageState as string);
+        }
+
+        /// <summary>True when both arrays hold the same bytes (or both are null).</summary>
+        public static bool IsByteArrayEqual(byte[] a, byte[] b)
+        {
+            return a == b || (a != null && b != null && a.SequenceEqual(b));
+        }
+
+        /// <summary>
+        /// The pages of newData (pageSize bytes each, the last one filled up with padding) that differ from the same
+        /// page of oldData, by page index; with no oldData every page counts as changed.
+        /// </summary>
+        public static SortedDictionary<int, List<byte>> GetModifiedBytePages(byte[] newData, byte[] oldData, int pageSize, byte padding)
+        {
+            SortedDictionary<int, List<byte>> pages = new SortedDictionary<int, List<byte>>();
+            for (int index = 0; newData != null && pageSize > 0 && index * pageSize < newData.Length; index++)
+            {
+                List<byte> page = new List<byte>(pageSize);
+                bool modified = false;
+                for (int i = index * pageSize; i < (index + 1) * pageSize; i++)
+                {
+                    byte value = i < newData.Length ? newData[i] : padding;
+                    page.Add(value);
+                    modified |= oldData == null || i >= oldData.Length || oldData[i] != value;
+                }
+                if (modified)
+                    pages.Add(index, page);
+            }
+            return pages;
+        }
+
+        /// <summary>Reads a [DataContract] object of the given type from its JSON bytes.</summary>
+        public static object AsJSONObject(byte[] buffer, Type type)
+        {
+            using (MemoryStream stream = new MemoryStream(buffer))
+                return new DataContractJsonSerializer(type).ReadObject(stream);
+        }
+
+        /// <summary>Writes a [DataContract] object as JSON bytes (UTF-8).</summary>
+        public static byte[] AsJSONBytes(object value)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(value.GetType()).WriteObject(stream, value);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>An IPv4 address held in a UInt32 as the bytes of the address in network order ("a.b.c.d" -> a is the low byte).</summary>
+        public static string ConvertUInt32ToIPv4String(uint ip)
+        {
+            return new IPAddress(BitConverter.GetBytes(ip)).ToString();
+        }
+
+        /// <summary>The UInt32 form of an IPv4 address string; 0 when the string is not an IPv4 address.</summary>
+        public static uint ConvertIPv4StringToUInt32(string ip)
+        {
+            IPAddress address;
+            if (ip == null || !IPAddress.TryParse(ip, out address) || address.AddressFamily != AddressFamily.InterNetwork)
+                return 0;
+            return BitConverter.ToUInt32(address.GetAddressBytes(), 0);
+        }
+
+        /// <summary>False for 0 (0.0.0.0), the value of an address that is not set.</summary>
+        public static bool IsValidIPv4AddressUInt32(uint ip)
+        {
+            return ip != 0;
+        }
+
+        /// <summary>A 48-bit MAC address held in a UInt64 as "XX-XX-XX-XX-XX-XX", the high byte first.</summary>
+        public static string ConvertUInt64ToMacString(ulong mac)
+        {
+            return string.Join("-", Enumerable.Range(0, 6).Select(i => ((mac >> (8 * (5 - i))) & 0xFF).ToString("X2")));
+        }
+
+        /// <summary>The UInt64 form of a MAC address written with '-', ':' or no separators; 0 when it is not one.</summary>
+        public static ulong ConvertMacStringToUInt64(string mac)
+        {
+            string hex = (mac ?? "").Replace("-", "").Replace(":", "");
+            ulong value;
+            return hex.Length == 12 && ulong.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        /// <summary>A MAC address is set (not 0) and fits in 48 bits.</summary>
+        public static bool IsValidMacAddressUInt64(ulong mac)
+        {
+            return mac != 0 && mac <= 0xFFFFFFFFFFFFUL;
         }
 
         /// <summary>Reads a value under HKLM\path in the given registry view; false when the key or value is absent.</summary>
@@ -319,6 +423,12 @@ namespace utilities
                 if (userName.Length <= 2)
                     return new string('*', userName.Length);
                 return userName[0] + new string('*', userName.Length - 2) + userName[userName.Length - 1];
+            }
+
+            /// <summary>Masks a Wi-Fi access point name (SSID) the same way.</summary>
+            public static string ObfuscateAPname(string apName)
+            {
+                return ObfuscateUsername(apName);
             }
         }
 
