@@ -51,7 +51,7 @@ namespace Mailbox
 
             List<WindowsUserSettings> users = data.GetWindowsUsers();
             List<WindowsUserSettings> exclueuserinfo = new List<WindowsUserSettings>();
-            foreach (WindowsUserSettings user in users)
+            foreach (WindowsUserSettings user in users ?? new List<WindowsUserSettings>())
             {
                 WinAcctLocal winAcct = user.AccountInfo as WinAcctLocal;
                 if (winAcct != null && winAcct.GetAcctType() == AccountType.Local)
