@@ -127,7 +127,7 @@ namespace SOSCore
                     break;
                 case SOSBootMode.LocalSOS:
                     //get work frolder from mounted drive letters on local machine
-                    workLetter = PartitionInfoMng.GetMountedDriveRoot(PartitionType.Data);
+                    workLetter = PartitionInfoMng.GetMountedDriveRoot(PartitionType.TorritixSupport);
                     break;
                 case SOSBootMode.CloudSOS:
                 default:
@@ -147,7 +147,7 @@ namespace SOSCore
             switch (SOSBootMode)
             {
                 case SOSBootMode.LocalSOS:
-                    workLetter = PartitionInfoMng.GetMountedDriveRoot(PartitionType.Data);
+                    workLetter = PartitionInfoMng.GetMountedDriveRoot(PartitionType.TorritixSupport);
                     break;
                 case SOSBootMode.CloudSOS:
                 case SOSBootMode.ExternalSOS:
@@ -180,7 +180,7 @@ namespace SOSCore
                 default:
                     {
                         
-                        if (!string.IsNullOrEmpty(PartitionInfoMng.GetMountedDriveRoot(PartitionType.Windows)))
+                        if (!string.IsNullOrEmpty(PartitionInfoMng.GetMountedDriveRoot(PartitionType.OS)))
                         {
                             var mainOSPartition = OSUtilities.GetMainOSPartitionLetter();
 
@@ -222,19 +222,19 @@ namespace SOSCore
                 return null;
             }
 
-            WifiSecurity secu = WifiSecurity.WPA2;
+            WifiSecurity secu = WifiSecurity.WPA2PSK;
             string type= bcnw.Type;
             if (!string.IsNullOrEmpty(type))
             {
                 if (String.Compare(type, "OPEN", true) == 0)
                 {
-                    secu = WifiSecurity.Open;
+                    secu = WifiSecurity.None;
                 }else if (String.Compare(type, "WEP", true) == 0)
                 {
                     secu = WifiSecurity.WEP;
                 }else if (String.Compare(type, "WPA", true) == 0)
                 {
-                    secu = WifiSecurity.WPA;
+                    secu = WifiSecurity.WPAPSK;
                 }
 
             }

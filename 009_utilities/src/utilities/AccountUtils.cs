@@ -27,6 +27,37 @@ namespace utilities
         [DllImport("wtsapi32.dll")]
         private static extern void WTSFreeMemory(IntPtr memory);
 
+        private const int LOGON32_LOGON_INTERACTIVE = 2;
+        private const int LOGON32_PROVIDER_DEFAULT = 0;
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct STARTUPINFO
+        {
+            public int cb;
+            public string lpReserved, lpDesktop, lpTitle;
+            public int dwX, dwY, dwXSize, dwYSize, dwXCountChars, dwYCountChars, dwFillAttribute, dwFlags;
+            public short wShowWindow, cbReserved2;
+            public IntPtr lpReserved2, hStdInput, hStdOutput, hStdError;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct PROCESS_INFORMATION
+        {
+            public IntPtr hProcess, hThread;
+            public int dwProcessId, dwThreadId;
+        }
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool CreateProcessAsUser(IntPtr token, string applicationName, string commandLine, IntPtr processAttributes,
+            IntPtr threadAttributes, bool inheritHandles, uint creationFlags, IntPtr environment, string currentDirectory,
+            ref STARTUPINFO startupInfo, out PROCESS_INFORMATION processInformation);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
+
         /// <summary>
         /// The user logged on at the console: domain, name, SID, profile folder, the profile's registry node
         /// (HKLM\...\ProfileList\SID) and the session id. False when no user is logged on there.
@@ -84,6 +115,44 @@ namespace utilities
             {
                 LogWrapper.Logger.Error("ParseUserSIDActiveStatus failed: " + ex.Message);
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Runs a command line (the program's path first) as a local user of the running Windows (WinRE): logs the user
+        /// on and creates the process with the user's token on the interactive desktop. False when either fails.
+        /// </summary>
+        public static bool CreateProcessAsUserInWinRE(string userName, string password, string commandLine)
+        {
+            IntPtr token = IntPtr.Zero;
+            try
+            {
+                if (!LogonUser(userName, ".", password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, out token))
+                {
+                    LogWrapper.Logger.Error("CreateProcessAsUserInWinRE: LogonUser failed, error " + Marshal.GetLastWin32Error());
+                    return false;
+                }
+                var startupInfo = new STARTUPINFO { cb = Marshal.SizeOf(typeof(STARTUPINFO)), lpDesktop = @"winsta0\default" };
+                PROCESS_INFORMATION process;
+                if (!CreateProcessAsUser(token, null, commandLine, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, null,
+                    ref startupInfo, out process))
+                {
+                    LogWrapper.Logger.Error("CreateProcessAsUserInWinRE: CreateProcessAsUser failed, error " + Marshal.GetLastWin32Error());
+                    return false;
+                }
+                CloseHandle(process.hThread);
+                CloseHandle(process.hProcess);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("CreateProcessAsUserInWinRE failed: " + ex.Message);
+                return false;
+            }
+            finally
+            {
+                if (token != IntPtr.Zero)
+                    CloseHandle(token);
             }
         }
 

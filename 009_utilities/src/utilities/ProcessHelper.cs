@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace utilities
@@ -32,6 +34,33 @@ namespace utilities
                     process.WaitForExit();
                 }
                 return process.ExitCode;
+            }
+        }
+
+        /// <summary>
+        /// Starts a program (in workingDirectory when given, with the extra environment variables when given) and, when
+        /// waitForExit, waits for it to end. Returns the process, or null when it could not be started.
+        /// </summary>
+        public static Process StartProcess(string programFilePath, string arguments, string workingDirectory, bool waitForExit,
+            IDictionary<string, string> environment)
+        {
+            var startInfo = new ProcessStartInfo(programFilePath, arguments ?? string.Empty) { UseShellExecute = false };
+            if (!string.IsNullOrEmpty(workingDirectory))
+                startInfo.WorkingDirectory = workingDirectory;
+            if (environment != null)
+                foreach (KeyValuePair<string, string> variable in environment)
+                    startInfo.EnvironmentVariables[variable.Key] = variable.Value;
+            try
+            {
+                Process process = Process.Start(startInfo);
+                if (waitForExit)
+                    process?.WaitForExit();
+                return process;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("StartProcess(" + programFilePath + ") failed: " + ex.Message);
+                return null;
             }
         }
     }

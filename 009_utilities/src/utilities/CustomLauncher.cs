@@ -1,0 +1,24 @@
+using System.IO;
+
+namespace utilities
+{
+    /// <summary>
+    /// Checks the suite's own programs before they are launched.
+    /// </summary>
+    public static class CustomLauncher
+    {
+        /// <summary>
+        /// True when the program exists and, in a Release build, is Authenticode-signed by Torritix (other builds run
+        /// unsigned programs, as they read unsigned settings).
+        /// </summary>
+        public static bool IsCustomApplicationValid(string filePath)
+        {
+            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
+            {
+                Utils.Log.Error("IsCustomApplicationValid: " + filePath + " does not exist");
+                return false;
+            }
+            return !Utils.IsReleaseBuild() || Utils.IsSignedByTorritix(filePath);
+        }
+    }
+}
