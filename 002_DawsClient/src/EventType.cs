@@ -32,6 +32,19 @@ namespace DawsClient
         UPDATER_MISSING_MANIFEST = 27,
         DDRE_RESTORE = 28,
         DiagnosticAction = 29,
-        RepairAction = 30
+        RepairAction = 30,
+        SOS_BOOT = 31,
+        SOS_APP = 32,
+        SOS_EXIT = 33,
+        SOS_NETWORK = 34,
+        SOS_STATUS = 35,
+        SOS_ACTION = 36,
+        OS_REPAIR = 37,
+        SYSTEM_TIME = 38,
+        CUSTOMER_FEEDBACK = 39,
+        COSRI_APP = 40,
+        VOC_APP = 41,
+        TOOL_FEEDBACK = 42,
+        CUSTOMER_SUGGESTION = 43
     }
 }

@@ -10,7 +10,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class AccountSummary : ExcalEvent
+    public class AccountSummary : EvrivexEvent
     {
         #region account
         protected NameValueCollection Params = new NameValueCollection() {

@@ -9,7 +9,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class AgentApp : ExcalEvent
+    public class AgentApp : EvrivexEvent
     {
         #region MAIN-OS
 

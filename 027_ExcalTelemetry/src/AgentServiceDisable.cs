@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class AgentServiceDisable : ExcalEvent
+    public class AgentServiceDisable : EvrivexEvent
     {
         #region Sos status
         public enum Reason

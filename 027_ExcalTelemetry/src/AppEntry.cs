@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class AppEntry : ExcalEvent
+    public class AppEntry : EvrivexEvent
     {
         #region SOS-APP
 

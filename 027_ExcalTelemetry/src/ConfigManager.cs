@@ -114,6 +114,15 @@ namespace Excal.Telemetry
             }
         }
 
+        /// <summary>The DAWS keys (Base64) come from the settings SAR_DAWS_APIKEY and SAR_DAWS_SECRET (environment variables).</summary>
+        public const string ApiKeySetting = "SAR_DAWS_APIKEY";
+        public const string SecretKeySetting = "SAR_DAWS_SECRET";
+
+        private static string DawsKey(string setting)
+        {
+            return Environment.GetEnvironmentVariable(setting) ?? string.Empty;
+        }
+
         private static string Decode(string encodedText)
         {
             return Encoding.UTF8.GetString(Convert.FromBase64String(encodedText));
@@ -137,8 +146,8 @@ namespace Excal.Telemetry
             { 
                 _configs = new NameValueCollection()
                 {
-                    {API_KEY, "<RELEASE_API_KEY>"},
-                    {SEC_KEY, "<RELEASE_SEC_KEY>"},
+                    {API_KEY, DawsKey(ApiKeySetting)},
+                    {SEC_KEY, DawsKey(SecretKeySetting)},
                     {APP_NAME, excalName},
                     {POST_INTERVAL, "5"},
                     {MAX_EVENT_NR, "5000"},
@@ -149,8 +158,8 @@ namespace Excal.Telemetry
             {
                 _configs = new NameValueCollection()
                 {
-                    {API_KEY, "<TEST_API_KEY>"},
-                    {SEC_KEY, "<TEST_SEC_KEY>"},
+                    {API_KEY, DawsKey(ApiKeySetting)},
+                    {SEC_KEY, DawsKey(SecretKeySetting)},
                     {APP_NAME, excalName},
                     {POST_INTERVAL, "5"},
                     {MAX_EVENT_NR, "5000"},

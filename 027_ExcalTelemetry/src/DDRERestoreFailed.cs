@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class DDRERestoreFailed : ExcalEvent
+    public class DDRERestoreFailed : EvrivexEvent
     {
         #region ddre Daily App Failed
 

@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class EventNotfication : ExcalEvent
+    public class EventNotfication : EvrivexEvent
     {
         #region EventNotfication
         public enum Content

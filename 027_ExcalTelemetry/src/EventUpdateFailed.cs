@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class EventUpdateFailed : ExcalEvent
+    public class EventUpdateFailed : EvrivexEvent
     {
         #region bootsosupdatefail
 

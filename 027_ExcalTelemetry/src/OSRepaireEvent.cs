@@ -9,7 +9,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class OSRepaireEvent : ExcalEvent
+    public class OSRepaireEvent : EvrivexEvent
     {
         #region app
 

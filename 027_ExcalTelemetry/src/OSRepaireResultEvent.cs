@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class OSRepaireResultEvent : ExcalEvent
+    public class OSRepaireResultEvent : EvrivexEvent
     {
         #region repair result event
 
@@ -18,7 +18,7 @@ namespace Excal.Telemetry
         };
 
         
-        public OSRepaireResultEvent(string SessionID, string Attempt, ExcalEvent.Status Status, string TestPassed, string TestFailed, string FailureCode)
+        public OSRepaireResultEvent(string SessionID, string Attempt, EvrivexEvent.Status Status, string TestPassed, string TestFailed, string FailureCode)
         {
             Utils.Log.Debug(string.Format("SOS_APP.OSREPAIR_APP eventinfo:{0},{1},{2},{3},{4},{5},",
                                           SessionID, Attempt, Status.ToString(), TestPassed, TestFailed, FailureCode));

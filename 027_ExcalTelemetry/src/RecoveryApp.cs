@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class RecoveryApp:ExcalEvent
+    public class RecoveryApp:EvrivexEvent
     {
         #region RecoveryApp
         public enum Status

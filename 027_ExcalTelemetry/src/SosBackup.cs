@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class SosBackup : ExcalEvent
+    public class SosBackup : EvrivexEvent
     {
         #region Backup
         public enum Status

@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class SosBoot : ExcalEvent
+    public class SosBoot : EvrivexEvent
     {
         #region Boot
 

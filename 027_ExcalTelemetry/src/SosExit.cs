@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class SosExit : ExcalEvent
+    public class SosExit : EvrivexEvent
     {
         #region Exit
 

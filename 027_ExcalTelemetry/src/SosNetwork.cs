@@ -9,7 +9,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class SosNetwork : ExcalEvent
+    public class SosNetwork : EvrivexEvent
     {
         #region Network
         protected NameValueCollection Params = new NameValueCollection()
@@ -56,7 +56,7 @@ namespace Excal.Telemetry
                     KeyParameters.Add(new KeyPair("NIC-" + iface.Id.ToString(), CreateNICInfo(iface)));
                 }
             }
-            additionalData1 = ExcalEvent.BuildAdditionalData(Params, false, true);
+            additionalData1 = EvrivexEvent.BuildAdditionalData(Params, false, true);
         }
         #endregion
     }

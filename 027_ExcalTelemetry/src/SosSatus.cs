@@ -8,7 +8,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class SosSatus : ExcalEvent
+    public class SosSatus : EvrivexEvent
     {
         #region Sos status
         public enum Reason 

@@ -11,7 +11,7 @@ using utilities;
 
 namespace Excal.Telemetry
 {
-    public class SystemHeartbeat : ExcalEvent
+    public class SystemHeartbeat : EvrivexEvent
     {
         #region HeartBeat
         public enum Component

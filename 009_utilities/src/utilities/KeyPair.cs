@@ -13,8 +13,16 @@ namespace utilities
             Value = value;
         }
 
+        /// <summary>A status parameter with the value it has until it first changes (then nothing is to report).</summary>
+        public KeyPair(string key, string value, string defaultValue) : this(key, value)
+        {
+            DefaultValue = defaultValue;
+        }
+
         public string Key { get; set; }
 
         public string Value { get; set; }
+
+        public string DefaultValue { get; set; }
     }
 }

@@ -1,4 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using SystemHelper;
 
@@ -42,6 +46,141 @@ namespace utilities
                 LogWrapper.Logger.Error("GetOsVer failed: " + ex.Message);
             }
             return string.Empty;
+        }
+
+        /// <summary>The BIOS version (SMBIOS).</summary>
+        public static string GetBiosVersion()
+        {
+            return Smbios().GetBiosVersion();
+        }
+
+        /// <summary>Windows' product name ("Windows 10 Pro"), else the runtime's description of the OS.</summary>
+        public static string GetOSFriendlyName()
+        {
+            return ReadLocalMachine(CurrentVersionKey, "ProductName") ?? Environment.OSVersion.VersionString;
+        }
+
+        /// <summary>Windows' edition (EditionID: Professional, Core...), or empty.</summary>
+        public static string GetOsSKU()
+        {
+            return ReadLocalMachine(CurrentVersionKey, "EditionID") ?? string.Empty;
+        }
+
+        public static string GetOsType()
+        {
+            return Environment.Is64BitOperatingSystem ? "x64" : "x86";
+        }
+
+        /// <summary>The program of the default web browser (the http open command's executable), or empty.</summary>
+        public static string GetDefBrowser()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command"))
+                {
+                    string command = (key?.GetValue(null) as string ?? string.Empty).Trim();
+                    string program = command.StartsWith("\"") ? command.Substring(1, Math.Max(0, command.IndexOf('"', 1) - 1)) : command.Split(' ')[0];
+                    return File.Exists(program) ? program : string.Empty;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("GetDefBrowser failed: " + ex.Message);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>Free space of the Windows drive in GB; 0 when it can't be read.</summary>
+        public static long GetMainDriveFreeSize()
+        {
+            try
+            {
+                return new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory)).AvailableFreeSpace / (1024L * 1024 * 1024);
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("GetMainDriveFreeSize failed: " + ex.Message);
+                return 0;
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class MemoryStatusEx
+        {
+            public uint Length = (uint)Marshal.SizeOf(typeof(MemoryStatusEx));
+            public uint MemoryLoad;
+            public ulong TotalPhys;
+            public ulong AvailPhys;
+            public ulong TotalPageFile;
+            public ulong AvailPageFile;
+            public ulong TotalVirtual;
+            public ulong AvailVirtual;
+            public ulong AvailExtendedVirtual;
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool GlobalMemoryStatusEx([In, Out] MemoryStatusEx buffer);
+
+        /// <summary>The physical memory in MB; 0 when it can't be read.</summary>
+        public static long GetTotalMemSize()
+        {
+            try
+            {
+                var status = new MemoryStatusEx();
+                return GlobalMemoryStatusEx(status) ? (long)(status.TotalPhys / (1024 * 1024)) : 0;
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                LogWrapper.Logger.Error("GetTotalMemSize: " + ex.Message);
+                return 0;
+            }
+        }
+
+        /// <summary>The date Windows was set up (its InstallDate), as yyyy-MM-dd, or empty.</summary>
+        public static string GetOOBETimeStamp()
+        {
+            long seconds;
+            return long.TryParse(ReadLocalMachine(CurrentVersionKey, "InstallDate"), out seconds)
+                ? DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime.ToString("yyyy-MM-dd") : string.Empty;
+        }
+
+        public static string GetProcessorName()
+        {
+            return ReadLocalMachine(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", "ProcessorNameString") ?? string.Empty;
+        }
+
+        /// <summary>The version of the .NET Framework 4 installed, or empty.</summary>
+        public static string GetLatestDNetVer()
+        {
+            return ReadLocalMachine(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version") ?? string.Empty;
+        }
+
+        /// <summary>The version of the update plug-in (DU): the file at path, or the installed plug-in when path is null.</summary>
+        public static string GetDUVersion(string path)
+        {
+            if (path == null)
+                return TorritixApplicationInfoHelper.GetPluginVersion();
+            return File.Exists(path) ? FileVersionInfo.GetVersionInfo(path).FileVersion ?? string.Empty : string.Empty;
+        }
+
+        /// <summary>True when a network connection is up.</summary>
+        public static bool hasConnection()
+        {
+            return NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        private static string ReadLocalMachine(string path, string name)
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path))
+                    return key?.GetValue(name)?.ToString();
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("SystemInfo: " + path + " " + name + " can't be read: " + ex.Message);
+                return null;
+            }
         }
 
         private static TorritixSystemInfo Smbios()

@@ -406,6 +406,14 @@ namespace utilities
             get { return ExcalDebugSwitcher.getKeyAsBoolean(ExcalDebugSwitcher.Common_Debug_HKLM_Regsitry_Entry, "AdaptCFIRestoreInWin", false); }
         }
 
+        /// <summary>True for a network interface that is up and is not the loopback or a tunnel.</summary>
+        public static bool isLegalIface(System.Net.NetworkInformation.NetworkInterface iface)
+        {
+            return iface != null && iface.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up &&
+                iface.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback &&
+                iface.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Tunnel;
+        }
+
         /// <summary>True when telemetry goes to the staging servers (the debug switch StagingDawsBackend).</summary>
         public static bool ShouldUseStagingTelemetryBackend()
         {
@@ -451,6 +459,11 @@ namespace utilities
             }
 
             public static void Warn(string message)
+            {
+                LogWrapper.Logger.Warn(message);
+            }
+
+            public static void Warning(string message)
             {
                 LogWrapper.Logger.Warn(message);
             }

@@ -80,6 +80,30 @@ namespace utilities
             return parent.AppendChild(element);
         }
 
+        /// <summary>
+        /// Appends the events of the event file fromFile (root Telemetry) to those of intoFile, up to maxEvents in all,
+        /// and deletes fromFile; false when there is nothing to merge or it can't be done.
+        /// </summary>
+        public static bool MergeEventFile(string fromFile, string intoFile, int maxEvents)
+        {
+            if (string.IsNullOrEmpty(fromFile) || !File.Exists(fromFile) || string.Equals(Path.GetFullPath(fromFile), Path.GetFullPath(intoFile)))
+                return false;
+            XmlDocument from = LoadXMLFile(fromFile, "Telemetry");
+            XmlDocument into = LoadXMLFile(intoFile, "Telemetry");
+            if (from == null || into == null)
+                return false;
+            foreach (XmlNode ev in from.DocumentElement.ChildNodes)
+            {
+                if (into.DocumentElement.ChildNodes.Count >= maxEvents)
+                    break;
+                into.DocumentElement.AppendChild(into.ImportNode(ev, true));
+            }
+            if (!SaveXMLFile(into, intoFile))
+                return false;
+            File.Delete(fromFile);
+            return true;
+        }
+
         /// <summary>Saves the document, creating the file's folder; false when it can't be written.</summary>
         public static bool SaveXMLFile(XmlDocument doc, string file)
         {

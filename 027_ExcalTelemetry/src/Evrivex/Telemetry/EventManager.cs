@@ -7,7 +7,7 @@ using System.Timers;
 using utilities;
 using DawsClient;
 
-namespace Evrivex.Telemetry
+namespace Excal.Telemetry
 {
     /// <summary>
     /// 
@@ -256,7 +256,7 @@ namespace Evrivex.Telemetry
         public override void SetServerType()
         {
             // treat release build as PRODUCT
-            bool isTestingByProduct = EvrivexDebugSwitcher.GetDawsBackendType();
+            bool isTestingByProduct = ExcalDebugSwitcher.GetDawsBackendType();
             if (Utils.IsReleaseBuild() && !isTestingByProduct)
             {
                 DawsLogger.UseTestBackend = false;

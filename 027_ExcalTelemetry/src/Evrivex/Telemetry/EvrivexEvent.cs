@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Xml;
 using utilities;
 
-namespace Evrivex.Telemetry
+namespace Excal.Telemetry
 {
     /// <summary>
     /// This class extends LogEvent class, defines its own Params info that can be customized in whatever way needed by implementors.

@@ -8,7 +8,7 @@ using Tests.P1MessageClient;
 using TelemetryWrapper;
 using Xunit;
 
-namespace Tests.Excal
+namespace Tests.PostOnce
 {
     /// <summary>PostOnce.exe run under Mono as its user runs it; its log is the machine's PostOnce.log.</summary>
     public class PostOnceTests
