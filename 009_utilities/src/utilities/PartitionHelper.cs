@@ -15,7 +15,8 @@ namespace utilities
         public enum CompID
         {
             SOS,
-            ESP
+            ESP,
+            Dsp = SOS // the Torritix support partition ("DELLSUPPORT") is the Service OS partition
         }
 
         private const string StorageScope = @"\\.\root\Microsoft\Windows\Storage";

@@ -13,6 +13,21 @@ namespace utilities
     public static class UpdateChecker
     {
         /// <summary>
+        /// The Windows version: "10" on Windows 10 and 11 (CurrentMajorVersionNumber), else CurrentVersion ("6.3", ...).
+        /// </summary>
+        public static string getWindowsVersion()
+        {
+            const string currentVersionKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+            object version;
+            if (Utils.GetLocalMachineRegistryString(currentVersionKey, "CurrentMajorVersionNumber", out version, Microsoft.Win32.RegistryView.Registry64) ||
+                Utils.GetLocalMachineRegistryString(currentVersionKey, "CurrentVersion", out version, Microsoft.Win32.RegistryView.Registry64))
+            {
+                return version.ToString();
+            }
+            return string.Empty;
+        }
+
+        /// <summary>
         /// True when the file carries one valid signature made with the manifest key, or with the legacy plugin key
         /// when useLegacyKey is set.
         /// </summary>

@@ -1,4 +1,3 @@
-using log;
 using NativeWrapper;
 using PartitionManagement;
 using System.Timers;
@@ -28,12 +27,12 @@ namespace SOSInstallerTool
         }
 
         private static readonly Dictionary<OSRecoveryPreSetupResult, OSRecoveryPreSetupResultWCF> OSRECOVERYSETUPSTATUS_MAPPING = new Dictionary<OSRecoveryPreSetupResult, OSRecoveryPreSetupResultWCF>() {
-            { OSRecoveryPreSetupResult.LEGACY_UNSUPPORTED, OSRecoveryPreSetupResultWCF.LEGACY_UNSUPPORTED },
-            { OSRecoveryPreSetupResult.ADVANCED_DEVICE, OSRecoveryPreSetupResultWCF.ADVANCED_DEVICE },
-            { OSRecoveryPreSetupResult.INVALID_PARTITION_LAYOUT, OSRecoveryPreSetupResultWCF.INVALID_PARTITION_LAYOUT },
-            { OSRecoveryPreSetupResult.TOOL_NOT_AVAILABLE, OSRecoveryPreSetupResultWCF.TOOL_NOT_AVAILABLE },
-            { OSRecoveryPreSetupResult.SUCCEEDED, OSRecoveryPreSetupResultWCF.SUCCEEDED },
-            { OSRecoveryPreSetupResult.SKIPPED, OSRecoveryPreSetupResultWCF.SKIPPED },
+            { OSRecoveryPreSetupResult.PRESETUP_UNSUPPORTED, OSRecoveryPreSetupResultWCF.PRESETUP_UNSUPPORTED },
+            { OSRecoveryPreSetupResult.PRESETUP_DONE, OSRecoveryPreSetupResultWCF.PRESETUP_DONE },
+            { OSRecoveryPreSetupResult.PRESETUP_FAILED, OSRecoveryPreSetupResultWCF.PRESETUP_FAILED },
+            { OSRecoveryPreSetupResult.REBOOT_NEEDED, OSRecoveryPreSetupResultWCF.REBOOT_NEEDED },
+            { OSRecoveryPreSetupResult.PRESETUP_NEEDED, OSRecoveryPreSetupResultWCF.PRESETUP_NEEDED },
+            { OSRecoveryPreSetupResult.PRESETUP_INTERRUPTED, OSRecoveryPreSetupResultWCF.PRESETUP_INTERRUPTED },
         };
     }
 }

@@ -1,4 +1,3 @@
-using log;
 using System;
 using System.Windows.Forms;
 

@@ -1,4 +1,3 @@
-using log;
 using PartitionManagement;
 using System;
 using System.Runtime.Serialization.Json;
@@ -124,6 +123,7 @@ namespace SOSInstallerTool
         {
             ServiceHost host = null;
             Uri baseAddress = new Uri($"net.pipe://localhost/{nameSpace}/");
+            baseAddress = WcfServiceUtils.GetListenAddress(baseAddress);
             try
             {
                 System.ServiceModel.Channels.Binding binding = WcfServiceUtils.CreateDefaultBinding();

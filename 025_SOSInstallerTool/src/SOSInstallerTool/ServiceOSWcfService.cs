@@ -1,4 +1,3 @@
-using log;
 using NativeWrapper;
 using PartitionManagement;
 using System;

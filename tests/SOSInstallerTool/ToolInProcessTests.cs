@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
+using PartitionManagement;
+using SOSInstallerTool;
+using WcfServiceHost;
+using Xunit;
+
+namespace Tests.SOSInstallerTool
+{
+    [Collection("Process-wide logger and settings")]
+    public class ToolInProcessTests
+    {
+        private static void RunMain(params string[] args)
+        {
+            MethodInfo main = typeof(ServiceOSWcfService).Assembly.GetType("SOSInstallerTool.Program")
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            // On a thread of its own: the test thread holds the mutex.
+            var thread = new Thread(() => main.Invoke(null, new object[] { args }));
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact]
+        public void SecondStart_AnswersSuccessAtOnce_AndWritesNoMissingResultFile()
+        {
+            string dir = TestDirs.Create();
+            string result = Path.Combine(dir, "launch.json");
+            File.WriteAllText(result, string.Empty);
+
+            // The tool's single-instance mutex, held as a running tool holds it (Mono's named mutexes are per process).
+            using (var running = new Mutex(true, "{E62AF33D-863F-4B74-9F64-B8F77F310B21}"))
+            {
+                RunMain("/install", result);
+                RunMain("/install", Path.Combine(dir, "missing.json"));
+                running.ReleaseMutex();
+            }
+
+            Assert.Equal("{\"Result\":\"Success\",\"Verb\":\"\\/install\"}", File.ReadAllText(result));
+            Assert.False(File.Exists(Path.Combine(dir, "missing.json")));
+        }
+
+        [Fact]
+        public void PreSetupProgress_ReachesTheRegisteredClient()
+        {
+            var service = new ServiceOSWcfService();
+            var host = new ServiceHost(service);
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            host.AddServiceEndpoint(typeof(ISOSInstallWcfServiceV1), new NetTcpBinding(SecurityMode.None),
+                $"net.tcp://localhost:{port}/Torritix/ServiceOS/Install/");
+            host.Open();
+            var client = new InstallClient();
+            var report = new CallbackReport(new JalleroLogger(Path.Combine(TestDirs.Create(), "SOSInstallerTool.log")));
+            // The handler that OSRecoveryPreSetup registers with the engine's callback report.
+            var handler = (CallbackReport.PartitioningEventHandler)Delegate.CreateDelegate(typeof(CallbackReport.PartitioningEventHandler),
+                service, "NotifySetupOSRecoveryPartitionsProgress");
+            try
+            {
+                Assert.True(client.Connect(port).RegisterPartitionMgmtClient("SupportAssist", "4.0"));
+                report.RegisterCallbackHandler(handler, null);
+
+                report.SetPercentCallback(Guid.NewGuid(), false, 40);
+
+                string progress;
+                Assert.True(client.Progress.TryTake(out progress, TimeSpan.FromSeconds(30)));
+                Assert.Equal("OSRecoveryPreSetupPartitioning 40", progress);
+            }
+            finally
+            {
+                report.UnRegisterCallbackHandler(handler, null);
+                host.Abort();
+            }
+        }
+    }
+}
