@@ -38,7 +38,7 @@ namespace Torritix.ServiceOS
             try
             {
                 client = new InstanceContext(serviceOSWcfCallback);
-                PartitionMgmtSvc = new SOSInstallWcfServiceClient(client, ServiceUtils.GetBinding(), new EndpointAddress(SERVICE_URL));
+                PartitionMgmtSvc = new SOSInstallWcfServiceClient(client, ServiceUtils.GetBinding(), ServiceUtils.GetEndpointAddress(SERVICE_URL));
 
                 RegisterClientToServices(process.ProcessName, version);
             }

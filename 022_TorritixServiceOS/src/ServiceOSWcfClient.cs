@@ -52,9 +52,9 @@ namespace Torritix.ServiceOS
             try
             {
                 client = new InstanceContext(serviceOSWcfCallback);
-                OSRecoverySvc = new OSRecoveryWcfServiceClient(client, ServiceUtils.GetBinding(), new EndpointAddress(SERVICE_URL));
-                InstantRestoreSvc = new InstantRestoreWcfServiceClient(client, ServiceUtils.GetBinding(), new EndpointAddress(SERVICE_URL));
-                DiskCloningSvc = new DiskCloningWcfServiceClient(client, ServiceUtils.GetBinding(), new EndpointAddress(SERVICE_URL));
+                OSRecoverySvc = new OSRecoveryWcfServiceClient(client, ServiceUtils.GetBinding(), ServiceUtils.GetEndpointAddress(SERVICE_URL));
+                InstantRestoreSvc = new InstantRestoreWcfServiceClient(client, ServiceUtils.GetBinding(), ServiceUtils.GetEndpointAddress(SERVICE_URL));
+                DiskCloningSvc = new DiskCloningWcfServiceClient(client, ServiceUtils.GetBinding(), ServiceUtils.GetEndpointAddress(SERVICE_URL));
                 RegisterClientToServices(currentProcess.ProcessName, version);
             }
             catch (Exception)

@@ -264,10 +264,11 @@ namespace Torritix.ServiceOS
         }
 
         /// <summary>
-        /// Get WCF Binding channel
+        /// Get WCF Binding channel: named pipes, or NetTcp without security when the setting SAR_WCF_NETTCP_PORT
+        /// (environment variable) holds a port (Mono's WCF can't hold a duplex session over named pipes)
         /// </summary>
         /// <returns></returns>
-        public static NetNamedPipeBinding GetBinding()
+        public static System.ServiceModel.Channels.Binding GetBinding()
         {
             NetNamedPipeBinding binding = new NetNamedPipeBinding();
             binding.TransferMode = TransferMode.Buffered;
@@ -279,7 +280,38 @@ namespace Torritix.ServiceOS
             binding.ReceiveTimeout = TimeSpan.MaxValue;
             binding.OpenTimeout = TimeSpan.MaxValue;
             binding.SendTimeout = TimeSpan.MaxValue;
+            if (NetTcpPort.HasValue)
+            {
+                // Mono waits with WaitHandle.WaitOne, which takes at most int.MaxValue milliseconds (about 24 days).
+                TimeSpan longest = TimeSpan.FromMilliseconds(int.MaxValue);
+                return new NetTcpBinding(SecurityMode.None) { TransferMode = binding.TransferMode, MaxReceivedMessageSize = binding.MaxReceivedMessageSize,
+                    ReaderQuotas = binding.ReaderQuotas, ReceiveTimeout = longest, OpenTimeout = longest, SendTimeout = longest };
+            }
             return binding;
+        }
+
+        /// <summary>
+        /// Get the address of a service: its net.pipe URL, or that URL over net.tcp on the port of SAR_WCF_NETTCP_PORT,
+        /// ending with '/' as the hosts listen (Mono's net.tcp listener matches the path exactly)
+        /// </summary>
+        public static EndpointAddress GetEndpointAddress(string serviceUrl)
+        {
+            if (!NetTcpPort.HasValue)
+            {
+                return new EndpointAddress(serviceUrl);
+            }
+            return new EndpointAddress(new UriBuilder(serviceUrl.TrimEnd('/') + "/") { Scheme = "net.tcp", Port = NetTcpPort.Value }.Uri);
+        }
+
+        public const string NetTcpPortSetting = "SAR_WCF_NETTCP_PORT";
+
+        private static int? NetTcpPort
+        {
+            get
+            {
+                int port;
+                return int.TryParse(Environment.GetEnvironmentVariable(NetTcpPortSetting), out port) ? port : (int?)null;
+            }
         }
 
         public static string AgentTorritixServiceName = @"Torritix SupportAssist Remediation";

@@ -5,14 +5,17 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
 using System.Xml;
 using System.Threading;
+using System.Runtime.Serialization;
 using SOSInstallerTool;
+using Torritix.ServiceOS;
 using Xunit;
 
 namespace Tests.SOSInstallerTool
 {
-    /// <summary>SOSInstallerTool.exe started as the agent starts it, with its service over NetTcp.</summary>
+    /// <summary>SOSInstallerTool.exe started as the agent starts it, with its service over NetTcp (SAR_WCF_NETTCP_PORT).</summary>
     public sealed class RunningTool : IDisposable
     {
         public readonly string ResultFile = Path.Combine(TestDirs.Create(), "launch.json");
@@ -31,11 +34,20 @@ namespace Tests.SOSInstallerTool
             {
                 UseShellExecute = false
             };
-            start.EnvironmentVariables["SAR_WCF_NETTCP_PORT"] = Port.ToString();
+            start.EnvironmentVariables[ServiceUtils.NetTcpPortSetting] = Port.ToString();
             _process = Process.Start(start);
 
             for (int i = 0; i < 600 && File.ReadAllText(ResultFile).Length == 0; i++)
                 Thread.Sleep(100);
+        }
+
+        /// <summary>022's client of the service, started as SOSInstallSvc starts it: connected and registered.</summary>
+        internal SOSInstalWcfClient Connect(ServiceCallback.ServiceOSNotifyProgressHandler progress = null)
+        {
+            Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, Port.ToString());
+            var client = new SOSInstalWcfClient(null, progress);
+            client.Start("4.0");
+            return client;
         }
 
         public void Dispose()
@@ -45,6 +57,8 @@ namespace Tests.SOSInstallerTool
         }
     }
 
+    // The client reads SAR_WCF_NETTCP_PORT from this process's environment.
+    [Collection("Process-wide logger and settings")]
     public class InstallerToolTests : IClassFixture<RunningTool>
     {
         private readonly RunningTool _tool;
@@ -63,11 +77,11 @@ namespace Tests.SOSInstallerTool
         [Fact]
         public void Service_GivesItsVersionAndRegistersAndUnregistersClients()
         {
-            ISOSInstallWcfService service = new InstallClient().Connect(_tool.Port);
+            SOSInstalWcfClient client = _tool.Connect();
 
-            Assert.Equal(typeof(ServiceOSWcfService).Assembly.GetName().Version.ToString(), service.GetInstallerVersion());
-            Assert.True(service.RegisterPartitionMgmtClient("SupportAssist", "4.0"));
-            service.UnregisterPartitionMgmtClient();
+            Assert.Equal(typeof(ServiceOSWcfService).Assembly.GetName().Version.ToString(), client.PartitionMgmtSvc.GetInstallerVersion());
+            Assert.True(client.PartitionMgmtSvc.RegisterPartitionMgmtClient("SupportAssist", "4.0"));
+            client.Stop();
         }
 
         [Fact]
@@ -86,18 +100,22 @@ namespace Tests.SOSInstallerTool
 
             Message reply = channel.Receive(TimeSpan.FromSeconds(30));
             Assert.True(reply.IsFault);
-            Assert.Equal("Torritix/ServiceOS/V1/ISOSInstallWcfService/ServiceException", reply.Headers.Action);
-            Assert.Contains("<ServiceException xmlns=\"Torritix/ServiceOS/V1\"", reply.ToString());
-            Assert.Contains("<Message>UNAUTHORIZED_ACCESS</Message>", reply.ToString());
+            // The fault that 022's client declares for the operation, with a detail that its ServiceException reads.
+            FaultDescription declared = ContractDescription.GetContract(typeof(ISOSInstallWcfService))
+                .Operations.Find("UnregisterPartitionMgmtClient").Faults[0];
+            Assert.Equal(declared.Action, reply.Headers.Action);
+            XmlDictionaryReader body = reply.GetReaderAtBodyContents();
+            Assert.True(body.ReadToDescendant("ServiceException", "Torritix/ServiceOS/V1"));
+            Assert.Equal("UNAUTHORIZED_ACCESS", ((ServiceException)new DataContractSerializer(declared.DetailType).ReadObject(body)).Message);
         }
 
         [Fact]
         public void OSRecoveryPreSetup_ReturnsTheEngineFailure_AndRecordsTheStatus()
         {
-            ISOSInstallWcfService service = new InstallClient().Connect(_tool.Port);
-            Assert.True(service.RegisterPartitionMgmtClient("SupportAssist", "4.0"));
+            SOSInstalWcfClient client = _tool.Connect();
 
-            Assert.Equal(OSRecoveryPreSetupStatusData.PRESETUP_FAILED, service.OSRecoveryPreSetup(true));
+            // As SOSInstallSvc.OSRecoveryPreSetup turns the answer into its public status.
+            Assert.Equal(OSRecoveryPreSetupStatus.PRESETUP_FAILED, (OSRecoveryPreSetupStatus)client.PartitionMgmtSvc.OSRecoveryPreSetup(true));
             Assert.Contains("<OSRecoveryPreSetupStatus>2</OSRecoveryPreSetupStatus>",
                 File.ReadAllText(DorviNor.MainOSContents.LocalSOSInstallerStatusXml));
         }
@@ -105,7 +123,7 @@ namespace Tests.SOSInstallerTool
         [Fact]
         public void CleanupRepairOperationStatus_AnswersFalseWithoutTheEngine()
         {
-            Assert.False(new InstallClient().Connect(_tool.Port).CleanupRepairOperationStatus());
+            Assert.False(_tool.Connect().PartitionMgmtSvc.CleanupRepairOperationStatus());
         }
     }
 }

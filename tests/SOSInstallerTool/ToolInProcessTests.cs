@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using PartitionManagement;
 using SOSInstallerTool;
+using Torritix.ServiceOS;
 using WcfServiceHost;
 using Xunit;
 
@@ -54,21 +56,23 @@ namespace Tests.SOSInstallerTool
             host.AddServiceEndpoint(typeof(ISOSInstallWcfServiceV1), new NetTcpBinding(SecurityMode.None),
                 $"net.tcp://localhost:{port}/Torritix/ServiceOS/Install/");
             host.Open();
-            var client = new InstallClient();
             var report = new CallbackReport(new JalleroLogger(Path.Combine(TestDirs.Create(), "SOSInstallerTool.log")));
             // The handler that OSRecoveryPreSetup registers with the engine's callback report.
             var handler = (CallbackReport.PartitioningEventHandler)Delegate.CreateDelegate(typeof(CallbackReport.PartitioningEventHandler),
                 service, "NotifySetupOSRecoveryPartitionsProgress");
             try
             {
-                Assert.True(client.Connect(port).RegisterPartitionMgmtClient("SupportAssist", "4.0"));
+                // 022's client, registered as SOSInstallSvc registers it, with the progress callback it hands on.
+                Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, port.ToString());
+                var progress = new BlockingCollection<string>();
+                new SOSInstalWcfClient(null, (operation, percent) => progress.Add(operation + " " + percent)).Start("4.0");
                 report.RegisterCallbackHandler(handler, null);
 
                 report.SetPercentCallback(Guid.NewGuid(), false, 40);
 
-                string progress;
-                Assert.True(client.Progress.TryTake(out progress, TimeSpan.FromSeconds(30)));
-                Assert.Equal("OSRecoveryPreSetupPartitioning 40", progress);
+                string reported;
+                Assert.True(progress.TryTake(out reported, TimeSpan.FromSeconds(30)));
+                Assert.Equal("OSRecoveryPreSetupPartitioning 40", reported);
             }
             finally
             {
