@@ -52,6 +52,35 @@ namespace Microsoft.ComponentStudio.ComponentPlatformInterface
         public AnswerFile OpenAnswerFile(string answerFilePath) => new AnswerFile(XDocument.Load(answerFilePath));
 
         public AnswerFile OpenAnswerFile(string answerFilePath, string catalogPath) => OpenAnswerFile(answerFilePath);
+
+        /// <summary>The Windows image mounted (or applied) at imagePath; its catalog sits beside the image.</summary>
+        public OfflineImageInfo GetOfflineImageInfo(string imagePath)
+        {
+            if (!System.IO.Directory.Exists(imagePath))
+                throw new System.IO.DirectoryNotFoundException(imagePath);
+            return new OfflineImageInfo(imagePath);
+        }
+
+        /// <summary>Lets go of the servicing stack that reading an image loads, so the image can be unmounted.</summary>
+        public static void ReleasePathToServicingStack()
+        {
+        }
+    }
+
+    public class OfflineImageInfo
+    {
+        internal OfflineImageInfo(string imagePath)
+        {
+            ImageName = System.IO.Path.GetFileName(imagePath.TrimEnd('\\', '/'));
+            CatalogPath = System.IO.Path.Combine(imagePath, ImageName + ".clg");
+        }
+
+        public string ImageName { get; }
+
+        public string CatalogPath { get; }
+
+        // Building a catalog needs the image's servicing stack, which only Windows has.
+        public void CreateCatalog() => throw new PlatformNotSupportedException("Windows SIM can't build an image catalog here.");
     }
 
     public class OfflineImage

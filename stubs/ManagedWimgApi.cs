@@ -29,6 +29,12 @@ namespace Microsoft.Wim
 
     public enum WimMessageResult : uint { Success = 0, Abort = 0xFFFFFFFF }
 
+    /// <summary>The message of WimMessageType.Progress.</summary>
+    public sealed class WimMessageProgress
+    {
+        public int PercentComplete { get; set; }
+    }
+
     public delegate WimMessageResult WimMessageCallback(WimMessageType messageType, object message, object userData);
 
     /// <summary>An open image file, or an image loaded from one.</summary>

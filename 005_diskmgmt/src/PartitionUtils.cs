@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -41,10 +43,118 @@ namespace diskmgmt
         /// </summary>
         public static Partition GetPartitionOnDisk(int diskIndex, int partitionIndex)
         {
+            return QueryPartitions($"DiskNumber = {diskIndex} AND PartitionNumber = {partitionIndex}")?.FirstOrDefault();
+        }
+
+        /// <summary>The partitions of the disk in WMI's order, with their volumes; null when WMI can't be asked.</summary>
+        public static List<Partition> GetPartitionsOnDisk(int diskIndex)
+        {
+            return QueryPartitions($"DiskNumber = {diskIndex}");
+        }
+
+        /// <summary>The partition numbers of the disk's partitions of that role (ESP, OS, Image, ...); null when WMI can't be asked.</summary>
+        public static List<int> GetSpecialPartitionNumbers(uint diskIndex, SoltaDor.PartitionType type)
+        {
+            return GetPartitionsOnDisk((int)diskIndex)?.Where(p => p.PartitionClass.ToString() == type.ToString()).Select(p => p.PartitionIndex).ToList();
+        }
+
+        /// <summary>Formats (quick) the volume labelled label on the disk, keeping the label; false when there is none or it fails.</summary>
+        public static bool FormatVolume(uint diskIndex, string label, FileSystem fs)
+        {
+            Partition partition = GetPartitionsOnDisk((int)diskIndex)?.FirstOrDefault(p => string.Equals(p.Label, label, StringComparison.OrdinalIgnoreCase));
+            return partition != null && partition.Format(fs, label, true);
+        }
+
+        /// <summary>Makes the partition shrinkBytes smaller (its end moves); false when it is not found or can't shrink.</summary>
+        public static bool ShrinkPartition(int diskIndex, int partitionIndex, ulong shrinkBytes)
+        {
+            Partition partition = GetPartitionOnDisk(diskIndex, partitionIndex);
+            return partition != null && (ulong)partition.Size > shrinkBytes && partition.Resize((ulong)partition.Size - shrinkBytes);
+        }
+
+        public static Partition CreatePrimaryPartition(uint diskIndex, ulong sizeInBytes, bool gpt = true)
+        {
+            return CreatePartition(diskIndex, sizeInBytes, gpt, Partition.Basic_data);
+        }
+
+        public static Partition CreateEFIPartition(uint diskIndex, ulong sizeInBytes, bool gpt = true)
+        {
+            return CreatePartition(diskIndex, sizeInBytes, gpt, Partition.System_Partition);
+        }
+
+        public static Partition CreateMSRPartition(uint diskIndex, ulong sizeInBytes, bool gpt = true)
+        {
+            return CreatePartition(diskIndex, sizeInBytes, gpt, Partition.Microsoft_Reserved);
+        }
+
+        public static Partition CreateRecoveryPartition(uint diskIndex, ulong sizeInBytes, bool gpt = true)
+        {
+            return CreatePartition(diskIndex, sizeInBytes, gpt, Partition.Microsoft_Recovery);
+        }
+
+        /// <summary>The first drive letter from C that no drive uses and that is not excluded ("E"); empty when none is free.</summary>
+        public static string GetNextAvailableDriveLetter(IEnumerable<char> excludedLetters = null)
+        {
+            var used = new HashSet<char>(Environment.GetLogicalDrives().Select(d => char.ToUpperInvariant(d[0])));
+            used.UnionWith((excludedLetters ?? Enumerable.Empty<char>()).Select(char.ToUpperInvariant));
+            for (char letter = 'C'; letter <= 'Z'; letter++)
+            {
+                if (!used.Contains(letter))
+                    return letter.ToString();
+            }
+            return string.Empty;
+        }
+
+        // Creates a partition of that type in the disk's free space (MSFT_Disk.CreatePartition); a blank disk is first
+        // initialised as GPT when gpt is asked, else the partition gets the MBR type IFS. Null on failure.
+        private static Partition CreatePartition(uint diskIndex, ulong sizeInBytes, bool gpt, string gptType)
+        {
             try
             {
+                using (var searcher = new ManagementObjectSearcher(new ManagementScope(StorageScope), new ObjectQuery($"SELECT * FROM MSFT_Disk WHERE Number = {diskIndex}")))
+                {
+                    foreach (ManagementObject disk in searcher.Get())
+                    {
+                        if (gpt && Convert.ToUInt16(disk["PartitionStyle"]) == 0)
+                        {
+                            ManagementBaseObject init = disk.GetMethodParameters("Initialize");
+                            init["PartitionStyle"] = (ushort)2;
+                            disk.InvokeMethod("Initialize", init, null);
+                        }
+                        ManagementBaseObject inParams = disk.GetMethodParameters("CreatePartition");
+                        inParams["Size"] = sizeInBytes;
+                        if (gpt)
+                            inParams["GptType"] = "{" + gptType + "}";
+                        else
+                            inParams["MbrType"] = (ushort)7;
+                        ManagementBaseObject outParams = disk.InvokeMethod("CreatePartition", inParams, null);
+                        uint result = Convert.ToUInt32(outParams["ReturnValue"]);
+                        if (result != 0)
+                        {
+                            LogWrapper.Logger.Error($"CreatePartition on disk {diskIndex} returned {result}");
+                            return null;
+                        }
+                        var created = (ManagementBaseObject)outParams["CreatedPartition"];
+                        return GetPartitionOnDisk((int)diskIndex, Convert.ToInt32(created["PartitionNumber"]));
+                    }
+                }
+                LogWrapper.Logger.Error($"CreatePartition: disk {diskIndex} not found");
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error($"CreatePartition on disk {diskIndex} failed: {ex.Message}");
+            }
+            return null;
+        }
+
+        // The partitions that the WQL condition selects, each with its volume; null when WMI can't be asked.
+        private static List<Partition> QueryPartitions(string condition)
+        {
+            try
+            {
+                var result = new List<Partition>();
                 var scope = new ManagementScope(StorageScope);
-                string query = $"SELECT * FROM MSFT_Partition WHERE DiskNumber = {diskIndex} AND PartitionNumber = {partitionIndex}";
+                string query = "SELECT * FROM MSFT_Partition WHERE " + condition;
                 using (var searcher = new ManagementObjectSearcher(scope, new ObjectQuery(query)))
                 {
                     foreach (ManagementObject partition in searcher.Get())
@@ -60,25 +170,26 @@ namespace diskmgmt
                         }
 
                         char letter = Convert.ToChar(partition["DriveLetter"]);
-                        return new Partition(Convert.ToBoolean(partition["IsActive"]),
-                                             diskIndex,
+                        result.Add(new Partition(Convert.ToBoolean(partition["IsActive"]),
+                                             Convert.ToInt32(partition["DiskNumber"]),
                                              letter == '\0' ? string.Empty : letter.ToString(),
                                              volume?["FileSystem"] as string,
                                              Convert.ToInt64(volume?["SizeRemaining"] ?? 0L),
-                                             partition["Guid"] as string,
+                                             partition["GptType"] as string,
                                              volume?["FileSystemLabel"] as string,
                                              Convert.ToInt64(partition["Offset"]),
-                                             partitionIndex,
+                                             Convert.ToInt32(partition["PartitionNumber"]),
                                              Convert.ToInt64(partition["Size"]),
                                              partition["GptType"] as string,
                                              partition,
-                                             volume);
+                                             volume));
                     }
                 }
+                return result;
             }
             catch (Exception ex)
             {
-                LogWrapper.Logger.Error($"GetPartitionOnDisk({diskIndex}, {partitionIndex}) failed: {ex.Message}");
+                LogWrapper.Logger.Error($"Partition query ({condition}) failed: {ex.Message}");
             }
             return null;
         }

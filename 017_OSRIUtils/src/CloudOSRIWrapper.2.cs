@@ -230,16 +230,16 @@ namespace OSRIUtils
             {
                 OSRIPartitionWrapper par = new OSRIPartitionWrapper();
                 par.OnRecreating += new OSRIPartitioningEventHandler(ObjOSRIPartitionWrapper_OnRecreating);
-                csOsPartition = par[PartitionType.PartitionTypeOS];
+                csOsPartition = par[PartitionType.OS];
 
-                csEspPartition = par[PartitionType.PartitionTypeEsp];
+                csEspPartition = par[PartitionType.ESP];
 
-                dsAvailable = OSRIPartitionWrapper.HasPartition(PartitionType.PartitionTypeDS);
-                wimsAvailable = OSRIPartitionWrapper.HasPartition(PartitionType.PartitionTypeWIMS);
+                dsAvailable = OSRIPartitionWrapper.HasPartition(PartitionType.TorritixSupport);
+                wimsAvailable = OSRIPartitionWrapper.HasPartition(PartitionType.Image);
 
                 if (dsAvailable)
                 {
-                    csDsPartition = par[PartitionType.PartitionTypeDS];
+                    csDsPartition = par[PartitionType.TorritixSupport];
                 }
             }
             catch (Exception ex)
@@ -406,13 +406,13 @@ namespace OSRIUtils
             notifyCloudOSRIProgressChange(CloudOSRIMsgTag.CreateLocalSOS, CloudOSRIStepNames.CREATE_SOS_COPY_CONTENT_TO_IMAGE, 10);
             if (wimsAvailable)
             {
-                string imagePartition = PartWrapper[PartitionType.PartitionTypeWIMS];
+                string imagePartition = PartWrapper[PartitionType.Image];
                 CopyDownloadContents(systemBootDrive, imagePartition);
             }
             notifyCloudOSRIProgressChange(CloudOSRIMsgTag.CreateLocalSOS, CloudOSRIStepNames.CREATE_SOS_COPY_CONTENT_TO_IMAGE, 90);
             if (dsAvailable)
             {
-                CopyLocalManifestContents(m_par.csUSBBootDrive, PartWrapper[PartitionType.PartitionTypeDS]);
+                CopyLocalManifestContents(m_par.csUSBBootDrive, PartWrapper[PartitionType.TorritixSupport]);
             }
             notifyCloudOSRIProgressChange(CloudOSRIMsgTag.CreateLocalSOS, CloudOSRIStepNames.CREATE_SOS_COPY_CONTENT_TO_IMAGE, 100);
 
@@ -442,15 +442,15 @@ namespace OSRIUtils
                 OSRIPartitionWrapper par = new OSRIPartitionWrapper();
                 par.OnRecreating += new OSRIPartitioningEventHandler(ObjOSRIPartitionWrapper_OnRecreating);
 
-                csOsPartition = par[PartitionType.PartitionTypeOS];
-                csEspPartition = par[PartitionType.PartitionTypeEsp];
-                csDsPartition = par[PartitionType.PartitionTypeDS];
+                csOsPartition = par[PartitionType.OS];
+                csEspPartition = par[PartitionType.ESP];
+                csDsPartition = par[PartitionType.TorritixSupport];
 
-                csImageDrive = par[PartitionType.PartitionTypeWIMS];
+                csImageDrive = par[PartitionType.Image];
 
-                if (OSRIPartitionWrapper.HasPartition(PartitionType.PartitionTypeWinRE))
+                if (OSRIPartitionWrapper.HasPartition(PartitionType.WinreTools))
                 {
-                    csWinrePartition = par[PartitionType.PartitionTypeWinRE];
+                    csWinrePartition = par[PartitionType.WinreTools];
                 }
 
                 notifyCloudOSRIProgressChange(CloudOSRIMsgTag.FormatDisk, CloudOSRIStepNames.FORMAT_DISK_CREATING, 100);
@@ -632,14 +632,14 @@ namespace OSRIUtils
                 OSRIPartitionWrapper par = new OSRIPartitionWrapper();
             
 
-                drivePathOS = par[PartitionType.PartitionTypeOS];
-                drivePathImage = par[PartitionType.PartitionTypeWIMS];
-                drivePathEsp = par[PartitionType.PartitionTypeEsp];
-                drivePathDs = par[PartitionType.PartitionTypeDS];
+                drivePathOS = par[PartitionType.OS];
+                drivePathImage = par[PartitionType.Image];
+                drivePathEsp = par[PartitionType.ESP];
+                drivePathDs = par[PartitionType.TorritixSupport];
 
-                if (OSRIPartitionWrapper.HasPartition(PartitionType.PartitionTypeWinRE))
+                if (OSRIPartitionWrapper.HasPartition(PartitionType.WinreTools))
                 {
-                    csWinrePartition = par[PartitionType.PartitionTypeWinRE];
+                    csWinrePartition = par[PartitionType.WinreTools];
                 }
             }
             catch (Exception ex)

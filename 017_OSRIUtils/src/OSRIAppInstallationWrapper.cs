@@ -843,7 +843,7 @@ namespace OSRIUtils
             objBuilder.Append(" ");
             objBuilder.Append("3");
             objBuilder.Append(" ");
-            string strCurrentBootMode = SOSSession.IsBootDriveExternal ? SOSBootMode.USBFlashDrive.ToString() : SOSSession.IsBootDriveRamDisk ? SOSBootMode.LocalWinRE.ToString() : SOSBootMode.Disk.ToString();
+            string strCurrentBootMode = SOSSession.IsBootDriveExternal ? SOSBootMode.ExternalSOS.ToString() : SOSSession.IsBootDriveRamDisk ? SOSBootMode.CloudSOS.ToString() : SOSBootMode.LocalSOS.ToString();
             objBuilder.Append(strCurrentBootMode);
             
             if (isUsmtBackupSucceeded)
@@ -1281,7 +1281,7 @@ namespace OSRIUtils
                 strTemp = AuditInstallerConsts.APPS_INSTALLER_Description_Dicts[strTemp];
             }
 
-            if (!OSRIPartitionWrapper.HasPartition(PartitionType.WINRE))
+            if (!OSRIPartitionWrapper.HasPartition(PartitionType.WinreTools))
             {
                 //Cent#30017, [FT800][Torritix Update Package (DUP)] - Torritix Update Package Description shows as installation command in the Audit Install Progress Screen after OSR launched with ERSC
                 //Cent#30027, [FT800][SupportAssist] - SA Plugin Description shows as the installation command details in the Audit Install Progress Screen after OSR launched with ERSC

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Management;
 using System.Diagnostics;
 
-using log = utilities.LogWrapper;
+using log = LogWrapper;
 using diskmgmt;
 using utilities;
 using SoltaDor;
@@ -233,7 +233,7 @@ namespace OSRIUtils
             argHavingWindows10 = false;
             argHavingESP = false;
 
-            if (PartitionUtils.GetSpecialPartitionNumbers(argDisk.Number, PartitionType.PartitionType_ESP)?.Count > 0)
+            if (PartitionUtils.GetSpecialPartitionNumbers(argDisk.Number, PartitionType.ESP)?.Count > 0)
             {
                 argHavingESP = true;
             }

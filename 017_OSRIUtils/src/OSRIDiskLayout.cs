@@ -1,5 +1,5 @@
 using System;
-using log = utilities.LogWrapper;
+using log = LogWrapper;
 using diskmgmt;
 using utilities;
 using SoltaDor;

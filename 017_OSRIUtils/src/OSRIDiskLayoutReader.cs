@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using utilities;
-using log = utilities.LogWrapper;
+using log = LogWrapper;
 using diskmgmt;
 using UnattendUtils;
 using SoltaDor;

@@ -1,4 +1,4 @@
-using log = utilities.LogWrapper;
+using log = LogWrapper;
 using System;
 using System.Collections.Generic;
 using System.IO;

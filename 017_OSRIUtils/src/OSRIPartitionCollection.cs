@@ -88,7 +88,7 @@ namespace OSRIUtils
                             if (p[i].PartitionIndex > DSP_INDEX)
                             {
                                 isDSPLocationCorrect = p[i].FileSystem == FileSystem.FAT32 ||
-                                                       p[i].FileSystem == FileSystem.EXFAT;
+                                                       p[i].FileSystem == FileSystem.exFAT;
                             }
                             else
                             {

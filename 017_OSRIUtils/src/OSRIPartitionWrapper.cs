@@ -11,6 +11,8 @@ using diskmgmt;
 using Microsoft.WMI.Storage;
 using USMTUtils;
 using utilities;
+using PartitionKind = OSRIUtils.PartitionKindNames;
+using PartitionTypeName = OSRIUtils.PartitionTypeNames;
 
 namespace OSRIUtils
 {
@@ -162,21 +164,21 @@ namespace OSRIUtils
                 {
                     s_specialPartitions.Add(SoltaDor.PartitionType.ESP, partitions[ReservedPartitionNames.ESP].DriveLetter);
                 }
-                if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.DSP) && partitions.ContainsPartition(ReservedPartitionNames.DSP))
+                if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.TorritixSupport) && partitions.ContainsPartition(ReservedPartitionNames.DSP))
                 {
-                    s_specialPartitions.Add(SoltaDor.PartitionType.DSP, partitions[ReservedPartitionNames.DSP].DriveLetter);
+                    s_specialPartitions.Add(SoltaDor.PartitionType.TorritixSupport, partitions[ReservedPartitionNames.DSP].DriveLetter);
                 }
-                if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.IMAGE) && partitions.ContainsPartition(ReservedPartitionNames.IMAGE))
+                if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.Image) && partitions.ContainsPartition(ReservedPartitionNames.IMAGE))
                 {
-                    s_specialPartitions.Add(SoltaDor.PartitionType.IMAGE, partitions[ReservedPartitionNames.IMAGE].DriveLetter);
+                    s_specialPartitions.Add(SoltaDor.PartitionType.Image, partitions[ReservedPartitionNames.IMAGE].DriveLetter);
                 }
                 if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.OS) && partitions.ContainsPartition(ReservedPartitionNames.OS))
                 {
                     s_specialPartitions.Add(SoltaDor.PartitionType.OS, partitions[ReservedPartitionNames.OS].DriveLetter);
                 }
-                if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.WINRETOOLS) && partitions.ContainsPartition(ReservedPartitionNames.WINRETOOLS))
+                if (!s_specialPartitions.ContainsKey(SoltaDor.PartitionType.WinreTools) && partitions.ContainsPartition(ReservedPartitionNames.WINRETOOLS))
                 {
-                    s_specialPartitions.Add(SoltaDor.PartitionType.WINRETOOLS, partitions[ReservedPartitionNames.WINRETOOLS].DriveLetter);
+                    s_specialPartitions.Add(SoltaDor.PartitionType.WinreTools, partitions[ReservedPartitionNames.WINRETOOLS].DriveLetter);
                 }
 
                 foreach (SoltaDor.PartitionType key in s_specialPartitions.Keys)
@@ -366,7 +368,7 @@ namespace OSRIUtils
                             {
                                 allSizeForNone += aPartitions[i].Size;
                                 aPartitions.RemoveAt(i);
-                                argSpecialPartitions[SoltaDor.PartitionType.DSP] = partitions[ReservedPartitionNames.DSP].DriveLetter;
+                                argSpecialPartitions[SoltaDor.PartitionType.TorritixSupport] = partitions[ReservedPartitionNames.DSP].DriveLetter;
                                 preservedPartitionNumbers.Add(partitions[ReservedPartitionNames.DSP].PartitionIndex);
                                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}DSP has been removed from partition sehema.");
                             }
@@ -387,7 +389,7 @@ namespace OSRIUtils
                             {
                                 allSizeForNone += aPartitions[i].Size;
                                 aPartitions.RemoveAt(i);
-                                argSpecialPartitions[SoltaDor.PartitionType.IMAGE] = partitions[ReservedPartitionNames.IMAGE].DriveLetter;
+                                argSpecialPartitions[SoltaDor.PartitionType.Image] = partitions[ReservedPartitionNames.IMAGE].DriveLetter;
                                 preservedPartitionNumbers.Add(partitions[ReservedPartitionNames.IMAGE].PartitionIndex);
                                 bIncludeImagePartition = true;
                                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Image has been removed from partition sehema.");
@@ -440,7 +442,7 @@ namespace OSRIUtils
                     if (convertNone)
                     {
                         preservedPartitionNumbers.Add(partitions[ReservedPartitionNames.WINRETOOLS].PartitionIndex);
-                        argSpecialPartitions[SoltaDor.PartitionType.WINRETOOLS] = partitions[ReservedPartitionNames.WINRETOOLS].DriveLetter;
+                        argSpecialPartitions[SoltaDor.PartitionType.WinreTools] = partitions[ReservedPartitionNames.WINRETOOLS].DriveLetter;
                         LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}WinreTools has been removed from partition sehema.");
                     }
 
@@ -535,12 +537,12 @@ namespace OSRIUtils
                                 lngAllocatedSpace = 0;
                             }
 
-                            BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.None), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, false);
+                            BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.Unknown), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, false);
 
                             if (bAssignLetter)
                             {
                                 SoltaDor.PartitionType type = SoltaDor.PartitionInfoMng.GetPartitionType(aPartitions[i].Label);
-                                if (type != SoltaDor.PartitionType.None)
+                                if (type != SoltaDor.PartitionType.Unknown)
                                 {
                                     if (argSpecialPartitions == null)
                                     {
@@ -616,12 +618,12 @@ namespace OSRIUtils
                             lngAllocatedSpace = DiskUtils.GetDiskFreeSizeInBytes((uint)diskNumber) - (ulong)lTotalSize;
                         }
 
-                        BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.None), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, true, fixedPartitionLetters);
+                        BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.Unknown), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, true, fixedPartitionLetters);
 
                         if (bAssignLetter)
                         {
                             SoltaDor.PartitionType type = SoltaDor.PartitionInfoMng.GetPartitionType(aPartitions[i].Label);
-                            if (type != SoltaDor.PartitionType.None)
+                            if (type != SoltaDor.PartitionType.Unknown)
                             {
                                 if (argSpecialPartitions == null)
                                 {
@@ -824,27 +826,27 @@ namespace OSRIUtils
         {
             Partition winrePartition = null;
 
-            if (argPartition.GptType == GptType.EFISystemPartition)
+            if (argPartition.GptType == GptType.System_Partition)
             {
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating EFI partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreateEFIPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
             }
-            else if (argPartition.GptType == GptType.MicrosoftReserved)
+            else if (argPartition.GptType == GptType.Microsoft_Reserved)
             {
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating MSR partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreateMSRPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
             }
-            else if (argPartition.GptType == GptType.BasicData)
+            else if (argPartition.GptType == GptType.Basic_data)
             {
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating primary partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreatePrimaryPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
             }
-            else if (argPartition.GptType == GptType.ToolsAndDiagnosticsPartition || argPartition.GptType == GptType.RecoveryPartition)
+            else if (argPartition.GptType == GptType.TORRITIX_SUPPORT_OEM || argPartition.GptType == GptType.Microsoft_Recovery)
             {
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating recovery partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreateRecoveryPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
             }
-            else if (argPartition.FileSystem == FileSystem.None) // Note! Raw Partition cloud has no GPT type. Here we use File system to distinguish Raw partition, that is a naive way. If Raw Partition moves GPT type(Ex:Basic Data), we cannot handle it.
+            else if (argPartition.FileSystem == FileSystem.Unknown) // Note! Raw Partition cloud has no GPT type. Here we use File system to distinguish Raw partition, that is a naive way. If Raw Partition moves GPT type(Ex:Basic Data), we cannot handle it.
             {
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating primary (RAW) partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreatePrimaryPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
@@ -892,7 +894,7 @@ namespace OSRIUtils
             switch (argFileSystemTypeSchema.ToUpper(ENCULTURE))
             {
                 case "EXFAT":
-                    return FileSystem.ExFAT.ToString();
+                    return FileSystem.exFAT.ToString();
                 case "FAT":
                     return FileSystem.FAT.ToString();
                 case "FAT32":
@@ -900,9 +902,9 @@ namespace OSRIUtils
                 case "NTFS":
                     return FileSystem.NTFS.ToString();
                 case "RAW":
-                    return FileSystem.None.ToString();
+                    return FileSystem.Unknown.ToString();
                 case "REFS":
-                    return FileSystem.REFS.ToString();
+                    return FileSystem.ReFS.ToString();
                 default:
                     return FileSystem.Unknown.ToString();
             }
@@ -1047,32 +1049,32 @@ namespace OSRIUtils
 
         bool IsSpecialPartition(Partition argPartition)
         {
-            if (argPartition.GptType == GptType.BasicData && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.OS.ToUpper(ENCULTURE))
+            if (argPartition.GptType == GptType.Basic_data && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.OS.ToUpper(ENCULTURE))
             {
                 return true;
             }
 
-            if (argPartition.GptType == GptType.EFISystemPartition && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.ESP.ToUpper(ENCULTURE))
+            if (argPartition.GptType == GptType.System_Partition && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.ESP.ToUpper(ENCULTURE))
             {
                 return true;
             }
 
-            if (argPartition.GptType == GptType.MicrosoftReserved && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.MSR.ToUpper(ENCULTURE))
+            if (argPartition.GptType == GptType.Microsoft_Reserved && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.MSR.ToUpper(ENCULTURE))
             {
                 return false;
             }
 
-            if (argPartition.GptType == GptType.RecoveryPartition && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.WINRETOOLS.ToUpper(ENCULTURE))
+            if (argPartition.GptType == GptType.Microsoft_Recovery && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.WINRETOOLS.ToUpper(ENCULTURE))
             {
                 return true;
             }
 
-            if (argPartition.GptType == GptType.RecoveryPartition && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.IMAGE.ToUpper(ENCULTURE))
+            if (argPartition.GptType == GptType.Microsoft_Recovery && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.IMAGE.ToUpper(ENCULTURE))
             {
                 return true;
             }
 
-            if (argPartition.GptType == GptType.RecoveryPartition && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.DSP.ToUpper(ENCULTURE))
+            if (argPartition.GptType == GptType.Microsoft_Recovery && argPartition.Label.ToUpper(ENCULTURE) == ReservedPartitionNames.DSP.ToUpper(ENCULTURE))
             {
                 return true;
             }

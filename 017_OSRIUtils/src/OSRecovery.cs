@@ -145,7 +145,7 @@ namespace OSRIUtils
             _selfUpdate = selfUpdate;
             _processOutput = new StringBuilder();
             _progressUpdate = progressUpdate;
-            if (OSRIPartitionWrapper.HasPartition(PartitionType.ExcaliburDataShare))
+            if (OSRIPartitionWrapper.HasPartition(PartitionType.TorritixSupport))
             {
                 _isRedirectionUtilExcluded = IsWinReUtilityExcluded();
             }
@@ -182,7 +182,7 @@ namespace OSRIUtils
 
             var bcdStoreWmi = new WmiBcdstore(BCDPath);
 
-            BCDObject[] entries = bcdStoreWmi.EnumerateObjects(BCDObjectType.BCD_OBJECT_APPLICATION);
+            BCDObject[] entries = bcdStoreWmi.EnumerateObjects(BCDObjectType.BCDAPPLICATION_BOOTMGR);
 
             BCDObject bootmgrObject = null;
 
@@ -635,7 +635,7 @@ namespace OSRIUtils
 
                 _progressUpdate?.Invoke(30);
 
-                winrePartition.Format(FileSystem.FS_NTFS, ReservedPartitionNames.WINRETOOLS, true);
+                winrePartition.Format(FileSystem.NTFS, ReservedPartitionNames.WINRETOOLS, true);
                 if (string.IsNullOrEmpty(reDrive))
                 {
                     string driveLetter = PartitionUtils.GetNextAvailableDriveLetter();

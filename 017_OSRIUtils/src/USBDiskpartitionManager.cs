@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using utilities;
-using SOS;
 using Newtonsoft.Json;
 
 namespace OSRIUtils

@@ -7,7 +7,9 @@ namespace diskmgmt
         HDD = 0,
         SSD,
         Virtual,
-        Unknown
+        Unknown,
+        GPT,
+        Blank
     }
 }
 
@@ -17,7 +19,9 @@ namespace PartitionManagement
     {
         Windows = 0,
         Linux,
-        Unknown
+        Unknown,
+        GPT,
+        Blank
     }
 
     [Flags()]

@@ -26,6 +26,51 @@ namespace Microsoft.WMI.Storage
             get { return Convert.ToUInt32(PrivateLateBoundObject["DiskNumber"]); }
         }
 
+        public uint PartitionNumber => Convert.ToUInt32(PrivateLateBoundObject["PartitionNumber"]);
+
+        public char DriveLetter => Convert.ToChar(PrivateLateBoundObject["DriveLetter"]);
+
+        public ulong Offset => Convert.ToUInt64(PrivateLateBoundObject["Offset"]);
+
+        public ulong Size => Convert.ToUInt64(PrivateLateBoundObject["Size"]);
+
+        /// <summary>The GPT type GUID in braces; empty on an MBR disk.</summary>
+        public string GptType => Convert.ToString(PrivateLateBoundObject["GptType"]);
+
+        public bool IsActive => Convert.ToBoolean(PrivateLateBoundObject["IsActive"]);
+
+        /// <summary>Every partition of every disk.</summary>
+        public static PartitionCollection GetInstances()
+        {
+            var instances = new PartitionCollection();
+            using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery("SELECT * FROM MSFT_Partition")))
+            {
+                foreach (ManagementObject partition in searcher.Get())
+                    instances.Add(new MSFT_PARTITION(partition));
+            }
+            return instances;
+        }
+
+        /// <summary>Deletes the partition; 0 on success, else the WMI error code.</summary>
+        public uint DeleteObject(out ManagementBaseObject ExtendedStatus) => Invoke("DeleteObject", out ExtendedStatus);
+
+        /// <summary>Grows or shrinks the partition to Size bytes; 0 on success, else the WMI error code.</summary>
+        public uint Resize(ulong Size, out ManagementBaseObject ExtendedStatus) => Invoke("Resize", out ExtendedStatus, "Size", Size);
+
+        private uint Invoke(string method, out ManagementBaseObject extendedStatus, params object[] nameValues)
+        {
+            ManagementBaseObject inParams = PrivateLateBoundObject.GetMethodParameters(method);
+            for (int i = 0; i < nameValues.Length; i += 2)
+                inParams[(string)nameValues[i]] = nameValues[i + 1];
+            ManagementBaseObject outParams = PrivateLateBoundObject.InvokeMethod(method, inParams, null);
+            extendedStatus = outParams.Properties["ExtendedStatus"].Value as ManagementBaseObject;
+            return Convert.ToUInt32(outParams.Properties["ReturnValue"].Value);
+        }
+
+        public class PartitionCollection : System.Collections.Generic.List<MSFT_PARTITION>
+        {
+        }
+
         /// <summary>Adds a mount point or drive letter ("X:") to the partition; 0 on success, else the WMI error code.</summary>
         public uint AddAccessPath(string AccessPath, bool AssignDriveLetter, out ManagementBaseObject ExtendedStatus)
         {

@@ -46,15 +46,19 @@ namespace Microsoft.WMI.Storage
 
         public ManagementPath Volume { get; }
 
-        public static List<MSFT_PartitionToVolume> GetInstances()
+        public static PartitionToVolumeCollection GetInstances()
         {
-            var instances = new List<MSFT_PartitionToVolume>();
+            var instances = new PartitionToVolumeCollection();
             using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery("SELECT * FROM MSFT_PartitionToVolume")))
             {
                 foreach (ManagementBaseObject association in searcher.Get())
                     instances.Add(new MSFT_PartitionToVolume(association));
             }
             return instances;
+        }
+
+        public class PartitionToVolumeCollection : List<MSFT_PartitionToVolume>
+        {
         }
     }
 

@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using Microsoft.Dism;
 
 namespace utilities
@@ -10,11 +15,159 @@ namespace utilities
         /// <summary>The Windows version of the first image in the WIM file ("10.0.19041.1"); empty when it has none.</summary>
         public string GetWimVersionString(string wimFile)
         {
+            return ReadImageInfo(wimFile)?.ProductVersion.ToString() ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Mounts image index of the WIM file at mountPath (made when missing); false when it can't be mounted.
+        /// </summary>
+        public bool MountImage(string wimFile, string mountPath, bool readOnly = false, int index = 1,
+            DismProgressCallback progressCallback = null, object userData = null)
+        {
+            return Run($"MountImage({wimFile}, {mountPath})", () =>
+            {
+                Directory.CreateDirectory(mountPath);
+                DismApi.MountImage(wimFile, mountPath, index, readOnly, progressCallback, userData);
+            });
+        }
+
+        /// <summary>Unmounts the image at mountPath, saving its changes when commit; false when it can't be unmounted.</summary>
+        public bool UnmountImage(string mountPath, bool commit, DismProgressCallback progressCallback = null, object userData = null)
+        {
+            return Run($"UnmountImage({mountPath})", () => DismApi.UnmountImage(mountPath, commit, progressCallback, userData));
+        }
+
+        /// <summary>Unmounts the image at mountPath saving its changes, then removes the mount folder.</summary>
+        public bool UnmountAndClean(string mountPath)
+        {
+            bool result = UnmountImage(mountPath, true);
+            FileUtils.DeleteDirQuietly(mountPath, true);
+            return result;
+        }
+
+        /// <summary>A servicing session on the Windows image at imagePath (a mounted image or an OS partition's root); null on failure.</summary>
+        public DismSession OpenSessionForWimImage(string imagePath)
+        {
+            try
+            {
+                DismApi.Initialize(DismLogLevel.LogErrors);
+                return DismApi.OpenOfflineSession(imagePath);
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error($"OpenSessionForWimImage({imagePath}) failed: {ex.Message}");
+                DismApi.Shutdown();
+                return null;
+            }
+        }
+
+        public void CloseSessionForWimImage(DismSession session)
+        {
+            DismApi.CloseSession(session);
+            DismApi.Shutdown();
+        }
+
+        /// <summary>Adds the drivers (.inf) under driverPath to the session's image.</summary>
+        public bool AddDriver(DismSession session, string driverPath, bool recursive, bool forceUnsigned = false)
+        {
+            try
+            {
+                DismApi.AddDriversEx(session, driverPath, forceUnsigned, recursive);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error($"AddDriver({driverPath}) failed: {ex.Message}");
+                return false;
+            }
+        }
+
+        /// <summary>Sets the product key of the Windows installed at osRoot.</summary>
+        public bool ApplyProductKey(string osRoot, string productKey)
+        {
+            DismSession session = OpenSessionForWimImage(osRoot);
+            if (session == null)
+                return false;
+            try
+            {
+                DismApi.SetProductKey(session, productKey);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error($"ApplyProductKey({osRoot}) failed: {ex.Message}");
+                return false;
+            }
+            finally
+            {
+                CloseSessionForWimImage(session);
+            }
+        }
+
+        /// <summary>Rewrites the WIM file with maximum compression (dism /Export-Image), replacing it; false on failure.</summary>
+        public bool CompactWim(string wimFile)
+        {
+            string compacted = wimFile + ".compact";
+            try
+            {
+                string arguments = $"/Export-Image /SourceImageFile:\"{wimFile}\" /SourceIndex:1 /DestinationImageFile:\"{compacted}\" /Compress:max";
+                int exitCode = ProcessHelper.LaunchApp(Path.Combine(Environment.SystemDirectory, "dism.exe"), arguments, 0);
+                if (exitCode != 0 || !File.Exists(compacted))
+                {
+                    LogWrapper.Logger.Error($"CompactWim({wimFile}): dism returned {exitCode}");
+                    return false;
+                }
+                File.Delete(wimFile);
+                File.Move(compacted, wimFile);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error($"CompactWim({wimFile}) failed: {ex.Message}");
+                FileUtils.DeleteFileQuietly(compacted);
+                return false;
+            }
+        }
+
+        /// <summary>The languages of the first image in the WIM file.</summary>
+        public List<CultureInfo> GetWimLanguages(string wimFile)
+        {
+            return ReadImageInfo(wimFile)?.Languages?.ToList();
+        }
+
+        /// <summary>The default language of the first image in the WIM file.</summary>
+        public CultureInfo GetWimDefaultLanguage(string wimFile)
+        {
+            return ReadImageInfo(wimFile)?.DefaultLanguage;
+        }
+
+        private DismImageInfo ReadImageInfo(string wimFile)
+        {
             DismApi.Initialize(DismLogLevel.LogErrors);
             try
             {
                 DismImageInfoCollection images = DismApi.GetImageInfo(wimFile);
-                return images.Count > 0 ? images[0].ProductVersion.ToString() : string.Empty;
+                return images.Count > 0 ? images[0] : null;
+            }
+            finally
+            {
+                DismApi.Shutdown();
+            }
+        }
+
+        // Runs a DISM call between Initialize and Shutdown; false (logged) when it throws.
+        private static bool Run(string what, Action action)
+        {
+            try
+            {
+                DismApi.Initialize(DismLogLevel.LogErrors);
+                action();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error($"{what} failed: {ex.Message}");
+                return false;
             }
             finally
             {

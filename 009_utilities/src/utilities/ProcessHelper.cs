@@ -15,13 +15,25 @@ namespace utilities
         /// </summary>
         public static int LaunchApp(string programFilePath, string arguments, int waitTimeoutSeconds)
         {
+            return LaunchApp(programFilePath, arguments, waitTimeoutSeconds, null, ".", ProcessWindowStyle.Hidden, true);
+        }
+
+        /// <summary>
+        /// Runs a program with the verb (e.g. "runas") when given, in workingDirectory, and waits for it as above.
+        /// Returns its exit code.
+        /// </summary>
+        public static int LaunchApp(string programFilePath, string arguments, int waitTimeoutSeconds, string verb,
+            string workingDirectory, ProcessWindowStyle windowStyle, bool shouldCreateNoWindow)
+        {
             var startInfo = new ProcessStartInfo(programFilePath, arguments ?? string.Empty)
             {
-                WindowStyle = ProcessWindowStyle.Hidden,
-                CreateNoWindow = true,
+                WindowStyle = windowStyle,
+                CreateNoWindow = shouldCreateNoWindow,
                 UseShellExecute = false,
-                WorkingDirectory = "."
+                WorkingDirectory = string.IsNullOrEmpty(workingDirectory) ? "." : workingDirectory
             };
+            if (!string.IsNullOrEmpty(verb))
+                startInfo.Verb = verb;
             using (Process process = Process.Start(startInfo))
             {
                 if (waitTimeoutSeconds > 0)
