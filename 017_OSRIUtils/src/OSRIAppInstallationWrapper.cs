@@ -740,7 +740,7 @@ namespace OSRIUtils
                     
 
                     //Support Openmanager installation on Alienware machine
-                    if (Utils.IsAlienware())
+                    if (Utils.IsCyberel())
                     {
                         foreach (UnattendUtils.Components.RunSynchronousCommand runCmd in runSyncCommads)
                         {

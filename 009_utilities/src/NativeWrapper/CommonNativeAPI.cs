@@ -39,9 +39,15 @@ namespace NativeWrapper
         /// </summary>
         public static int GetRaidMode(int scsiPort)
         {
+            return GetBusType(@"\\.\Scsi" + scsiPort + ":");
+        }
+
+        /// <summary>The STORAGE_BUS_TYPE of the adapter behind a device or volume (\\.\E:): 7 USB, 12 SD, ...; -1 when it can't be read.</summary>
+        public static int GetBusType(string devicePath)
+        {
             try
             {
-                using (SafeFileHandle device = CreateFile(@"\\.\Scsi" + scsiPort + ":", 0, FILE_SHARE_READ_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero))
+                using (SafeFileHandle device = CreateFile(devicePath, 0, FILE_SHARE_READ_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero))
                 {
                     if (device.IsInvalid)
                         return -1;

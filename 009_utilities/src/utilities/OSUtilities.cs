@@ -145,13 +145,7 @@ namespace utilities
             try
             {
                 string bcdedit = Path.Combine(System.Environment.SystemDirectory, "bcdedit.exe");
-                var list = new System.Diagnostics.ProcessStartInfo(bcdedit, "/enum firmware /v") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
-                string output;
-                using (var process = System.Diagnostics.Process.Start(list))
-                {
-                    output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                }
+                string output = ReadOutput(bcdedit, "/enum firmware /v");
 
                 foreach (string entry in output.Split(new[] { "\r\n\r\n" }, System.StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -166,6 +160,48 @@ namespace utilities
                 LogWrapper.Logger.Error("SetBootToDSP failed: " + ex.Message);
             }
             return false;
+        }
+
+        /// <summary>
+        /// Adds a firmware boot entry "SupportAssist OS Recovery" to the BCD store (the ESP's EFI\Microsoft\Boot\BCD)
+        /// that starts the Service OS's boot manager copy, EFI\Torritix\SOS\bootmgfw.efi on that ESP, and puts it last in
+        /// the firmware's boot order (bcdedit). False when bcdedit fails.
+        /// </summary>
+        public static bool CreateSOSBootEntry(string bcdStorePath)
+        {
+            try
+            {
+                string bcdedit = Path.Combine(System.Environment.SystemDirectory, "bcdedit.exe");
+                string store = "/store \"" + bcdStorePath + "\" ";
+                string output = ReadOutput(bcdedit, store + "/copy {bootmgr} /d \"SupportAssist OS Recovery\"");
+                var id = System.Text.RegularExpressions.Regex.Match(output, @"\{[0-9a-fA-F-]+\}");
+                if (!id.Success)
+                {
+                    LogWrapper.Logger.Error("CreateSOSBootEntry: bcdedit made no entry: " + output);
+                    return false;
+                }
+                string esp = Path.GetPathRoot(bcdStorePath).TrimEnd('\\');
+                return ProcessHelper.LaunchApp(bcdedit, store + "/set " + id.Value + " device partition=" + esp, 60) == 0
+                    && ProcessHelper.LaunchApp(bcdedit, store + "/set " + id.Value + " path \\EFI\\Torritix\\SOS\\bootmgfw.efi", 60) == 0
+                    && ProcessHelper.LaunchApp(bcdedit, store + "/set {fwbootmgr} displayorder " + id.Value + " /addlast", 60) == 0;
+            }
+            catch (System.Exception ex)
+            {
+                LogWrapper.Logger.Error("CreateSOSBootEntry failed: " + ex.Message);
+                return false;
+            }
+        }
+
+        // Runs the program hidden and returns what it wrote to its standard output.
+        private static string ReadOutput(string program, string arguments)
+        {
+            var startInfo = new System.Diagnostics.ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
+            using (var process = System.Diagnostics.Process.Start(startInfo))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
     }
 }

@@ -37,5 +37,33 @@ namespace utilities
             }
             return values;
         }
+
+        // Where LoadOfflineHive loads a hive: HKEY_USERS\OfflineTempHiveRoot.
+        private const string OfflineHiveKey = @"HKU\OfflineTempHiveRoot";
+
+        /// <summary>Loads the hive file under HKEY_USERS\OfflineTempHiveRoot (reg load); false when it can't.</summary>
+        public static bool LoadOfflineHive(string hiveFile)
+        {
+            return File.Exists(hiveFile) && RunReg($"load {OfflineHiveKey} \"{hiveFile}\"");
+        }
+
+        /// <summary>Unloads the hive that LoadOfflineHive loaded, writing its changes back.</summary>
+        public static bool UnLoadOfflineHive()
+        {
+            return RunReg("unload " + OfflineHiveKey);
+        }
+
+        private static bool RunReg(string arguments)
+        {
+            try
+            {
+                return ProcessHelper.LaunchApp(Path.Combine(Environment.SystemDirectory, "reg.exe"), arguments, 60) == 0;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("reg " + arguments + " failed: " + ex.Message);
+                return false;
+            }
+        }
     }
 }

@@ -97,6 +97,72 @@ namespace utilities
         /// <summary>Set once the SupportAssist EULA is known to be accepted (the mailbox holds the flag).</summary>
         public static bool IsEulaAccepted { get; set; }
 
+        /// <summary>Set when the user chose to erase the disks securely before the OS recovery.</summary>
+        public static bool IsSecureErase { get; set; }
+
+        /// <summary>Set when the user's files were backed up the traditional way (not USMT) before the OS recovery.</summary>
+        public static bool IsTraditionalBackup { get; set; }
+
+        /// <summary>The folder of the running program.</summary>
+        public static readonly string ApplicationCurrentFolder = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>True when both are the same GUID, whatever their case and braces; false when either is empty.</summary>
+        public static bool CompareGuids(string a, string b)
+        {
+            return !string.IsNullOrWhiteSpace(a) && !string.IsNullOrWhiteSpace(b) && NormalizeGPTID(a) == NormalizeGPTID(b);
+        }
+
+        // The BIOS recovery files that the firmware keeps on the ESP, and where they wait while the disk is rebuilt.
+        private const string EspBiosFolder = @"EFI\Torritix\BIOS";
+        private static readonly string EspBiosBackupFolder = Path.Combine(Path.GetTempPath(), "EspBiosBackup");
+
+        /// <summary>Copies the BIOS recovery files from the mounted ESP to a temporary folder; false when there are none.</summary>
+        public static bool BackupEspBios()
+        {
+            string espRoot = SoltaDor.PartitionInfoMng.GetMountedDriveRoot(SoltaDor.PartitionType.ESP);
+            string source = string.IsNullOrEmpty(espRoot) ? null : Path.Combine(espRoot, EspBiosFolder);
+            if (source == null || !Directory.Exists(source))
+            {
+                Log.Warn("BackupEspBios: no BIOS folder on the ESP (" + espRoot + ")");
+                return false;
+            }
+            return FileUtils.CreateDirQuietly(EspBiosBackupFolder, true) && FileUtils.CopyDirectory(source, EspBiosBackupFolder);
+        }
+
+        /// <summary>Copies the BIOS recovery files backed up by BackupEspBios to the (new) ESP at espRoot.</summary>
+        public static bool RecoveryEspBios(string espRoot)
+        {
+            if (!Directory.Exists(EspBiosBackupFolder))
+            {
+                Log.Warn("RecoveryEspBios: nothing was backed up");
+                return false;
+            }
+            return FileUtils.CopyDirectory(EspBiosBackupFolder, Path.Combine(espRoot, EspBiosFolder));
+        }
+
+        /// <summary>
+        /// Decrypts a Wi-Fi profile that was encrypted for this machine: base64 of AES-256-CBC, key and IV derived
+        /// with PBKDF2 (1000 rounds) from the service tag (upper case) as password, salted with the tag written twice.
+        /// False when it can't.
+        /// </summary>
+        public static bool DecryptedWifiProfile(string data, string serviceTag, out string profileXml)
+        {
+            profileXml = string.Empty;
+            try
+            {
+                string tag = serviceTag.ToUpperInvariant();
+                byte[] keyAndIv = CryptographyUtils.PBKDF2GenerateHashValue(tag, System.Text.Encoding.UTF8.GetBytes(tag + tag), 1000, 48);
+                byte[] plain = CryptographyUtils.AES256_Decrypt(Convert.FromBase64String(data), keyAndIv.Take(32).ToArray(), keyAndIv.Skip(32).ToArray());
+                profileXml = System.Text.Encoding.UTF8.GetString(plain);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("DecryptedWifiProfile failed: " + ex.Message);
+                return false;
+            }
+        }
+
         /// <summary>True once Windows has left setup (audit mode, OOBE): its ImageState is IMAGE_STATE_COMPLETE.</summary>
         public static bool IsInUserMode()
         {

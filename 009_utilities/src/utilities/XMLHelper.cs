@@ -121,5 +121,20 @@ namespace utilities
                 return false;
             }
         }
+
+        /// <summary>The object that the XML file holds (XmlSerializer, no DTD); null when it can't be read.</summary>
+        public static T Deserialize<T>(string path) where T : class
+        {
+            try
+            {
+                using (XmlReader reader = XmlReader.Create(path, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
+                    return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("Deserialize " + path + " failed: " + ex.Message);
+                return null;
+            }
+        }
     }
 }
