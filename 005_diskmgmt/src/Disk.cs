@@ -54,6 +54,6 @@ namespace diskmgmt
 
         /// <summary>The free space inside the volumes of the disk's partitions.</summary>
         public ulong FreeSizeInBytes =>
-            (ulong)(PartitionUtils.GetPartitionsOnDisk((int)Number)?.Sum(p => p.Freespace) ?? 0);
+            (ulong)PartitionUtils.GetPartitionsOnDisk((int)Number).Sum(p => p.Freespace);
     }
 }

@@ -43,25 +43,25 @@ namespace diskmgmt
         /// </summary>
         public static Partition GetPartitionOnDisk(int diskIndex, int partitionIndex)
         {
-            return QueryPartitions($"DiskNumber = {diskIndex} AND PartitionNumber = {partitionIndex}")?.FirstOrDefault();
+            return QueryPartitions($"DiskNumber = {diskIndex} AND PartitionNumber = {partitionIndex}").FirstOrDefault();
         }
 
-        /// <summary>The partitions of the disk in WMI's order, with their volumes; null when WMI can't be asked.</summary>
+        /// <summary>The partitions of the disk in WMI's order, with their volumes; empty when WMI can't be asked.</summary>
         public static List<Partition> GetPartitionsOnDisk(int diskIndex)
         {
             return QueryPartitions($"DiskNumber = {diskIndex}");
         }
 
-        /// <summary>The partition numbers of the disk's partitions of that role (ESP, OS, Image, ...); null when WMI can't be asked.</summary>
+        /// <summary>The partition numbers of the disk's partitions of that role (ESP, OS, Image, ...).</summary>
         public static List<int> GetSpecialPartitionNumbers(uint diskIndex, SoltaDor.PartitionType type)
         {
-            return GetPartitionsOnDisk((int)diskIndex)?.Where(p => p.PartitionClass.ToString() == type.ToString()).Select(p => p.PartitionIndex).ToList();
+            return GetPartitionsOnDisk((int)diskIndex).Where(p => p.PartitionClass.ToString() == type.ToString()).Select(p => p.PartitionIndex).ToList();
         }
 
         /// <summary>Formats (quick) the volume labelled label on the disk, keeping the label; false when there is none or it fails.</summary>
         public static bool FormatVolume(uint diskIndex, string label, FileSystem fs)
         {
-            Partition partition = GetPartitionsOnDisk((int)diskIndex)?.FirstOrDefault(p => string.Equals(p.Label, label, StringComparison.OrdinalIgnoreCase));
+            Partition partition = GetPartitionsOnDisk((int)diskIndex).FirstOrDefault(p => string.Equals(p.Label, label, StringComparison.OrdinalIgnoreCase));
             return partition != null && partition.Format(fs, label, true);
         }
 
@@ -147,12 +147,13 @@ namespace diskmgmt
             return null;
         }
 
-        // The partitions that the WQL condition selects, each with its volume; null when WMI can't be asked.
+        // The partitions that the WQL condition selects, each with its volume (a partition without one has the label
+        // ""); empty when WMI can't be asked.
         private static List<Partition> QueryPartitions(string condition)
         {
+            var result = new List<Partition>();
             try
             {
-                var result = new List<Partition>();
                 var scope = new ManagementScope(StorageScope);
                 string query = "SELECT * FROM MSFT_Partition WHERE " + condition;
                 using (var searcher = new ManagementObjectSearcher(scope, new ObjectQuery(query)))
@@ -176,7 +177,7 @@ namespace diskmgmt
                                              volume?["FileSystem"] as string,
                                              Convert.ToInt64(volume?["SizeRemaining"] ?? 0L),
                                              partition["GptType"] as string,
-                                             volume?["FileSystemLabel"] as string,
+                                             volume?["FileSystemLabel"] as string ?? string.Empty,
                                              Convert.ToInt64(partition["Offset"]),
                                              Convert.ToInt32(partition["PartitionNumber"]),
                                              Convert.ToInt64(partition["Size"]),
@@ -185,13 +186,12 @@ namespace diskmgmt
                                              volume));
                     }
                 }
-                return result;
             }
             catch (Exception ex)
             {
                 LogWrapper.Logger.Error($"Partition query ({condition}) failed: {ex.Message}");
             }
-            return null;
+            return result;
         }
     }
 }

@@ -684,7 +684,7 @@ namespace OSRIUtils
                 {
                     if (label == string.Empty)
                     {
-                        if (fileSystem.ToUpper(ENCULTURE) == "RAW")
+                        if ((partitionSchemas[i].FSType ?? string.Empty).ToUpper(ENCULTURE) == "RAW")
                         {
                             lngSizeInBytes = (long)SystemInfo.GetTotalMemSize() * 1024 * 1024;
                         }

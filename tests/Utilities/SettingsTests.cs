@@ -60,6 +60,7 @@ namespace Tests.Utilities
                 "<platform name=\"any\"><setting name=\"b\">debug</setting><setting name=\"c\">any</setting></platform>");
 
             SysSosSettingsParser settings = SysSosSettingsParser.GetInstace();
+            settings.Reload();
 
             Assert.Equal("1", settings.GetValue("a"));
             Assert.Equal("debug", settings.GetValue("b"));
