@@ -32,16 +32,7 @@ namespace Microsoft.WMI.Storage
         public string SerialNumber => Convert.ToString(LateBoundObject["SerialNumber"]);
 
         /// <summary>Every disk that Windows sees.</summary>
-        public static DiskCollection GetInstances()
-        {
-            var instances = new DiskCollection();
-            using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery("SELECT * FROM MSFT_Disk")))
-            {
-                foreach (ManagementObject disk in searcher.Get())
-                    instances.Add(new MSFT_DISK(disk));
-            }
-            return instances;
-        }
+        public static DiskCollection GetInstances() => StorageQuery.GetInstances<DiskCollection, MSFT_DISK>("MSFT_Disk", o => new MSFT_DISK(o));
 
         public class DiskCollection : List<MSFT_DISK>
         {
@@ -64,15 +55,7 @@ namespace Microsoft.WMI.Storage
         /// <summary>STORAGE_BUS_TYPE: 7 USB, 12 SD, 13 MMC, ...</summary>
         public ushort BusType => Convert.ToUInt16(LateBoundObject["BusType"]);
 
-        public static List<MSFT_PHYSICALDISK> GetInstances()
-        {
-            var instances = new List<MSFT_PHYSICALDISK>();
-            using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery("SELECT * FROM MSFT_PhysicalDisk")))
-            {
-                foreach (ManagementObject disk in searcher.Get())
-                    instances.Add(new MSFT_PHYSICALDISK(disk));
-            }
-            return instances;
-        }
+        public static List<MSFT_PHYSICALDISK> GetInstances() =>
+            StorageQuery.GetInstances<List<MSFT_PHYSICALDISK>, MSFT_PHYSICALDISK>("MSFT_PhysicalDisk", o => new MSFT_PHYSICALDISK(o));
     }
 }

@@ -40,16 +40,8 @@ namespace Microsoft.WMI.Storage
         public bool IsActive => Convert.ToBoolean(PrivateLateBoundObject["IsActive"]);
 
         /// <summary>Every partition of every disk.</summary>
-        public static PartitionCollection GetInstances()
-        {
-            var instances = new PartitionCollection();
-            using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery("SELECT * FROM MSFT_Partition")))
-            {
-                foreach (ManagementObject partition in searcher.Get())
-                    instances.Add(new MSFT_PARTITION(partition));
-            }
-            return instances;
-        }
+        public static PartitionCollection GetInstances() =>
+            StorageQuery.GetInstances<PartitionCollection, MSFT_PARTITION>("MSFT_Partition", o => new MSFT_PARTITION(o));
 
         /// <summary>Deletes the partition; 0 on success, else the WMI error code.</summary>
         public uint DeleteObject(out ManagementBaseObject ExtendedStatus) => Invoke("DeleteObject", out ExtendedStatus);

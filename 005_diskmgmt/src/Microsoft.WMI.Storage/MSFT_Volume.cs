@@ -46,16 +46,8 @@ namespace Microsoft.WMI.Storage
 
         public ManagementPath Volume { get; }
 
-        public static PartitionToVolumeCollection GetInstances()
-        {
-            var instances = new PartitionToVolumeCollection();
-            using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery("SELECT * FROM MSFT_PartitionToVolume")))
-            {
-                foreach (ManagementBaseObject association in searcher.Get())
-                    instances.Add(new MSFT_PartitionToVolume(association));
-            }
-            return instances;
-        }
+        public static PartitionToVolumeCollection GetInstances() =>
+            StorageQuery.GetInstances<PartitionToVolumeCollection, MSFT_PartitionToVolume>("MSFT_PartitionToVolume", o => new MSFT_PartitionToVolume(o));
 
         public class PartitionToVolumeCollection : List<MSFT_PartitionToVolume>
         {

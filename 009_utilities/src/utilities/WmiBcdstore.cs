@@ -6,7 +6,7 @@ namespace utilities
     /// <summary>A BCD store opened through the BCD WMI provider (root\WMI, class BcdStore).</summary>
     public class WmiBcdstore
     {
-        internal static readonly ManagementScope Scope = new ManagementScope(@"root\WMI");
+        internal static ManagementScope Scope => new ManagementScope(@"root\WMI");
 
         private readonly string _storePath;
 
