@@ -118,12 +118,16 @@ namespace Tests.SOSInstallerTool
             Assert.Equal(OSRecoveryPreSetupStatus.PRESETUP_FAILED, (OSRecoveryPreSetupStatus)client.PartitionMgmtSvc.OSRecoveryPreSetup(true));
             Assert.Contains("<OSRecoveryPreSetupStatus>2</OSRecoveryPreSetupStatus>",
                 File.ReadAllText(DorviNor.MainOSContents.LocalSOSInstallerStatusXml));
+            client.Stop();
         }
 
         [Fact]
         public void CleanupRepairOperationStatus_AnswersFalseWithoutTheEngine()
         {
-            Assert.False(_tool.Connect().PartitionMgmtSvc.CleanupRepairOperationStatus());
+            SOSInstalWcfClient client = _tool.Connect();
+
+            Assert.False(client.PartitionMgmtSvc.CleanupRepairOperationStatus());
+            client.Stop();
         }
     }
 }

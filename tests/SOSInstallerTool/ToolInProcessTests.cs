@@ -65,7 +65,8 @@ namespace Tests.SOSInstallerTool
                 // 022's client, registered as SOSInstallSvc registers it, with the progress callback it hands on.
                 Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, port.ToString());
                 var progress = new BlockingCollection<string>();
-                new SOSInstalWcfClient(null, (operation, percent) => progress.Add(operation + " " + percent)).Start("4.0");
+                var client = new SOSInstalWcfClient(null, (operation, percent) => progress.Add(operation + " " + percent));
+                client.Start("4.0");
                 report.RegisterCallbackHandler(handler, null);
 
                 report.SetPercentCallback(Guid.NewGuid(), false, 40);
@@ -73,6 +74,7 @@ namespace Tests.SOSInstallerTool
                 string reported;
                 Assert.True(progress.TryTake(out reported, TimeSpan.FromSeconds(30)));
                 Assert.Equal("OSRecoveryPreSetupPartitioning 40", reported);
+                client.Stop();
             }
             finally
             {
