@@ -50,14 +50,14 @@ namespace Deployer
             catch (WrongParameterException ex)
             {
                 // Notify DeployManager of the Wrong Parameter error.
-                WindowHelper.NotifyError(InstallResultCode.E_GENERAL_ERROR);
+                WindowHelper.NotifyError(InstallResultCode.FAIL_UNKNOWN);
                 WindowHelper.ShowAutoCloseMessageBox(ex.Message, "Wrong parameter", WRONG_PARAMETER_MESSAGE_TIMEOUT_MS, NativeWrapper.WinAPI.MsgBoxStyle.MB_ICONERROR);
                 this.Close();
             }
             catch (Exception ex)
             {
                 LogWrapper.Logger.Error(String.Format("MainWindow failed {0}", ex));
-                WindowHelper.NotifyError(InstallResultCode.E_INIT_FAILED);
+                WindowHelper.NotifyError(InstallResultCode.FAIL_UNKNOWN);
                 this.Close();
             }
         }
@@ -84,22 +84,22 @@ namespace Deployer
         private void OnPostponeDeployment(object sender, RoutedEventArgs e)
         {
             string strSelectedPeriod = PostponePeriodCombo.SelectedItem as string;
-            InstallResultCode retryCode = InstallResultCode.E_RETRY_120_MIN;
+            InstallResultCode retryCode = InstallResultCode.RETRY_AFTER_120M;
 
             LogWrapper.Logger.Info("user delay :" + strSelectedPeriod);
             Closing -= OnUserCancel; //remove event hook
 
             if (strSelectedPeriod == Deployer.Resx.Resources.Welcom_period_30mins)
             {
-                retryCode = InstallResultCode.E_RETRY_30_MIN;
+                retryCode = InstallResultCode.RETRY_AFTER_30M;
             }
             else if (strSelectedPeriod == Deployer.Resx.Resources.Welcom_period_1hour)
             {
-                retryCode = InstallResultCode.E_RETRY_60_MIN;
+                retryCode = InstallResultCode.RETRY_AFTER_60M;
             }
             else if (strSelectedPeriod == Deployer.Resx.Resources.Welcom_period_2hours)
             {
-                retryCode = InstallResultCode.E_RETRY_120_MIN;
+                retryCode = InstallResultCode.RETRY_AFTER_120M;
             }
             else
             {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using PrisaRix.sosinstaller;
+using static PrisaRix.sosinstaller;
 using xmlhelper;
 using xmlhelper.Local;
 using xmlhelper.Win;
@@ -128,9 +128,9 @@ namespace Deployer
                 dePartition = new List<BackendFileInfo>();
             }
 
-            if (partitionFiles.ContainsKey(PartitionType.Esp))
+            if (partitionFiles.ContainsKey(PartitionType.ESP))
             {
-                espPartition = partitionFiles[PartitionType.Esp];
+                espPartition = partitionFiles[PartitionType.ESP];
             }
             else
             {
@@ -138,9 +138,9 @@ namespace Deployer
                 espPartition = new List<BackendFileInfo>();
             }
 
-            if (partitionFiles.ContainsKey(PartitionType.Soswim))
+            if (partitionFiles.ContainsKey(PartitionType.SOSWIM))
             {
-                soswimPartition = partitionFiles[PartitionType.Soswim];
+                soswimPartition = partitionFiles[PartitionType.SOSWIM];
             }
             else
             {
@@ -148,9 +148,9 @@ namespace Deployer
                 soswimPartition = new List<BackendFileInfo>();
             }
 
-            if (partitionFiles.ContainsKey(PartitionType.Winrewim))
+            if (partitionFiles.ContainsKey(PartitionType.WINREWIM))
             {
-                rewimPartition = partitionFiles[PartitionType.Winrewim];
+                rewimPartition = partitionFiles[PartitionType.WINREWIM];
             }
             else
             {
@@ -158,9 +158,9 @@ namespace Deployer
                 rewimPartition = new List<BackendFileInfo>();
             }
 
-            if (partitionFiles.ContainsKey(PartitionType.MainOSFiles))
+            if (partitionFiles.ContainsKey(PartitionType.MainOS))
             {
-                mainosPartition = partitionFiles[PartitionType.MainOSFiles];
+                mainosPartition = partitionFiles[PartitionType.MainOS];
             }
             else
             {

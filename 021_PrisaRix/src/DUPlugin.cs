@@ -15,11 +15,11 @@ using System.Timers;
 using Torritix.Asimov.Update.Custom;
 using DorviNor;
 using Microsoft.Win32;
-using sosinstaller;
+using static PrisaRix.sosinstaller;
 using utilities;
 using xmlhelper;
-using xmlhelper.Backend;
-using xmlhelper.Common;
+using static xmlhelper.Backend;
+using static xmlhelper.Common;
 using xmlhelper.Result;
 
 namespace PrisaRix
@@ -310,17 +310,17 @@ namespace PrisaRix
                     return null;
                 }
 
-                if(0 != sosinstaller.sosinstaller.try_mount_dellsupport(true))
+                if(0 != sosinstaller.try_mount_dellsupport(true))
                 {
                     LogWrapper.Logger.Error("PreUpdateCheck: Couldn't access DSP or is missing.");
-                    sosinstaller.sosinstaller.try_umount_dellsupport();
+                    sosinstaller.try_umount_dellsupport();
                     return null;
                 }
 
                 int minDSPMBThreshold;
                 if (Utils.IsSpaceCheckEnabled(out minDSPMBThreshold))
                 {
-                    long currentDSPSizeMB = sosinstaller.sosinstaller.GetTorritixSupportPartitionSizeMB();
+                    long currentDSPSizeMB = sosinstaller.GetTorritixSupportPartitionSizeMB();
                     LogWrapper.Logger.Info("PreUpdateCheck: Current DSP partition size in MB: " + currentDSPSizeMB);
                     if (currentDSPSizeMB < minDSPMBThreshold)
                     {
@@ -343,14 +343,14 @@ namespace PrisaRix
                 resource.absolutePath = Path.Combine(_downloadFilesBaseDir, DorviNor.MainOSContents.PropertyOverrides);
                 resources.Add(resource);
 
-                manType = ManifestType.Backend_SupportAssistOS_Live_Update_Manifest;
+                manType = ManifestType.SOS;
                 resource = new ResourceInfo();
                 resource.resourceLocation = ManifestConfig.GetBackendManifestName(manType, false);
                 resource.absolutePath = ManifestConfig.GetLocalManifestName(manType, _downloadFilesBaseDir);
                 resources.Add(resource);
 
                 resource = new ResourceInfo();
-                manType = ManifestType.Backend_SupportAssistOS_WindowsApplication;
+                manType = ManifestType.Windows;
                 resource.resourceLocation = ManifestConfig.GetBackendManifestName(manType, false);
                 resource.absolutePath = ManifestConfig.GetLocalManifestName(manType, _downloadFilesBaseDir);
                 resources.Add(resource);
@@ -363,14 +363,14 @@ namespace PrisaRix
                 resource.absolutePath = Path.Combine(prelivedir, DorviNor.MainOSContents.PropertyOverrides);
                 resources.Add(resource);
 
-                manType = ManifestType.Backend_SupportAssistOS_Live_Update_Manifest;
+                manType = ManifestType.SOS;
                 resource = new ResourceInfo();
                 resource.resourceLocation = ManifestConfig.GetBackendManifestName(manType, true);
                 resource.absolutePath = ManifestConfig.GetLocalManifestName(manType, prelivedir);
                 resources.Add(resource);
 
                 resource = new ResourceInfo();
-                manType = ManifestType.Backend_SupportAssistOS_WindowsApplication;
+                manType = ManifestType.Windows;
                 resource.resourceLocation = ManifestConfig.GetBackendManifestName(manType, true);
                 resource.absolutePath = ManifestConfig.GetLocalManifestName(manType, prelivedir);
                 resources.Add(resource);
@@ -378,13 +378,13 @@ namespace PrisaRix
                 if (!UpdaterUtils.ShouldDisableBaseSOSUpdate())
                 {
                     resource = new ResourceInfo();
-                    manType = ManifestType.Backend_SupportAssistOS_Drviers_Manifest;
+                    manType = ManifestType.Drivers;
                     resource.resourceLocation = ManifestConfig.GetVirtualBackendManifestUrl(manType);
                     resource.absolutePath = ManifestConfig.GetLocalManifestName(manType, _downloadFilesBaseDir);
                     resources.Add(resource);
 
                     resource = new ResourceInfo();
-                    manType = ManifestType.Backend_SupportAssistOS_BaseSOSManifest;
+                    manType = ManifestType.BaseSOS;
                     resource.resourceLocation = ManifestConfig.GetVirtualBackendManifestUrl(manType);
                     resource.absolutePath = ManifestConfig.GetLocalManifestName(manType, _downloadFilesBaseDir);
                     resources.Add(resource);
@@ -432,8 +432,8 @@ namespace PrisaRix
             string downloadFailedUrl = string.Empty;
             if (manifestsFailed?.listResources != null && manifestsFailed != null && manifestsFailed.listResources.Count > 0)
             {
-                var m1 = ManifestConfig.GetBackendManifestName(ManifestType.Backend_SupportAssistOS_Live_Update_Manifest, false);
-                var m2 = ManifestConfig.GetBackendManifestName(ManifestType.Backend_SupportAssistOS_WindowsApplication, false);
+                var m1 = ManifestConfig.GetBackendManifestName(ManifestType.SOS, false);
+                var m2 = ManifestConfig.GetBackendManifestName(ManifestType.Windows, false);
 
                 foreach (var resource in manifestsFailed.listResources)
                 {
@@ -612,11 +612,11 @@ namespace PrisaRix
                         {
                             foreach (PartitionFileListManage partMng in partitionFileListMngs)
                             {
-                                if(isSOS && partMng.Type != PartitionType.PLUGIN)
+                                if(isSOS && partMng.Type != PartitionType.Windows)
                                 {
                                     partMng.FullBackendFiles.Clear();
                                 }
-                                else if(!isSOS && partMng.Type == PartitionType.PLUGIN)
+                                else if(!isSOS && partMng.Type == PartitionType.Windows)
                                 {
                                     partMng.FullBackendFiles.Clear();
                                 }
@@ -753,7 +753,7 @@ namespace PrisaRix
             }
             else
             {
-                isValidPartSOS = WimScanner.IsValidPartition(WimScanner.CompID.SOSWIM);
+                isValidPartSOS = WimScanner.IsValidPartition(WimScanner.CompID.SOS);
             }
 
             if (isValidPartSOS)
@@ -768,7 +768,7 @@ namespace PrisaRix
                 if(overrCheck == OverrideFileCheck.Passed)
                 {
                     needRemove = false;
-                    ResourceInfo backendSupportMan = GetManifestResource(manifestsSuccessful, ManifestType.Backend_SupportAssistOS_Live_Update_Manifest, isPrevious);
+                    ResourceInfo backendSupportMan = GetManifestResource(manifestsSuccessful, ManifestType.SOS, isPrevious);
                     if (backendSupportMan != null)
                     {
                         //step-8, check backend support manifest's OS Min/Max Version
@@ -906,7 +906,7 @@ namespace PrisaRix
                 LogWrapper.Logger.Debug("SOS manifest exceptions in blocklist: " + needRemove);
                 if (!inBlockList)
                 {
-                    var manFile = ManifestConfig.GetLocalManifestName(ManifestType.Backend_SupportAssistOS_Live_Update_Manifest, _downloadFilesBaseDir);
+                    var manFile = ManifestConfig.GetLocalManifestName(ManifestType.SOS, _downloadFilesBaseDir);
                     versionCheckResult = CheckBackendExptionInfo(manFile);
                     if (!versionCheckResult)
                     {
@@ -918,7 +918,7 @@ namespace PrisaRix
 
             if (versionCheckResult)
             {
-                ResourceInfo winAplManifest = GetManifestResource(manifestsSuccessful, ManifestType.Backend_SupportAssistOS_WindowsApplication, isPrevious);
+                ResourceInfo winAplManifest = GetManifestResource(manifestsSuccessful, ManifestType.Windows, isPrevious);
 
                 if (winAplManifest != null)
                 {
@@ -975,25 +975,25 @@ namespace PrisaRix
                 {
                     if (_needUpdateBaseSOS)
                     {
-                        hasSame = ResolveFileList.ResolveUpdatedAndObsoleteFiles(partitionFileListMngs, isPrevious, PartitionType.BASE_SOS);
+                        hasSame = ResolveFileList.ResolveUpdatedAndObsoleteFiles(partitionFileListMngs, isPrevious, PartitionType.SOSWIM);
                     }
                     else
                     {
-                        hasSame = ResolveFileList.ResolveUpdatedAndObsoleteFiles(partitionFileListMngs, isPrevious, PartitionType.MAIN_SOS);
+                        hasSame = ResolveFileList.ResolveUpdatedAndObsoleteFiles(partitionFileListMngs, isPrevious, PartitionType.MainOS);
                     }
                     LogWrapper.Logger.FatalIf(hasSame, "DoUpdateCheck ResolveUpdatedAndObsoleteFiles failed!");
                     if (hasSame)
                     {
                         //if WinRE partition is not exist, force Deployer to no scan. Adapt situation that no SOS or winRE partition
-                        isValidWinRE = WimScanner.IsValidPartition(WimScanner.CompID.WINRE);
+                        isValidWinRE = WimScanner.IsValidPartition(WimScanner.CompID.WRE);
 
                         LogWrapper.Logger.Info("DoUpdateCheck isValidPartSOS:" + isValidPartSOS + ", isValidWinRE:" + isValidWinRE);
                         foreach(PartitionFileListManage partMng in partitionFileListMngs)
                         {
-                            if(!isValidPartSOS && (partMng.Type == PartitionType.SOS ||
-                                partMng.Type == PartitionType.OS ||
-                                partMng.Type == PartitionType.BASE_SOS)
-                                || (!isValidWinRE && partMng.Type == PartitionType.WINRE))
+                            if(!isValidPartSOS && (partMng.Type == PartitionType.TorritixSupport ||
+                                partMng.Type == PartitionType.ESP ||
+                                partMng.Type == PartitionType.SOSWIM)
+                                || (!isValidWinRE && partMng.Type == PartitionType.WINREWIM))
                             {
                                 partMng.Reset();
                                 LogWrapper.Logger.Info("DoUpdateCheck cleared invlid partition files. Type: " + partMng.Type);
@@ -1039,7 +1039,7 @@ namespace PrisaRix
                         // At this point it's possible that some files are downloaded. 
                         //so there is no use of error filtering here. Errors will be handled in deployment phase.
 
-                        var manInfo = GetManifestResource(manifestList, ManifestType.Backend_SupportAssistOS_Live_Update_Manifest, isPrevious);
+                        var manInfo = GetManifestResource(manifestList, ManifestType.SOS, isPrevious);
                         if (manInfo != null)
                         {
                             var rv = ManifestConfig.GetBackendSOSVersion(manInfo.absolutePath);
@@ -1140,8 +1140,8 @@ namespace PrisaRix
             bool result = false;
             string curSignature = null;
 
-            var sourceFile = GetManifestResource(manifestList, ManifestType.Backend_SupportAssistOS_WindowsApplication, isPrevious);
-            var destFile = GetManifestResource(manifestList, ManifestType.Backend_SupportAssistOS_Live_Update_Manifest, isPrevious);
+            var sourceFile = GetManifestResource(manifestList, ManifestType.Windows, isPrevious);
+            var destFile = GetManifestResource(manifestList, ManifestType.SOS, isPrevious);
             curSignature = BackendManifestsCopy.GenCombinedFilesHash(sourceFile.absolutePath, destFile.absolutePath);
 
             string signature = UpdaterUtils.GetLastUpdateSignature();
@@ -1193,7 +1193,7 @@ namespace PrisaRix
                     }
                 }
 
-                if (partition.Type != PartitionType.WINRE && !toCopyManifests.GetValueOrDefault())
+                if (partition.Type != PartitionType.WINREWIM && !toCopyManifests.GetValueOrDefault())
                 {
                     if (isSameManifest)
                     {
@@ -1215,7 +1215,7 @@ namespace PrisaRix
                 string supportMan = null;
 
                 var resource = new ResourceInfo();
-                var type = ManifestType.Backend_SupportAssistOS_WindowsApplication;
+                var type = ManifestType.Windows;
                 supportMan = ManifestConfig.GetLocalManifestName(
                         type, localfolder);
 
@@ -1227,7 +1227,7 @@ namespace PrisaRix
                     rsouceList.Add(resource);
                 } else
                 {
-                    type = ManifestType.Backend_SupportAssistOS_Live_Update_Manifest;
+                    type = ManifestType.SOS;
                     supportMan = ManifestConfig.GetLocalManifestName(
                         type, localfolder);
 
@@ -1298,7 +1298,7 @@ namespace PrisaRix
             var resources = new List<ResourceInfo>();
             var shouldContinueCheckUpdates = true;
             _needUpdateBaseSOS = false;
-            var baseSosMan = GetManifestResource(manifestList, ManifestType.Backend_SupportAssistOS_BaseSOSManifest, false);
+            var baseSosMan = GetManifestResource(manifestList, ManifestType.BaseSOS, false);
 
             if (baseSosMan != null)
             {
@@ -1314,7 +1314,7 @@ namespace PrisaRix
 
                         var rootDir = Path.Combine(_downloadFilesBaseDir, "BaseSOS");
 
-                        var driverMan = GetManifestResource(manifestList, ManifestType.Backend_SupportAssistOS_Drviers_Manifest, false);
+                        var driverMan = GetManifestResource(manifestList, ManifestType.Drivers, false);
 
                         if (driverMan != null)
                         {
@@ -1539,7 +1539,7 @@ namespace PrisaRix
                 {
                     new InstallResult() {
                         appName = SOS_Installer_DisplayName,
-                        status = InstallResultCode.PARTICAL_FILES_NOT_DOWNLOAD.ToString(),
+                        status = InstallResultCode.FAIL_LACK_FILE.ToString(),
                         version = string.IsNullOrEmpty(_downloadedVersion) ? MeaninglessString : _downloadedVersion,
                         logPath = MeaninglessString
                     }
@@ -1547,7 +1547,7 @@ namespace PrisaRix
 
                 updateResult.installResults = _failerInstallResults;
                 UpdaterUtils.SetSourceToReadOnly(true);
-                SaveErrorInfo(downloadDir, InstallResultCode.PARTICAL_FILES_NOT_DOWNLOAD.ToString());
+                SaveErrorInfo(downloadDir, InstallResultCode.FAIL_LACK_FILE.ToString());
                 return updateResult;
             }
 
@@ -1582,7 +1582,7 @@ namespace PrisaRix
                 LogWrapper.Logger.Info("InitiateUpdate(), check deploy file list error! ");
                 List<InstallResult> _failerInstallResults = new List<InstallResult> { new InstallResult() {
                         appName = SOS_Installer_DisplayName,
-                        status = InstallResultCode.ERROR_FILELISTS_CONTENT_ERROR.ToString(),
+                        status = InstallResultCode.FAIL_WRONG_PARAMETER.ToString(),
                         version = MeaninglessString,
                         logPath = MeaninglessString
                     }
@@ -1686,7 +1686,7 @@ namespace PrisaRix
                                 appName = null;
                                 appVersion = null;
                             }
-                            allSucceeded = allSucceeded && (softwareInstallResult.ResultCode == InstallResultCode.SUCCESSFUL);
+                            allSucceeded = allSucceeded && (softwareInstallResult.ResultCode == InstallResultCode.SUCCESS);
                             installResults.Add(new InstallResult()
                             {
                                 appName = appName,
@@ -1729,7 +1729,7 @@ namespace PrisaRix
                     NotifyDeployerStatus(null);
                     installResults = new List<InstallResult> { new InstallResult() {
                             appName = SOS_Installer_DisplayName,
-                            status = InstallResultCode.PARTICAL_FILES_NOT_DOWNLOAD.ToString(),
+                            status = InstallResultCode.FAIL_LACK_FILE.ToString(),
                             version = MeaninglessString,
                             logPath = MeaninglessString
                         }
@@ -1741,7 +1741,7 @@ namespace PrisaRix
                 installResults = new List<InstallResult> {
                     new InstallResult() {
                         appName = SOS_Installer_DisplayName,
-                        status = InstallResultCode.FAILED.ToString(),
+                        status = InstallResultCode.FAIL_CREATE_PROCESS.ToString(),
                         version = MeaninglessString,
                         logPath = MeaninglessString
                     }
@@ -1798,13 +1798,13 @@ namespace PrisaRix
             }
             else
             {
-                ir = deployResult?.Find((e) => Enum.GetName(typeof(PartitionType), PartitionType.WINRE).Equals(e.ProgInfo.DisplayName));
+                ir = deployResult?.Find((e) => Enum.GetName(typeof(PartitionType), PartitionType.WINREWIM).Equals(e.ProgInfo.DisplayName));
                 urs.WinreStatus = ir != null ? ir.ResultCode.ToString() : "None";
 
-                ir = deployResult?.Find((e) => Enum.GetName(typeof(PartitionType), PartitionType.SOS).Equals(e.ProgInfo.DisplayName));
+                ir = deployResult?.Find((e) => Enum.GetName(typeof(PartitionType), PartitionType.TorritixSupport).Equals(e.ProgInfo.DisplayName));
                 urs.SosStatus = ir != null ? ir.ResultCode.ToString() : "None";
 
-                ir = deployResult?.Find((e) => Enum.GetName(typeof(PartitionType), PartitionType.PLUGIN).Equals(e.ProgInfo.DisplayName));
+                ir = deployResult?.Find((e) => Enum.GetName(typeof(PartitionType), PartitionType.Windows).Equals(e.ProgInfo.DisplayName));
                 urs.WinAppStatus = ir != null ? ir.ResultCode.ToString() : "None";
 
 
@@ -2101,16 +2101,16 @@ namespace PrisaRix
 
                     _genManifestInProgress = true; // create/overwrite deployer inifiles only under lock
                     LogWrapper.Logger.Info("Start to scan torritix support partition.");
-                    sosinstaller.sosinstaller.force_scan_dellsupport();
+                    sosinstaller.force_scan_dellsupport();
                     LogWrapper.Logger.Info("Finished to scan torritix support partition.");
 
                     LogWrapper.Logger.Info("Start to scan ESP.");
-                    sosinstaller.sosinstaller.force_scan_esp();
+                    sosinstaller.force_scan_esp();
                     LogWrapper.Logger.Info("Finished to scan ESP");
 
 
                     LogWrapper.Logger.Info("Start to scan base sos wim version.");
-                    sosinstaller.sosinstaller.force_scan_basesos();
+                    sosinstaller.force_scan_basesos();
                     LogWrapper.Logger.Info("Finished to scan base sos wim version.");
 
                     if (!File.Exists(sosMainfestPath))
@@ -2302,7 +2302,7 @@ namespace PrisaRix
                     continue;
                 }
 
-                if (partMng.Type == PartitionType.SOS)
+                if (partMng.Type == PartitionType.TorritixSupport)
                 {
                     if (!mp1IsMounted)
                     {
@@ -2346,7 +2346,7 @@ namespace PrisaRix
                     }
                 }
 
-                if (partMng.Type == PartitionType.PLUGIN)
+                if (partMng.Type == PartitionType.Windows)
                 {
                     List<DeleteNodeInfo> ret = new List<DeleteNodeInfo>();
                     foreach (DeleteNodeInfo delInfo in partMng.DelNodesList)
@@ -2389,7 +2389,7 @@ namespace PrisaRix
                     partMng.DelNodesList = ret;
                 }
 
-                if (partMng.Type == PartitionType.OS)
+                if (partMng.Type == PartitionType.ESP)
                 {
                     if (!espIsMounted)
                     {
@@ -2549,10 +2549,10 @@ namespace PrisaRix
 
         private bool IsExistKeyFile(DownloadInfo manifestsSuccessful, bool isPrevious)
         {
-            var sosMan = GetManifestResource(manifestsSuccessful, ManifestType.Backend_SupportAssistOS_Live_Update_Manifest, isPrevious);
-            var winMan = GetManifestResource(manifestsSuccessful, ManifestType.Backend_SupportAssistOS_WindowsApplication, isPrevious);
-            var driverMan = GetManifestResource(manifestsSuccessful, ManifestType.Backend_SupportAssistOS_Drviers_Manifest, false);
-            var baseSosMan = GetManifestResource(manifestsSuccessful, ManifestType.Backend_SupportAssistOS_BaseSOSManifest, false);
+            var sosMan = GetManifestResource(manifestsSuccessful, ManifestType.SOS, isPrevious);
+            var winMan = GetManifestResource(manifestsSuccessful, ManifestType.Windows, isPrevious);
+            var driverMan = GetManifestResource(manifestsSuccessful, ManifestType.Drivers, false);
+            var baseSosMan = GetManifestResource(manifestsSuccessful, ManifestType.BaseSOS, false);
            
             if(sosMan != null || winMan != null)
             {

@@ -272,9 +272,9 @@ namespace PrisaRix
 
         static readonly Dictionary<PartitionType, long> _localMFSizeLimits = new Dictionary<PartitionType, long>()
         {
-            {PartitionType.Recovery_WIMFILE, 500000}, // 500K
-            {PartitionType.Recovery, 500000}, //500K
-            {PartitionType.SOS, 10000000}, // 10M
+            {PartitionType.WINREWIM, 500000}, // 500K
+            {PartitionType.SOSWIM, 500000}, //500K
+            {PartitionType.TorritixSupport, 10000000}, // 10M
             {PartitionType.ESP, 10000000}, //10M
         };
         public static bool ParseLocalFullFiles(List<PartitionFileListManage> partitionFileListMngs)
@@ -339,7 +339,7 @@ namespace PrisaRix
                     bool isFound = false;
                     foreach(var info in localList)
                     {
-                        if (PartitionType.SOS == item.Partition)
+                        if (PartitionType.TorritixSupport == item.Partition)
                         {
                             LogWrapper.Logger.Debug("local manifest target: " + info.TargetPath);
                             isFound = true;
@@ -372,7 +372,7 @@ namespace PrisaRix
             return true;
         }
 
-        public static bool ResolveUpdatedAndObsoleteFiles(List<PartitionFileListManage> partitionFileListMngs, bool isPrevious = false,PartitionType forceUpdatePartitionType = PartitionType.RESERVE)
+        public static bool ResolveUpdatedAndObsoleteFiles(List<PartitionFileListManage> partitionFileListMngs, bool isPrevious = false,PartitionType forceUpdatePartitionType = PartitionType.Unknown)
         {
             LogWrapper.Logger.FatalIf(partitionFileListMngs != null, "Coding miss");
             foreach (PartitionFileListManage partitionFileListMng in partitionFileListMngs)
@@ -429,7 +429,7 @@ namespace PrisaRix
 
                         localFilesList.Remove(same);
                     }
-                    if (partitionFileListMng.Type == PartitionType.SOS && backendFile.FileInfo.DriverInject)
+                    if (partitionFileListMng.Type == PartitionType.TorritixSupport && backendFile.FileInfo.DriverInject)
                     {
                         if (drvInfoList == null)
                             SOSDrvManifest.GetDrvInfoList(out drvInfoList);
@@ -477,7 +477,7 @@ namespace PrisaRix
                 if (mng.UpdatedFiles != null)
                 {
                     LocalFolderConfig folderConfig = LocalFolderConfig.FindLocalFolderConfig(mng.Type);
-                    if (mng.Type == PartitionType.SOS_WIMFILE)
+                    if (mng.Type == PartitionType.Windows)
                     {
                         string fWinReFilePrevPath = folderConfig.GetFullPath();
 
@@ -507,7 +507,7 @@ namespace PrisaRix
                     }
                 }
 
-                if (mng.Type == PartitionType.SOS || mng.Type == PartitionType.Recovery_WIMFILE || mng.Type == PartitionType.Recovery)
+                if (mng.Type == PartitionType.TorritixSupport || mng.Type == PartitionType.WINREWIM || mng.Type == PartitionType.SOSWIM)
                 {
                     if (mng.DelNodesList != null && mng.DelNodesList.Count() > 0)
                     {
@@ -516,7 +516,7 @@ namespace PrisaRix
                     }
                 }
 
-                if (mng.Type == PartitionType.SOS ||mng.Type == PartitionType.Recovery_WIMFILE || mng.Type == PartitionType.ESP)
+                if (mng.Type == PartitionType.TorritixSupport ||mng.Type == PartitionType.WINREWIM || mng.Type == PartitionType.ESP)
                 {
                     if (mng.RegChangesList != null && mng.RegChangesList.Count() > 0)
                     {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using DorviNor;
-using Excalibur;
 using utilities;
 using System.Threading;
 using System.Timers;

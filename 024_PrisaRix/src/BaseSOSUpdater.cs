@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using sosinstaller;
+using static PrisaRix.sosinstaller;
 using xmlhelper;
 using utilities;
 using Microsoft.Dism;
@@ -94,7 +94,7 @@ namespace PrisaRix
             try
             {
                 WmiBcdstore store = new WmiBcdstore(storePath);
-                BCDObject[] objArray = store.EnumerateObjects(BCDObjectType.OsLoader);
+                BCDObject[] objArray = store.EnumerateObjects(BCDObjectType.BCDAPPLICATION_OSLOADER);
                 if (objArray == null)
                 {
                     return;

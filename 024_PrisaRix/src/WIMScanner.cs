@@ -10,7 +10,7 @@ using LogWrapper;
 using Microsoft.Dism;
 using PrisaRix;
 using DorviNor;
-using sosinstaller;
+using static PrisaRix.sosinstaller;
 using utilities;
 
 namespace PrisaRix
@@ -154,7 +154,7 @@ namespace PrisaRix
             string path = MainOSContents.GetPartLocalManPath(_compIDPartLables[comp]);
             if (!String.IsNullOrWhiteSpace(filePath))
                 path = filePath;
-            ManifestDumper dumper = new ManifestDumper(HashAlgorithmType.SHA512, null);
+            ManifestDumper dumper = new ManifestDumper(HashAlgorithmType.md5, null);
             if (Directory.Exists(strMountPoint))
             {
                 dumper.gen_filenode_by_files(strMountPoint, files);

@@ -8,6 +8,7 @@ using System.Reflection;
 using DorviNor;
 using utilities;
 using xmlhelper;
+using Result = xmlhelper.Result;
 
 namespace PrisaRix
 {
@@ -352,7 +353,7 @@ namespace PrisaRix
                 {
                     LogWrapper.Logger.Warn(String.Format(
                         _global_log_pref + _local_log_pref + "no entry to install"));
-                    _gentor.add_returncode(Result.InstallResultCode.NOTHING_TO_INSTALL);
+                    _gentor.add_returncode(Result.InstallResultCode.FAIL_NO_INSTALL_ENTRIES);
                     return false;
                 }
 
@@ -363,7 +364,7 @@ namespace PrisaRix
                     {
                         LogWrapper.Logger.Error(
                             _global_log_pref + _local_log_pref + "MD5 mismatch @ " + entry.src);
-                        _gentor.add_returncode(Result.InstallResultCode.MD5_CHECK_FAIL);
+                        _gentor.add_returncode(Result.InstallResultCode.FAIL_CHECKSUM_ERROR);
                         return false;
                     }
                 }
@@ -421,7 +422,7 @@ namespace PrisaRix
                     "{0} {1}\r\n{2}", _global_log_pref + _local_log_pref, e.Message, e.StackTrace));
 
                 _gentor.add_warning_message(_global_log_pref + _local_log_pref + ir.ToString());
-                _gentor.add_returncode(Result.InstallResultCode.SET_SOSENABLER_FLAG_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_SET_SOS_ENABLE_FLAG);
             }
 
             return ir;
@@ -475,7 +476,7 @@ namespace PrisaRix
             catch (Exception e)
             {
                 ir = InternalInstallResult.INSTALL_MAINOS_FAIL;
-                _gentor.add_returncode(Result.InstallResultCode.INSTALL_MAINOS_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_INSTALL_TO_MAIN_OS);
                 LogWrapper.Logger.Error(String.Format(
                "{0} {1}\r\n{2}", _global_log_pref + _local_log_pref, e.Message, e.StackTrace));
             }
@@ -494,7 +495,7 @@ namespace PrisaRix
             InternalInstallResult ir = InternalInstallResult.SUCCESS;
             string _local_log_pref = "INST-DELLSUPPORT: ";
             //count entries need to be installed
-            int cnt_entries = install_entries.Count(e => e.partition.Equals("DELLSUPPORT", System.StringComparison.OrdinalIgnoreCase));
+            int cnt_entries = install_entries.Count(e => e.partition.Equals("TorritixSupport", System.StringComparison.OrdinalIgnoreCase));
 
             LogWrapper.Logger.Info(_global_log_pref + _local_log_pref + "begin, count:" + cnt_entries);
 
@@ -509,7 +510,7 @@ namespace PrisaRix
 
             if (InternalInstallResult.SUCCESS != (ir = try_mount_dellsupport()))
             {
-                _gentor.add_returncode(Result.InstallResultCode.DSP_MOUNT_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_SOS_PARTITION_MOUNT);
                 _gentor.add_fail_reason(_global_log_pref + _local_log_pref + ir.ToString());
 
                 try_umount_dellsupport();
@@ -520,7 +521,7 @@ namespace PrisaRix
             {
                 foreach (InstallEntry entry in install_entries)
                 {
-                    if (entry.partition.Equals("DELLSUPPORT", System.StringComparison.OrdinalIgnoreCase))
+                    if (entry.partition.Equals("TorritixSupport", System.StringComparison.OrdinalIgnoreCase))
                     {
                         //remove possible leading '\' to be joined
                         //('\' will stop Path.Combine() during normalization if presented first)
@@ -552,7 +553,7 @@ namespace PrisaRix
             catch (Exception e)
             {
                 ir = InternalInstallResult.INSTALL_DELLSUPPORT_FAIL;
-                _gentor.add_returncode(Result.InstallResultCode.INSTALL_DELLSUPPORT_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_INSTALL_TO_DSP);
                 LogWrapper.Logger.Error(String.Format(
                     "{0} {1}\r\n{2}", _global_log_pref + _local_log_pref, e.Message, e.StackTrace));
             }
@@ -579,7 +580,7 @@ namespace PrisaRix
                     LogWrapper.Logger.Error(_global_log_pref + _local_log_pref
                    + "failed to find dsp partition and give up the update.");
 
-                    _gentor.add_returncode(Result.InstallResultCode.DSP_MOUNT_FAIL);
+                    _gentor.add_returncode(Result.InstallResultCode.FAIL_SOS_PARTITION_MOUNT);
                     _gentor.add_fail_reason(_global_log_pref + _local_log_pref + ir.ToString());
                        
                     try_umount_dellsupport();
@@ -592,7 +593,7 @@ namespace PrisaRix
                 LogWrapper.Logger.Error(_global_log_pref + _local_log_pref
                + "failed to find esp partition and give up the update.");
 
-                _gentor.add_returncode(Result.InstallResultCode.ESP_MOUNT_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_ESP_PARTITION_MOUNT);
                 _gentor.add_fail_reason(_global_log_pref + _local_log_pref + ir.ToString());
 
                 try_umount_esp();
@@ -613,7 +614,7 @@ namespace PrisaRix
             catch (Exception e)
             {
                 ir = InternalInstallResult.UPDATE_BASESOS_FAIL;
-                _gentor.add_returncode(Result.InstallResultCode.UPDATE_BASESOS_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_UPDATE_BASE_WIM);
                 LogWrapper.Logger.Error(String.Format(
                 "{0} {1}\r\n{2}", _global_log_pref + _local_log_pref, e.Message, e.StackTrace));
             }
@@ -646,7 +647,7 @@ namespace PrisaRix
 
             if (InternalInstallResult.SUCCESS != (ir = try_mount_esp()))
             {
-                _gentor.add_returncode(Result.InstallResultCode.ESP_MOUNT_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_ESP_PARTITION_MOUNT);
                 _gentor.add_fail_reason(_global_log_pref + _local_log_pref + ir.ToString());
 
                 try_umount_esp();
@@ -686,7 +687,7 @@ namespace PrisaRix
             catch (Exception e)
             {
                 ir = InternalInstallResult.INSTALL_ESP_FAIL;
-                _gentor.add_returncode(Result.InstallResultCode.INSTALL_ESP_FAIL);
+                _gentor.add_returncode(Result.InstallResultCode.FAIL_INSTALL_TO_ESP);
                 LogWrapper.Logger.Info(String.Format(
                 "{0} {1}\r\n{2}", _global_log_pref + _local_log_pref, e.Message, e.StackTrace));
             }
@@ -726,7 +727,7 @@ namespace PrisaRix
             {
                 InternalInstallResult ir = InternalInstallResult.SUCCESS;
 
-                _gentor.add_program_info(PartitionType.DELLSUPPORT.ToString()
+                _gentor.add_program_info(PartitionType.TorritixSupport.ToString()
                    , Assembly.GetExecutingAssembly().GetName().Version.ToString(), "Torritix Inc.");
                 _gentor.add_need_restart(false);
                 _gentor.add_returncode(Result.InstallResultCode.SUCCESS);
@@ -968,16 +969,16 @@ namespace PrisaRix
             try
             {
                 List<BackendFileInfo> backendFiles = null;
-                if (null != partitionFiles && partitionFiles.ContainsKey(PartitionType.DELLSUPPORT))
+                if (null != partitionFiles && partitionFiles.ContainsKey(PartitionType.TorritixSupport))
                 {
-                    backendFiles = partitionFiles[PartitionType.DELLSUPPORT];
+                    backendFiles = partitionFiles[PartitionType.TorritixSupport];
                 }
 
                 //iterate over to be deleted items
                 foreach (var node in delNodes)
                 {
                     //(the specified partition thru registry or com or sfc can't be trusted)
-                    if (node.Partition == PartitionType.DELLSUPPORT && !node.IsRegisterKey && string.IsNullOrEmpty(node.Container))
+                    if (node.Partition == PartitionType.TorritixSupport && !node.IsRegisterKey && string.IsNullOrEmpty(node.Container))
                     {
                         isDeleted = true;
                         //construct to be deleted file or dir path

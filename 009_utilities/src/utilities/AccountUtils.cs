@@ -14,12 +14,12 @@ namespace utilities
     public static class AccountUtils
     {
         private const string ProfileListKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList";
-        private const uint NoSession = 0xFFFFFFFF;
+        internal const uint NoSession = 0xFFFFFFFF;
         private const int WTSUserName = 5;
         private const int WTSDomainName = 7;
 
         [DllImport("kernel32.dll")]
-        private static extern uint WTSGetActiveConsoleSessionId();
+        internal static extern uint WTSGetActiveConsoleSessionId();
 
         [DllImport("wtsapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool WTSQuerySessionInformation(IntPtr hServer, uint sessionId, int infoClass, out IntPtr buffer, out uint bytesReturned);
@@ -31,7 +31,7 @@ namespace utilities
         private const int LOGON32_PROVIDER_DEFAULT = 0;
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct STARTUPINFO
+        internal struct STARTUPINFO
         {
             public int cb;
             public string lpReserved, lpDesktop, lpTitle;
@@ -41,7 +41,7 @@ namespace utilities
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        private struct PROCESS_INFORMATION
+        internal struct PROCESS_INFORMATION
         {
             public IntPtr hProcess, hThread;
             public int dwProcessId, dwThreadId;
@@ -51,12 +51,12 @@ namespace utilities
         private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool CreateProcessAsUser(IntPtr token, string applicationName, string commandLine, IntPtr processAttributes,
+        internal static extern bool CreateProcessAsUser(IntPtr token, string applicationName, string commandLine, IntPtr processAttributes,
             IntPtr threadAttributes, bool inheritHandles, uint creationFlags, IntPtr environment, string currentDirectory,
             ref STARTUPINFO startupInfo, out PROCESS_INFORMATION processInformation);
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr handle);
+        internal static extern bool CloseHandle(IntPtr handle);
 
         /// <summary>
         /// The user logged on at the console: domain, name, SID, profile folder, the profile's registry node

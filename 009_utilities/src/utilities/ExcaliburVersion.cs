@@ -19,6 +19,35 @@ namespace utilities
             parts = version.Trim().Split('.').Select(p => int.Parse(p, System.Globalization.NumberStyles.None)).ToArray();
         }
 
+        /// <summary>Parses version; false (and null) when it is not a dotted-number version.</summary>
+        public static bool TryParse(string version, out ExcaliburVersion result)
+        {
+            try
+            {
+                result = new ExcaliburVersion(version);
+                return true;
+            }
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentNullException || ex is OverflowException)
+            {
+                result = null;
+                return false;
+            }
+        }
+
+        /// <summary>Compares part by part; a missing part counts as 0 (4.2.0 equals 4.2.0.0). Any version is greater than null.</summary>
+        public int CompareTo(ExcaliburVersion other)
+        {
+            if (other == null)
+                return 1;
+            for (int i = 0; i < Math.Max(parts.Length, other.parts.Length); i++)
+            {
+                int diff = (i < parts.Length ? parts[i] : 0).CompareTo(i < other.parts.Length ? other.parts[i] : 0);
+                if (diff != 0)
+                    return diff;
+            }
+            return 0;
+        }
+
         public override string ToString()
         {
             return string.Join(".", parts);

@@ -42,6 +42,31 @@ namespace utilities
             }
         }
 
+        private const string BcUrlName = "BcUrl";
+        private const string BcGuid = "{65cbd9d9-ab77-4a61-b288-2763405d588a}"; // the BIOS Connect variables' vendor (BcInfo)
+
+        /// <summary>The BIOS Connect base URL that the firmware holds (UEFI variable BcUrl); null when it holds none.</summary>
+        public static string GetBcURL()
+        {
+            byte[] buffer = null;
+            uint length = ReadUEFIVariable(BcUrlName, BcGuid, 2048, ref buffer);
+            return length == 0 ? null : System.Text.Encoding.UTF8.GetString(buffer, 0, (int)length);
+        }
+
+        /// <summary>Stores the BIOS Connect base URL (UTF-8 bytes) in the firmware; false when it can't be written.</summary>
+        public static bool SetBcURL(byte[] url)
+        {
+            try
+            {
+                return WinAPI.SetFirmwareEnvironmentVariable(BcUrlName, BcGuid, url, (uint)url.Length);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                LogWrapper.Logger.Warn("SetBcURL: the firmware can't be written here: " + ex.Message);
+                return false;
+            }
+        }
+
         private static readonly object SystemChangedLock = new object();
         private static SystemChangedEventHandler s_systemChanged;
 

@@ -16,7 +16,10 @@ namespace utilities
         {
             SOS,
             ESP,
-            Dsp = SOS // the Torritix support partition ("DELLSUPPORT") is the Service OS partition
+            WRE, // the WinRE tools partition (WINRETOOLS)
+            Dsp = SOS, // the Torritix support partition ("DELLSUPPORT") is the Service OS partition
+            MainOS = SOS, // 021 mounts the support partition under this name (its apps\bin\MainUI.exe)
+            WINRE = WRE
         }
 
         private const string StorageScope = @"\\.\root\Microsoft\Windows\Storage";
@@ -24,8 +27,89 @@ namespace utilities
         private static readonly Dictionary<CompID, Guid> GptTypes = new Dictionary<CompID, Guid>
         {
             { CompID.SOS, SOSProfile.TORRITIX_SUPPORT_OEM_GUID },
-            { CompID.ESP, SOSProfile.PARTITION_SYSTEM_GUID }
+            { CompID.ESP, SOSProfile.PARTITION_SYSTEM_GUID },
+            { CompID.WRE, SOSProfile.PARTITION_MSFT_RECOVERY_GUID }
         };
+
+        /// <summary>Finds the support partition and mounts it at its default mount point.</summary>
+        public class TorritixSupportFinder
+        {
+            public static readonly string default_mp_dellsupport = Path.Combine(DorviNor.MainOSContents.ExcaliburDataFolder, @"plugin\sosinstaller\dellsupport");
+            public string access_path { get; private set; } = default_mp_dellsupport;
+            public ManagementObject partition_obj { get; private set; }
+
+            /// <summary>Mounts it at access_path; unless skipKeyFilesCheck, sources\sos.wim and sources\boot.sdi must be on it. Throws IOException when not.</summary>
+            public void find(bool skipKeyFilesCheck = false)
+            {
+                partition_obj = FindPartition(CompID.SOS);
+                mount_dellsupport(access_path, partition_obj, !skipKeyFilesCheck,
+                    new List<string> { SOSProfile.TORRITIX_SUPPORT_KEY_FILE_SOS, SOSProfile.TORRITIX_SUPPORT_KEY_FILE_BOOT });
+            }
+        }
+
+        /// <summary>Finds the EFI system partition and mounts it at its default mount point.</summary>
+        public class ESPFinder
+        {
+            public static readonly string default_mp_esp = Path.Combine(DorviNor.MainOSContents.ExcaliburDataFolder, @"plugin\sosinstaller\esp");
+            public string access_path { get; private set; } = default_mp_esp;
+
+            /// <summary>Mounts it at access_path; throws IOException when it can't.</summary>
+            public void find() => mount_esp(access_path);
+        }
+
+        /// <summary>True when path is a drive's root ("X:\").</summary>
+        public static bool isDriveletter(string path) => path != null && path.TrimEnd('\\').Length == 2 && path[1] == ':';
+
+        /// <summary>True when a volume is mounted at the folder path (a mount point is a reparse point).</summary>
+        public static bool isMounted(string path) =>
+            isDriveletter(path) ? Directory.Exists(path) : Directory.Exists(path) && new DirectoryInfo(path).Attributes.HasFlag(FileAttributes.ReparsePoint);
+
+        /// <summary>Mounts the WinRE tools partition at mountPoint; each of keyFiles must be on it. Throws IOException when not.</summary>
+        public static void mount_wre(string mountPoint, List<string> keyFiles = null)
+        {
+            if (!TryMountPartition(CompID.WRE, mountPoint))
+                throw new IOException("The WinRE tools partition can't be mounted at " + mountPoint);
+            string missing = keyFiles?.Find(file => !File.Exists(Path.Combine(mountPoint, file)));
+            if (missing != null)
+            {
+                TryUnmountPartition(CompID.WRE, mountPoint);
+                throw new IOException("The WinRE tools partition lacks " + missing);
+            }
+        }
+
+        /// <summary>Unmounts the WinRE tools partition from mountPoint; throws IOException when it stays mounted.</summary>
+        public static void umount_wre(string mountPoint)
+        {
+            if (!TryUnmountPartition(CompID.WRE, mountPoint))
+                throw new IOException("The WinRE tools partition can't be unmounted from " + mountPoint);
+        }
+
+        /// <summary>Mounts the WinRE tools partition at path when either of its key files (winre.wim, boot.sdi) is on it.</summary>
+        public static bool TryMountWREPartionWithEitherKeyFile(string path)
+        {
+            if (!TryMountPartition(CompID.WRE, path))
+                return false;
+            if (SOSProfile.wre_crit_paths.Exists(file => File.Exists(Path.Combine(path, file))))
+                return true;
+            TryUnmountPartition(CompID.WRE, path);
+            return false;
+        }
+
+        /// <summary>True when the support partition can be mounted and holds each of keyFiles.</summary>
+        public static bool IsTorritixSupportPartitionExist(List<string> keyFiles) => HasKeyFiles(CompID.SOS, keyFiles);
+
+        /// <summary>True when the WinRE tools partition can be mounted and holds each of keyFiles.</summary>
+        public static bool IsWinREPartitionExist(List<string> keyFiles) => HasKeyFiles(CompID.WRE, keyFiles);
+
+        private static bool HasKeyFiles(CompID part, List<string> keyFiles)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "sar-" + part + "-" + Guid.NewGuid().ToString("N"));
+            if (!TryMountPartition(part, path))
+                return false;
+            bool found = keyFiles.TrueForAll(file => File.Exists(Path.Combine(path, file)));
+            TryUnmountPartition(part, path);
+            return found;
+        }
 
         /// <summary>
         /// Mounts the partition at path (an empty folder, created when missing). The partition is found by its GPT

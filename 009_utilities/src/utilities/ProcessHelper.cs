@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
 
 namespace utilities
 {
@@ -46,6 +49,63 @@ namespace utilities
                     process.WaitForExit();
                 }
                 return process.ExitCode;
+            }
+        }
+
+        /// <summary>Runs a program (its window shown) and waits for it; returns its exit code.</summary>
+        public static int SimpleProcessStart(string programFilePath, string arguments)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo(programFilePath, arguments ?? string.Empty) { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        [DllImport("wtsapi32.dll", SetLastError = true)]
+        private static extern bool WTSQueryUserToken(uint sessionId, out IntPtr token);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern uint WaitForSingleObject(IntPtr handle, uint milliseconds);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool GetExitCodeProcess(IntPtr process, out int exitCode);
+
+        /// <summary>
+        /// From a service (LocalSystem): runs the program on the desktop of the user at the console, with that user's
+        /// token (hidden: its first window not shown), and when waitForExit waits for it. Returns its exit code (0 when not
+        /// waiting); throws Win32Exception when no user is logged on or the process can't be created.
+        /// </summary>
+        public static int CreateUIProcessFromLocalSystem(string programFilePath, string arguments, bool waitForExit, bool hidden)
+        {
+            IntPtr token;
+            uint session = AccountUtils.WTSGetActiveConsoleSessionId();
+            if (session == AccountUtils.NoSession || !WTSQueryUserToken(session, out token))
+                throw new Win32Exception(Marshal.GetLastWin32Error(), "No user token of the console session");
+            try
+            {
+                var startupInfo = new AccountUtils.STARTUPINFO { cb = Marshal.SizeOf(typeof(AccountUtils.STARTUPINFO)), lpDesktop = @"winsta0\default" };
+                if (hidden)
+                {
+                    startupInfo.dwFlags = 1; // STARTF_USESHOWWINDOW, SW_HIDE
+                }
+                AccountUtils.PROCESS_INFORMATION process;
+                if (!AccountUtils.CreateProcessAsUser(token, null, "\"" + programFilePath + "\" " + arguments, IntPtr.Zero, IntPtr.Zero, false, 0,
+                    IntPtr.Zero, Path.GetDirectoryName(programFilePath), ref startupInfo, out process))
+                    throw new Win32Exception(Marshal.GetLastWin32Error(), "CreateProcessAsUser " + programFilePath);
+                int exitCode = 0;
+                if (waitForExit)
+                {
+                    WaitForSingleObject(process.hProcess, 0xFFFFFFFF);
+                    GetExitCodeProcess(process.hProcess, out exitCode);
+                }
+                AccountUtils.CloseHandle(process.hThread);
+                AccountUtils.CloseHandle(process.hProcess);
+                return exitCode;
+            }
+            finally
+            {
+                AccountUtils.CloseHandle(token);
             }
         }
 

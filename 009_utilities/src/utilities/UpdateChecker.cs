@@ -39,6 +39,9 @@ namespace utilities
 
         public static bool verifyManifest(string file, bool useLegacyKey)
         {
+            // Other builds than Release take the file as it is, as the settings parsers and GetSignedManifestContentNode do.
+            if (!Utils.IsReleaseBuild())
+                return System.IO.File.Exists(file);
             try
             {
                 var doc = new XmlDocument { PreserveWhitespace = true };
@@ -66,6 +69,15 @@ namespace utilities
                 LogWrapper.Logger.Error("verifyManifest: " + file + " could not be checked: " + ex.Message);
             }
             return false;
+        }
+
+        /// <summary>
+        /// True when the BIOS supports the Service OS: its SMBIOS calling interface lists the Excalibur token 0x800F
+        /// (other builds than Release: or the debug switch DoNotCheckPlatformSupport is set).
+        /// </summary>
+        public static bool isSupported()
+        {
+            return ExcalDebugSwitcher.DoNotCheckPlatformSupport(false) || SMbios_utils.isExcaliburCapableBIOS(NativeWrapper.WinAPI.Provider.RSMB, 0);
         }
 
         /// <summary>

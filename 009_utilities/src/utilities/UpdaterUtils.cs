@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Win32;
 
 namespace utilities
@@ -99,6 +100,106 @@ namespace utilities
             }
             return null;
         }
+
+        /// <summary>Debug builds: the debug value AttachToDebugger makes the plug-in wait for a debugger.</summary>
+        public static bool ShouldPluginAttachToDebugger() => ExcalDebugSwitcher.getKeyAsBoolean(PluginDebugKey, "AttachToDebugger", false);
+
+        /// <summary>Debug builds: AllowDowngradeSOS lets an older Service OS replace the installed one.</summary>
+        public static bool AllowDowngradeSOS() => ExcalDebugSwitcher.getKeyAsBoolean(PluginDebugKey, "AllowDowngradeSOS", false);
+
+        /// <summary>Debug builds: AllowUnlimitedUpdates lifts the limit of attempts per manifest.</summary>
+        public static bool ShouldAllowUnlimitedUpdates() => ExcalDebugSwitcher.getKeyAsBoolean(PluginDebugKey, "AllowUnlimitedUpdates", false);
+
+        /// <summary>Debug builds: DisableBaseSOSUpdate stops the base sos.wim updates (no driver and base-SOS manifests).</summary>
+        public static bool ShouldDisableBaseSOSUpdate() => ExcalDebugSwitcher.getKeyAsBoolean(PluginDebugKey, "DisableBaseSOSUpdate", false);
+
+        /// <summary>Debug builds: RunDeployerInUIMode starts the deployer as the plug-in's own child process.</summary>
+        public static bool DoRunDeployerInUIMode(bool defaultValue) => ExcalDebugSwitcher.getKeyAsBoolean(PluginDebugKey, "RunDeployerInUIMode", defaultValue);
+
+        /// <summary>Debug builds: PreserveDownloadFolder keeps (renames) the download folder after a successful update.</summary>
+        public static bool ShouldPreserveDownloadFolder(bool defaultValue) => ExcalDebugSwitcher.getKeyAsBoolean(PluginDebugKey, "PreserveDownloadFolder", defaultValue);
+
+        /// <summary>The system setting updater.hidden: updates install without windows.</summary>
+        public static bool ShouldInstallSilently() => SysWinSettingsParser.GetInstace().GetBoolValue(SysSettingsConstants.UPDATESILENTMODE_TAG, false);
+
+        /// <summary>The platform id of the backend's file names: the debug value PlatformID overrides the machine's.</summary>
+        public static string getPlatformID(string platformID) => ExcalDebugSwitcher.getKeyAsString(PluginDebugKey, "PlatformID", platformID);
+
+        /// <summary>The backend credentials (values BackendUserName and BackendPassword, base64 of CommonCipher) of the plug-in's key.</summary>
+        public static bool getBackendCredentials(out string userName, out string password)
+        {
+            object user, pass;
+            bool found = Utils.GetLocalMachineRegistryString(PluginKey, "BackendUserName", out user, RegistryView.Registry64) &
+                Utils.GetLocalMachineRegistryString(PluginKey, "BackendPassword", out pass, RegistryView.Registry64);
+            userName = user as string;
+            password = pass as string;
+            return found && !string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password);
+        }
+
+        /// <summary>Marks (true) or unmarks the download source as not being written: value SourceReadOnly of the plug-in's key.</summary>
+        public static void SetSourceToReadOnly(bool readOnly) =>
+            Utils.SetLocalMachineRegistryKey(PluginKey, "SourceReadOnly", readOnly ? 1 : 0, RegistryValueKind.DWord, RegistryView.Registry64);
+
+        /// <summary>The signature (combined SHA-256 of the backend manifests) of the last update attempt.</summary>
+        public static string GetLastUpdateSignature() => GetPluginString("LastUpdateSignature");
+
+        /// <summary>How many times in a row an update of the same manifests (the last signature) was attempted.</summary>
+        public static int GetCountOfUpdateAttempts()
+        {
+            object value;
+            return Utils.GetLocalMachineRegistryString(PluginKey, "UpdateAttempts", out value, RegistryView.Registry64) && value is int ? (int)value : 0;
+        }
+
+        /// <summary>The version and signature of the manifests that were attempted too many times.</summary>
+        public static void GetManyUpdateInfo(out string version, out string signature)
+        {
+            version = GetPluginString("LastUpdateVersion");
+            signature = GetPluginString("LastUpdateSignature");
+        }
+
+        /// <summary>Records an update attempt: its result, the manifests' signature and version; counts the attempts of the same build.</summary>
+        public static void SaveUpdateInfo(string result, bool isSameBuild, string signature, string version)
+        {
+            int attempts = isSameBuild ? GetCountOfUpdateAttempts() + 1 : 1;
+            Utils.SetLocalMachineRegistryKey(PluginKey, "UpdateAttempts", attempts, RegistryValueKind.DWord, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, "LastUpdateResult", result ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, "LastUpdateSignature", signature ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, "LastUpdateVersion", version ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+        }
+
+        private static string GetPluginString(string name)
+        {
+            object value;
+            return Utils.GetLocalMachineRegistryString(PluginKey, name, out value, RegistryView.Registry64) ? value as string : null;
+        }
+
+        /// <summary>The base Service OS version that a local base-SOS manifest records (attribute sosversion of its root); null when none.</summary>
+        public static Version GetLocalBaseSOSWimVersionFromManifest(string manifestPath)
+        {
+            try
+            {
+                Version version;
+                var doc = new System.Xml.XmlDocument();
+                doc.Load(manifestPath);
+                return Version.TryParse(doc.DocumentElement?.GetAttribute("sosversion"), out version) ? version : null;
+            }
+            catch (Exception ex)
+            {
+                LogWrapper.Logger.Error("GetLocalBaseSOSWimVersionFromManifest failed: " + ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>Where a base-SOS file (its target path in the base-SOS manifest) is downloaded from.</summary>
+        public static string GetBaseSOSDownloadUrl(string targetPath)
+        {
+            string baseUrl = getBackendType() == "devlocal" ? ExcalDebugSwitcher.getKeyAsString(PluginDebugKey, "BackendBaseURL", BackendDomainURL) : BackendDomainURL;
+            return baseUrl + (IsStageEnabled() ? "/serviceos/staging/basesos/" : "/serviceos/production/basesos/") + targetPath.Replace('\\', '/').TrimStart('/');
+        }
+
+        /// <summary>Where a base-SOS file is saved under the download folder rootDir.</summary>
+        public static string GetBaseSOSDownloadSavePath(string rootDir, string targetPath) =>
+            Path.Combine(rootDir, targetPath.Replace('/', '\\').TrimStart('\\'));
 
         /// <summary>Debug builds: the debug value ForcePartitioningFailure makes the support-partition setup fail.</summary>
         public static bool ShouldForcePartitioningFailure(bool defaultValue)

@@ -487,6 +487,96 @@ namespace utilities
         }
 
         /// <summary>Masks personal data before it is logged.</summary>
+        private const string PluginKey = @"SOFTWARE\TORRITIX\SARemediation\Plugin";
+
+        /// <summary>How many update checks found the local manifests missing (value UpdateRequestCount of the plug-in's key).</summary>
+        public static int GetUpdateRequestCount() => GetPluginCount("UpdateRequestCount");
+
+        public static void SetUpdateRequestCount(int count) => SetLocalMachineRegistryKey(PluginKey, "UpdateRequestCount", count, RegistryValueKind.DWord, RegistryView.Registry64);
+
+        /// <summary>How many update checks in a row failed to download the manifests (value DownloadFailCount).</summary>
+        public static int GetDownloadFailCount() => GetPluginCount("DownloadFailCount");
+
+        public static void SetDownloadFailCount(int count) => SetLocalMachineRegistryKey(PluginKey, "DownloadFailCount", count, RegistryValueKind.DWord, RegistryView.Registry64);
+
+        private static int GetPluginCount(string name)
+        {
+            object value;
+            return GetLocalMachineRegistryString(PluginKey, name, out value, RegistryView.Registry64) && value is int ? (int)value : 0;
+        }
+
+        /// <summary>The system setting plugin.spacecheck.minmb: when set, updates need a support partition of at least that many MB.</summary>
+        public static bool IsSpaceCheckEnabled(out int minMB)
+        {
+            minMB = SysWinSettingsParser.GetInstace().GetIntValue("plugin.spacecheck.minmb", 0);
+            return minMB > 0;
+        }
+
+        /// <summary>True when the system settings say agentservice.disabled.</summary>
+        public static bool ShouldDisableAgentService()
+        {
+            return SysWinSettingsParser.GetInstace().GetBoolValue(SysSettingsConstants.AgentServiceDisableTag, false);
+        }
+
+        /// <summary>Reads a value (and its kind) under hive\key in the given view; false when the key or value is absent.</summary>
+        public static bool GetRegistryInfo(RegistryHive hive, string key, string name, out object value, out RegistryValueKind kind, RegistryView view)
+        {
+            value = null;
+            kind = RegistryValueKind.Unknown;
+            try
+            {
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
+                using (RegistryKey subKey = baseKey.OpenSubKey(key))
+                {
+                    value = subKey?.GetValue(name);
+                    if (value != null)
+                        kind = subKey.GetValueKind(name);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(string.Format("GetRegistryInfo({0}, {1}) failed: {2}", key, name, ex.Message));
+            }
+            return value != null;
+        }
+
+        /// <summary>The bytes of a hex string ("0A1B..."); null when it is not one.</summary>
+        public static byte[] HexStrToByte(string hex)
+        {
+            if (hex == null || hex.Length % 2 != 0)
+                return null;
+            try
+            {
+                return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>A new empty folder under the temp folder, its name starting with prefix.</summary>
+        public static string GenerateRandomTempPath(string prefix)
+        {
+            string path = Path.Combine(Path.GetTempPath(), prefix + Path.GetRandomFileName());
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>Copies a file (replacing it) or a folder with its content to dest, making the folders; throws when it can't.</summary>
+        public static void copy_entry(string src, string dest)
+        {
+            if (Directory.Exists(src))
+            {
+                foreach (string file in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+                    copy_entry(file, Path.Combine(dest, file.Substring(src.TrimEnd(Path.DirectorySeparatorChar).Length + 1)));
+                Directory.CreateDirectory(dest);
+                return;
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dest)));
+            File.Copy(src, dest, true);
+        }
+
         public static class ObfuscateMsg
         {
             /// <summary>Keeps the first and last character of a user name and masks the rest.</summary>
