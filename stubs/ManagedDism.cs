@@ -105,6 +105,8 @@ namespace Microsoft.Dism
         }
 
         /// <summary>Adds the drivers of the folder (and its subfolders when recursive) to the image.</summary>
+        public static void CleanupMountpoints() => throw Unavailable();
+
         public static void AddDriversEx(DismSession session, string driverDirectory, bool forceUnsigned, bool recursive) => throw Unavailable();
 
         public static void SetProductKey(DismSession session, string productKey) => throw Unavailable();

@@ -54,6 +54,24 @@ namespace OSRIUtils
             return true;
         }
 
+        /// <summary>
+        /// Fits a copy of the Service OS's BCD store (storePath, which holds its entry) to this machine from its main OS at
+        /// osRoot (whose bcdedit edits it): the entry sosGuid (empty: the boot manager's default) and the boot manager get
+        /// the locale, the boot manager the timeout (seconds).
+        /// </summary>
+        public bool CreateSOSEntryFromMainOS(string storePath, string osRoot, string sosGuid, uint timeout, string locale)
+        {
+            string bcdedit = Path.Combine(osRoot, @"Windows\System32\bcdedit.exe");
+            string store = $"/store \"{storePath}\" ";
+            string entry = string.IsNullOrEmpty(sosGuid) ? "{default}" : sosGuid;
+            foreach (string command in new[] { store + "/set {bootmgr} timeout " + timeout, store + "/set {bootmgr} locale " + locale, store + $"/set {entry} locale {locale}" })
+            {
+                if (!Run(bcdedit, command))
+                    return false;
+            }
+            return true;
+        }
+
         private static bool Run(string tool, string arguments)
         {
             try

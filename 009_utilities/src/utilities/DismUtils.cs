@@ -37,11 +37,24 @@ namespace utilities
             return Run($"UnmountImage({mountPath})", () => DismApi.UnmountImage(mountPath, commit, progressCallback, userData));
         }
 
-        /// <summary>Unmounts the image at mountPath saving its changes, then removes the mount folder.</summary>
-        public bool UnmountAndClean(string mountPath)
+        /// <summary>Unmounts the image at mountPath saving its changes (when commit), then removes the mount folder.</summary>
+        public bool UnmountAndClean(string mountPath, DismProgressCallback progressCallback = null, bool commit = true)
         {
-            bool result = UnmountImage(mountPath, true);
+            bool result = UnmountImage(mountPath, commit, progressCallback);
             FileUtils.DeleteDirQuietly(mountPath, true);
+            return result;
+        }
+
+        /// <summary>
+        /// Removes stale WIM mounts (DISM's cleanup of mount points) and the mount folders ("...Wim-yyyyMMdd") left under
+        /// folder; false when DISM can't clean up.
+        /// </summary>
+        public bool CleanupWimPoint(string folder)
+        {
+            bool result = Run("CleanupMountpoints", DismApi.CleanupMountpoints);
+            if (Directory.Exists(folder))
+                foreach (string mount in Directory.GetDirectories(folder, "*Wim-*"))
+                    FileUtils.DeleteDirQuietly(mount, true);
             return result;
         }
 

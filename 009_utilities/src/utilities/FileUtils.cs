@@ -35,9 +35,9 @@ namespace utilities
         /// Copies the folder's files and subfolders into destDir (made when missing), replacing files, except the
         /// files whose paths relative to sourceDir are listed in excludedFiles ("Microsoft\Boot\BCD"); false on failure.
         /// </summary>
-        public static bool CopyDirectory(string sourceDir, string destDir, string[] excludedFiles = null)
+        public static bool CopyDirectory(string sourceDir, string destDir, System.Collections.Generic.IEnumerable<string> excludedFiles = null)
         {
-            return CopyDirectory(sourceDir, destDir, excludedFiles, true);
+            return CopyDirectory(sourceDir, destDir, excludedFiles?.ToArray(), true);
         }
 
         /// <summary>Copies the folder's files (and, when recursive, its subfolders) into destDir; false on failure.</summary>

@@ -57,6 +57,16 @@ namespace utilities
             public void find() => mount_esp(access_path);
         }
 
+        /// <summary>
+        /// Adds the firmware boot entry that starts the Service OS (its image on the support partition that ds found) from the
+        /// ESP that esp mounted (its EFI\Microsoft\Boot\BCD); throws InvalidOperationException when bcdedit fails.
+        /// </summary>
+        public static void customize_boot_config(TorritixSupportFinder ds, ESPFinder esp)
+        {
+            if (!OSUtilities.CreateSOSBootEntry(Path.Combine(esp.access_path, @"EFI\Microsoft\Boot\BCD")))
+                throw new InvalidOperationException("The Service OS boot entry can't be made on " + esp.access_path);
+        }
+
         /// <summary>True when path is a drive's root ("X:\").</summary>
         public static bool isDriveletter(string path) => path != null && path.TrimEnd('\\').Length == 2 && path[1] == ':';
 

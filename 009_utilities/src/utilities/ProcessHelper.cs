@@ -22,17 +22,19 @@ namespace utilities
         }
 
         /// <summary>
-        /// Runs a program with the verb (e.g. "runas") when given, in workingDirectory, and waits for it as above.
-        /// Returns its exit code.
+        /// Runs a program with the verb (e.g. "runas", taken with useShellExecute) when given, in workingDirectory, and
+        /// waits for it as above. Returns its exit code.
         /// </summary>
         public static int LaunchApp(string programFilePath, string arguments, int waitTimeoutSeconds, string verb,
-            string workingDirectory, ProcessWindowStyle windowStyle, bool shouldCreateNoWindow)
+            string workingDirectory, ProcessWindowStyle windowStyle, bool shouldCreateNoWindow, bool useShellExecute = false,
+            bool loadUserProfile = false)
         {
             var startInfo = new ProcessStartInfo(programFilePath, arguments ?? string.Empty)
             {
                 WindowStyle = windowStyle,
                 CreateNoWindow = shouldCreateNoWindow,
-                UseShellExecute = false,
+                UseShellExecute = useShellExecute,
+                LoadUserProfile = loadUserProfile,
                 WorkingDirectory = string.IsNullOrEmpty(workingDirectory) ? "." : workingDirectory
             };
             if (!string.IsNullOrEmpty(verb))

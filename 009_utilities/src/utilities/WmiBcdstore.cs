@@ -26,6 +26,15 @@ namespace utilities
             return (objects ?? new ManagementBaseObject[0]).Select(o => new BCDObject(o, _storePath)).ToArray();
         }
 
+        /// <summary>Deletes the store's object with that id.</summary>
+        public void DeleteObject(string id)
+        {
+            var store = new ManagementObject(Scope, new ManagementPath($"BcdStore.FilePath=\"{Escape(_storePath)}\""), null);
+            ManagementBaseObject inParams = store.GetMethodParameters("DeleteObject");
+            inParams["Id"] = id;
+            store.InvokeMethod("DeleteObject", inParams, null);
+        }
+
         internal static string Escape(string value) => value.Replace("\\", "\\\\");
     }
 }

@@ -6,6 +6,9 @@ namespace utilities
     /// <summary>Zip archives.</summary>
     public class ZipCompress
     {
+        /// <summary>As below; the suite's archives carry no password (password is null).</summary>
+        public void ExtractZipFile(string zipFile, string destDir, bool overwrite, string password) => ExtractZipFile(zipFile, destDir, overwrite);
+
         /// <summary>Extracts the archive into destDir (made when missing); existing files are replaced when overwrite.</summary>
         public void ExtractZipFile(string zipFile, string destDir, bool overwrite = false)
         {
