@@ -180,7 +180,7 @@ namespace xmlhelper
                         {
                             strTemp = string.Empty;
                         }
-                        maxVersion = strTemp.ToUpper();
+                        maxVersion = strTemp.ToLower();
                     }
 
                     ver = xNodeList[0].Attributes[MinVerAttr];
@@ -191,7 +191,7 @@ namespace xmlhelper
                         {
                             strTemp = string.Empty;
                         }
-                        minVersion = strTemp.ToUpper();
+                        minVersion = strTemp.ToLower();
                     }
                     LogWrapper.Logger.Debug("Found node for requeired OS version node. maxversion: " + maxVersion + ". minversion:" + minVersion);
                 }

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests.Utilities
 {
+    [Collection(Tests.Xmlhelper.BackendState.Name)] // the local base-SOS manifest is shared with the update-plug-in tests
     public class ManifestTests
     {
         [Fact]

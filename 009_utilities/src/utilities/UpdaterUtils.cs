@@ -141,30 +141,33 @@ namespace utilities
             Utils.SetLocalMachineRegistryKey(PluginKey, "SourceReadOnly", readOnly ? 1 : 0, RegistryValueKind.DWord, RegistryView.Registry64);
 
         /// <summary>The signature (combined SHA-256 of the backend manifests) of the last update attempt.</summary>
-        public static string GetLastUpdateSignature() => GetPluginString("LastUpdateSignature");
+        public static string GetLastUpdateSignature() => GetPluginString(ExcalDebugSwitcher.ManiSignatureName);
 
         /// <summary>How many times in a row an update of the same manifests (the last signature) was attempted.</summary>
         public static int GetCountOfUpdateAttempts()
         {
             object value;
-            return Utils.GetLocalMachineRegistryString(PluginKey, "UpdateAttempts", out value, RegistryView.Registry64) && value is int ? (int)value : 0;
+            return Utils.GetLocalMachineRegistryString(PluginKey, ExcalDebugSwitcher.ManiUpdateCountName, out value, RegistryView.Registry64) && value is int ? (int)value : 0;
         }
 
-        /// <summary>The version and signature of the manifests that were attempted too many times.</summary>
+        /// <summary>The build (version) and signature of the manifests of the last update attempt.</summary>
         public static void GetManyUpdateInfo(out string version, out string signature)
         {
-            version = GetPluginString("LastUpdateVersion");
-            signature = GetPluginString("LastUpdateSignature");
+            version = GetPluginString(ExcalDebugSwitcher.ManiBuildName);
+            signature = GetPluginString(ExcalDebugSwitcher.ManiSignatureName);
         }
 
-        /// <summary>Records an update attempt: its result, the manifests' signature and version; counts the attempts of the same build.</summary>
-        public static void SaveUpdateInfo(string result, bool isSameBuild, string signature, string version)
+        /// <summary>
+        /// Records an update attempt in the plug-in's key (the names that TelemetryUtility reads): its error code, the
+        /// manifests' signature and build; counts the attempts of the same build (isSameBuild), else starts at 1.
+        /// </summary>
+        public static void SaveUpdateInfo(string errorCode, bool isSameBuild, string signature, string version)
         {
             int attempts = isSameBuild ? GetCountOfUpdateAttempts() + 1 : 1;
-            Utils.SetLocalMachineRegistryKey(PluginKey, "UpdateAttempts", attempts, RegistryValueKind.DWord, RegistryView.Registry64);
-            Utils.SetLocalMachineRegistryKey(PluginKey, "LastUpdateResult", result ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
-            Utils.SetLocalMachineRegistryKey(PluginKey, "LastUpdateSignature", signature ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
-            Utils.SetLocalMachineRegistryKey(PluginKey, "LastUpdateVersion", version ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, ExcalDebugSwitcher.ManiUpdateCountName, attempts, RegistryValueKind.DWord, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, ExcalDebugSwitcher.ErrorCodeName, errorCode ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, ExcalDebugSwitcher.ManiSignatureName, signature ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
+            Utils.SetLocalMachineRegistryKey(PluginKey, ExcalDebugSwitcher.ManiBuildName, version ?? string.Empty, RegistryValueKind.String, RegistryView.Registry64);
         }
 
         private static string GetPluginString(string name)
@@ -180,7 +183,7 @@ namespace utilities
             {
                 Version version;
                 var doc = new System.Xml.XmlDocument();
-                doc.Load(manifestPath);
+                doc.LoadXml(File.ReadAllText(manifestPath));
                 return Version.TryParse(doc.DocumentElement?.GetAttribute("sosversion"), out version) ? version : null;
             }
             catch (Exception ex)

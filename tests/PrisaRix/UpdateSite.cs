@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using DorviNor;
+using Microsoft.Win32;
+using PrisaRix;
+using Tests.Xmlhelper;
+using utilities;
+using Xunit;
+using ManifestConfig = xmlhelper.Backend.ManifestConfig;
+using ManifestType = xmlhelper.Backend.ManifestType;
+
+namespace Tests.PrisaRix
+{
+    /// <summary>
+    /// The update plug-in's machine and backend: Windows 10 22H2 in the registry, the plug-in's debug settings (backend on
+    /// 127.0.0.1, no base sos.wim update), the local manifests, and backend manifests already in the download folder.
+    /// </summary>
+    internal static class UpdateSite
+    {
+        public const string PluginKey = @"SOFTWARE\TORRITIX\SARemediation\Plugin";
+
+        /// <summary>The main OS's Program Files here (ProgramW6432, which MainOSPartition reads once); its files are named "Program Files/Torritix/...".</summary>
+        public static readonly string ProgramFiles = Path.Combine(Path.GetTempPath(), "sartests", "ProgramFiles");
+
+        static UpdateSite()
+        {
+            Environment.SetEnvironmentVariable("ProgramW6432", ProgramFiles);
+        }
+        public const string Backend = "http://127.0.0.1:8765/releases/latest";
+
+        public static string Sos(string version = "4.2.0.1", string minPlugin = "1.0.0", string osRange = "minosversion='rs5' maxosversion='any'",
+            string locale = "all") =>
+            "<sos><ReqiredDUPVer MinVersion='" + minPlugin + "'/><app_version>" + version + "</app_version><build>57</build><date>20240506_1345</date>" +
+            "<supported_locales><locale>" + locale + "</locale></supported_locales><RequiredOSVersion " + osRange + "/>" +
+            "<filenode partition='TorritixSupport'><target_path>apps\\bin\\mainui.exe</target_path><md5>AA01</md5><url>sos/mainui.exe</url><size>10</size></filenode></sos>";
+
+        public const string Windows =
+            "<windows><supported_locales><locale>all</locale></supported_locales><installer><program><DisplayName>SarTests Agent</DisplayName>" +
+            "<DisplayVersion>5.1.0</DisplayVersion><Publisher>Torritix</Publisher></program><filenode><target_path>agent\\setup.exe</target_path>" +
+            "<md5>EE05</md5><url>win/setup.exe</url><size>42</size></filenode><arguments>/s</arguments><priority>1</priority></installer></windows>";
+
+        /// <summary>The machine: Windows 10 (build 19045) out of setup, the backend's debug address, the local base-SOS manifest.</summary>
+        public static void Prepare()
+        {
+            TestMachine.EnsureSmbios();
+            const string nt = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+            Utils.SetLocalMachineRegistryKey(nt, "CurrentMajorVersionNumber", 10, RegistryValueKind.DWord, RegistryView.Default);
+            Utils.SetLocalMachineRegistryKey(nt, "CurrentMinorVersionNumber", 0, RegistryValueKind.DWord, RegistryView.Default);
+            Utils.SetLocalMachineRegistryKey(nt, "CurrentBuildNumber", "19045", RegistryValueKind.String, RegistryView.Default);
+            ExcalDebugSwitcher.setKeyAsString(PluginKey + @"\Debug", "BackendSelector", "devlocal");
+            ExcalDebugSwitcher.setKeyAsString(PluginKey + @"\Debug", "BackendBaseURL", Backend);
+            ExcalDebugSwitcher.setKeyAsBoolean(PluginKey + @"\Debug", "DisableBaseSOSUpdate", true);
+            ManifestConfig.ClearbackendRelPath();
+            TestDirs.WriteWindowsPath(MainOSContents.GetPartLocalManPath("BASESOS"), "<version sosversion='1.0'><localfiles/></version>");
+        }
+
+        /// <summary>A plug-in started on a new download folder; its DownloadFiles folder.</summary>
+        public static DUPlugin Start(out string downloadFiles)
+        {
+            Prepare();
+            string root = TestDirs.Create();
+            var plugin = new DUPlugin();
+            Assert.True(plugin.Initialize(root));
+            downloadFiles = Path.Combine(root, "SARemediation", "DownloadFiles");
+            return plugin;
+        }
+
+        /// <summary>The manifests as the host hands them over after downloading them into the folder.</summary>
+        public static DownloadInfo Manifests(string downloadFiles, string sos, string windows)
+        {
+            var list = new List<ResourceInfo>();
+            foreach (var (type, content) in new[] { (ManifestType.SOS, sos), (ManifestType.Windows, windows) })
+            {
+                if (content == null)
+                    continue;
+                string path = ManifestConfig.GetLocalManifestName(type, downloadFiles);
+                Tests.Xmlhelper.Manifests.Write(path, content);
+                list.Add(new ResourceInfo { absolutePath = path, resourceLocation = ManifestConfig.GetBackendManifestName(type) });
+            }
+            return new DownloadInfo { listResources = list };
+        }
+    }
+}
