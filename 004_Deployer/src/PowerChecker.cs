@@ -11,7 +11,7 @@ namespace Deployer
 
         private static bool isUpdatingSOS(string downloadBase)
         {
-            string sosDownloadDir = Path.Combine(downloadBase, "SOS/CaldaRen");
+            string sosDownloadDir = Path.Combine(downloadBase, "SOS/TorritixSupport");
             string espDownloadDir = Path.Combine(downloadBase, "SOS/ESP");
             if (Directory.Exists(sosDownloadDir) || Directory.Exists(espDownloadDir))
             {

@@ -52,7 +52,7 @@ namespace Deployer
             else
             {
                 resultTextLabelText = Resx.Resources.Update_Error;
-                iconPath = new Uri(ICON_PATH_SUCCEEDED, UriKind.Relative);
+                iconPath = new Uri(ICON_PATH_FAILED, UriKind.Relative);
             }
 
             ResultTextLabel.Text = resultTextLabelText;

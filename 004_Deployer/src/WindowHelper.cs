@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using NativeWrapper;
 using xmlhelper;
+using Result = xmlhelper.Result;
 using LogWrapper;
 using System.Windows.Controls;
 using System.Windows.Interop;

@@ -4,7 +4,7 @@ using System.IO;
 
 using static PrisaRix.sosinstaller;
 using xmlhelper;
-using xmlhelper.Local;
+using static xmlhelper.Local;
 using xmlhelper.Win;
 using utilities;
 using xmlhelper.Result;

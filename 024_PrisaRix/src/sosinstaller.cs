@@ -748,7 +748,7 @@ namespace PrisaRix
                     }
 
                     set_enablesos_flag(false);
-                    _gentor.add_returncode(Result.InstallResultCode.SUCCESS);
+                    if (install_entries == null || install_entries.Length == 0) _gentor.add_returncode(Result.InstallResultCode.SUCCESS); // nothing to install; a checksum error stays
                     _gentor.dump(install_result_path);
                     return ret;
                 }

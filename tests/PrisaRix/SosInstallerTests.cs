@@ -12,8 +12,10 @@ using Xunit;
 namespace Tests.PrisaRix
 {
     [Collection(Tests.Xmlhelper.BackendState.Name)]
-    public class SosInstallerTests
+    public class SosInstallerTests : IDisposable
     {
+        public void Dispose() => UpdateSite.Restore();
+
         private static sosinstaller.InstallEntry Entry(string dir, string partition, string dest, string text, string md5 = null)
         {
             string src = Path.Combine(dir, Guid.NewGuid().ToString("N"));
@@ -53,6 +55,7 @@ namespace Tests.PrisaRix
             Assert.False(sosinstaller.start(new[] { Entry(dir, "MainOS", "Program Files/Torritix/" + Path.GetFileName(dest), "x", "0BAD") },
                 Path.Combine(dir, "install_result.xml")));
             Assert.False(File.Exists(dest));
+            Assert.Equal(InstallResultCode.FAIL_CHECKSUM_ERROR, Result(dir).ResultCode);
 
             // The support partition is found and mounted through Storage WMI, which Mono lacks: nothing after it is installed.
             Assert.False(sosinstaller.start(new[] { Entry(dir, "TorritixSupport", "apps\\a.txt", "a"), Entry(dir, "MainOS", "Program Files/Torritix/" + Path.GetFileName(dest), "m") },

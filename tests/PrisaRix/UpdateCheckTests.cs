@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using DorviNor;
@@ -12,14 +13,16 @@ using ManifestType = xmlhelper.Backend.ManifestType;
 namespace Tests.PrisaRix
 {
     [Collection(Tests.Xmlhelper.BackendState.Name)]
-    public class UpdateCheckTests
+    public class UpdateCheckTests : IDisposable
     {
+        public void Dispose() => UpdateSite.Restore();
+
         [Fact]
         public void DoUpdateCheck_ListsTheFilesToDownloadAndWritesTheDeploymentPlan()
         {
             DUPlugin plugin = UpdateSite.Start(out string dl);
 
-            DownloadInfo download = plugin.DoUpdateCheck(UpdateSite.Manifests(dl, UpdateSite.Sos(), UpdateSite.Windows), new DownloadInfo());
+            DownloadInfo download = plugin.DoUpdateCheck(UpdateSite.Manifests(dl, UpdateSite.Sos(), UpdateSite.Windows()), new DownloadInfo());
 
             // No support partition here: its files are dropped and the Windows installer is what remains to download.
             ResourceInfo setup = download.listResources.Single();
@@ -45,7 +48,7 @@ namespace Tests.PrisaRix
             DownloadInfo manifests = UpdateSite.Manifests(dl,
                 UpdateSite.Sos(osRange: gate == "os range" ? "minosversion='rs5' maxosversion='rs5'" : "minosversion='rs5' maxosversion='any'",
                     locale: gate == "locale" ? "xx-XX" : "all", minPlugin: gate == "plug-in version" ? "99.0" : "1.0.0"),
-                UpdateSite.Windows);
+                UpdateSite.Windows());
             if (gate == "blocklist")
             {
                 string overrides = Path.Combine(dl, MainOSContents.PropertyOverrides);

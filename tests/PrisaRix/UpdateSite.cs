@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DorviNor;
 using Microsoft.Win32;
 using PrisaRix;
@@ -30,15 +31,15 @@ namespace Tests.PrisaRix
         public const string Backend = "http://127.0.0.1:8765/releases/latest";
 
         public static string Sos(string version = "4.2.0.1", string minPlugin = "1.0.0", string osRange = "minosversion='rs5' maxosversion='any'",
-            string locale = "all") =>
+            string locale = "all", string moreFiles = "") =>
             "<sos><ReqiredDUPVer MinVersion='" + minPlugin + "'/><app_version>" + version + "</app_version><build>57</build><date>20240506_1345</date>" +
             "<supported_locales><locale>" + locale + "</locale></supported_locales><RequiredOSVersion " + osRange + "/>" +
-            "<filenode partition='TorritixSupport'><target_path>apps\\bin\\mainui.exe</target_path><md5>AA01</md5><url>sos/mainui.exe</url><size>10</size></filenode></sos>";
+            "<filenode partition='TorritixSupport'><target_path>apps\\bin\\mainui.exe</target_path><md5>AA01</md5><url>sos/mainui.exe</url><size>10</size></filenode>" + moreFiles + "</sos>";
 
-        public const string Windows =
+        public static string Windows(string md5 = "EE05") =>
             "<windows><supported_locales><locale>all</locale></supported_locales><installer><program><DisplayName>SarTests Agent</DisplayName>" +
             "<DisplayVersion>5.1.0</DisplayVersion><Publisher>Torritix</Publisher></program><filenode><target_path>agent\\setup.exe</target_path>" +
-            "<md5>EE05</md5><url>win/setup.exe</url><size>42</size></filenode><arguments>/s</arguments><priority>1</priority></installer></windows>";
+            "<md5>" + md5 + "</md5><url>win/setup.exe</url><size>42</size></filenode><arguments>/s</arguments><priority>1</priority></installer></windows>";
 
         /// <summary>The machine: Windows 10 (build 19045) out of setup, the backend's debug address, the local base-SOS manifest.</summary>
         public static void Prepare()
@@ -55,6 +56,15 @@ namespace Tests.PrisaRix
             TestDirs.WriteWindowsPath(MainOSContents.GetPartLocalManPath("BASESOS"), "<version sosversion='1.0'><localfiles/></version>");
         }
 
+        /// <summary>Takes the plug-in's debug settings back, so that the backend is the release one again (test classes' Dispose).</summary>
+        public static void Restore()
+        {
+            using (RegistryKey debug = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).CreateSubKey(PluginKey + @"\Debug"))
+                foreach (string name in new[] { "BackendSelector", "BackendBaseURL", "DisableBaseSOSUpdate" })
+                    debug.DeleteValue(name, false);
+            ManifestConfig.ClearbackendRelPath();
+        }
+
         /// <summary>A plug-in started on a new download folder; its DownloadFiles folder.</summary>
         public static DUPlugin Start(out string downloadFiles)
         {
@@ -64,6 +74,32 @@ namespace Tests.PrisaRix
             Assert.True(plugin.Initialize(root));
             downloadFiles = Path.Combine(root, "SARemediation", "DownloadFiles");
             return plugin;
+        }
+
+        /// <summary>
+        /// An update as the host leaves it after downloading: the SOS manifest names a main-OS file (readme.txt, to be installed
+        /// at installed), the Windows manifest an installer (a shell script here, which writes its arguments to marker);
+        /// DoUpdateCheck's list of files is downloaded. Returns that list.
+        /// </summary>
+        public static DownloadInfo Downloaded(DUPlugin plugin, string downloadFiles, out string installed, out string marker)
+        {
+            string id = Guid.NewGuid().ToString("N");
+            string target = "Program Files/Torritix/SARemediation/sartests/" + id + "/readme.txt";
+            installed = Path.Combine(ProgramFiles, "Torritix", "SARemediation", "sartests", id, "readme.txt");
+            marker = Path.Combine(TestDirs.Create(), "installer-ran.txt");
+            string readme = "readme " + id, setup = "#!/bin/sh\necho \"$@\" > '" + marker + "'\n";
+            string Md5(string text) => Utils.GetMD5(System.Text.Encoding.UTF8.GetBytes(text));
+            DownloadInfo download = plugin.DoUpdateCheck(Manifests(downloadFiles,
+                Sos(moreFiles: "<filenode partition='MainOS'><target_path>" + target + "</target_path><md5>" + Md5(readme) + "</md5><url>sos/readme.txt</url></filenode>"),
+                Windows(Md5(setup))), new DownloadInfo());
+            Assert.Equal(2, download.listResources.Count);
+            foreach (ResourceInfo file in download.listResources)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.absolutePath));
+                File.WriteAllText(file.absolutePath, file.absolutePath.EndsWith("setup.exe") ? setup : readme);
+            }
+            System.Diagnostics.Process.Start("chmod", "+x \"" + download.listResources.Single(f => f.absolutePath.EndsWith("setup.exe")).absolutePath + "\"").WaitForExit();
+            return download;
         }
 
         /// <summary>The manifests as the host hands them over after downloading them into the folder.</summary>

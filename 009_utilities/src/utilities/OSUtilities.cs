@@ -42,6 +42,16 @@ namespace utilities
             }
         }
 
+        /// <summary>The battery's state (SYSTEM_POWER_STATUS.BatteryFlag: its charge level, charging bit 8).</summary>
+        public enum BatteryStatus : byte
+        {
+            Normal = 0, High = 1, Low = 2, Critical = 4, Charging = 8, ChargingAndNormal = 8, ChargingAndHigh = 9,
+            ChargingAndLow = 10, ChargingAndCritical = 12, NoSystemBattery = 128, Unknown = 255
+        }
+
+        /// <summary>The battery's state now.</summary>
+        public static BatteryStatus GetBatteryStatus() => (BatteryStatus)BatteryChecker.GetPowerStatus().BatteryFlag;
+
         private const string BcUrlName = "BcUrl";
         private const string BcGuid = "{65cbd9d9-ab77-4a61-b288-2763405d588a}"; // the BIOS Connect variables' vendor (BcInfo)
 
