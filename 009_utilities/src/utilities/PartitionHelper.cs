@@ -77,14 +77,7 @@ namespace utilities
         /// <summary>Mounts the WinRE tools partition at mountPoint; each of keyFiles must be on it. Throws IOException when not.</summary>
         public static void mount_wre(string mountPoint, List<string> keyFiles = null)
         {
-            if (!TryMountPartition(CompID.WRE, mountPoint))
-                throw new IOException("The WinRE tools partition can't be mounted at " + mountPoint);
-            string missing = keyFiles?.Find(file => !File.Exists(Path.Combine(mountPoint, file)));
-            if (missing != null)
-            {
-                TryUnmountPartition(CompID.WRE, mountPoint);
-                throw new IOException("The WinRE tools partition lacks " + missing);
-            }
+            Mount(CompID.WRE, "WinRE tools partition", mountPoint, null, keyFiles);
         }
 
         /// <summary>Unmounts the WinRE tools partition from mountPoint; throws IOException when it stays mounted.</summary>
@@ -174,13 +167,18 @@ namespace utilities
         /// </summary>
         public static void mount_dellsupport(string mountPoint, ManagementObject partition = null, bool checkKeyFiles = false, List<string> keyFiles = null)
         {
-            if (!TryMountPartition(CompID.SOS, mountPoint, partition))
-                throw new IOException("The support partition can't be mounted at " + mountPoint);
-            string missing = checkKeyFiles && keyFiles != null ? keyFiles.Find(file => !File.Exists(Path.Combine(mountPoint, file))) : null;
+            Mount(CompID.SOS, "support partition", mountPoint, partition, checkKeyFiles ? keyFiles : null);
+        }
+
+        private static void Mount(CompID part, string name, string mountPoint, ManagementObject partition, List<string> keyFiles)
+        {
+            if (!TryMountPartition(part, mountPoint, partition))
+                throw new IOException("The " + name + " can't be mounted at " + mountPoint);
+            string missing = keyFiles?.Find(file => !File.Exists(Path.Combine(mountPoint, file)));
             if (missing != null)
             {
-                TryUnmountPartition(CompID.SOS, mountPoint);
-                throw new IOException("The support partition lacks " + missing);
+                TryUnmountPartition(part, mountPoint);
+                throw new IOException("The " + name + " lacks " + missing);
             }
         }
 
