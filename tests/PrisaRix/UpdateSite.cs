@@ -56,12 +56,10 @@ namespace Tests.PrisaRix
             TestDirs.WriteWindowsPath(MainOSContents.GetPartLocalManPath("BASESOS"), "<version sosversion='1.0'><localfiles/></version>");
         }
 
-        /// <summary>Takes the plug-in's debug settings back, so that the backend is the release one again (test classes' Dispose).</summary>
+        /// <summary>Makes the release backend the plug-in's again (test classes' Dispose).</summary>
         public static void Restore()
         {
-            using (RegistryKey debug = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).CreateSubKey(PluginKey + @"\Debug"))
-                foreach (string name in new[] { "BackendSelector", "BackendBaseURL", "DisableBaseSOSUpdate" })
-                    debug.DeleteValue(name, false);
+            ExcalDebugSwitcher.setKeyAsString(PluginKey + @"\Debug", "BackendSelector", "release");
             ManifestConfig.ClearbackendRelPath();
         }
 
