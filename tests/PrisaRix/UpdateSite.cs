@@ -15,7 +15,7 @@ namespace Tests.PrisaRix
 {
     /// <summary>
     /// The update plug-in's machine and backend: Windows 10 22H2 in the registry, the plug-in's debug settings (backend on
-    /// 127.0.0.1, no base sos.wim update), the local manifests, and backend manifests already in the download folder.
+    /// 127.0.0.1), the local manifests, and backend manifests already in the download folder.
     /// </summary>
     internal static class UpdateSite
     {
@@ -51,7 +51,6 @@ namespace Tests.PrisaRix
             Utils.SetLocalMachineRegistryKey(nt, "CurrentBuildNumber", "19045", RegistryValueKind.String, RegistryView.Default);
             ExcalDebugSwitcher.setKeyAsString(PluginKey + @"\Debug", "BackendSelector", "devlocal");
             ExcalDebugSwitcher.setKeyAsString(PluginKey + @"\Debug", "BackendBaseURL", Backend);
-            ExcalDebugSwitcher.setKeyAsBoolean(PluginKey + @"\Debug", "DisableBaseSOSUpdate", true);
             ManifestConfig.ClearbackendRelPath();
             TestDirs.WriteWindowsPath(MainOSContents.GetPartLocalManPath("BASESOS"), "<version sosversion='1.0'><localfiles/></version>");
         }
@@ -104,7 +103,8 @@ namespace Tests.PrisaRix
         public static DownloadInfo Manifests(string downloadFiles, string sos, string windows)
         {
             var list = new List<ResourceInfo>();
-            foreach (var (type, content) in new[] { (ManifestType.SOS, sos), (ManifestType.Windows, windows) })
+            // The driver-set and base-SOS manifests name no base sos.wim: the installed one stays.
+            foreach (var (type, content) in new[] { (ManifestType.SOS, sos), (ManifestType.Windows, windows), (ManifestType.Drivers, "<none/>"), (ManifestType.BaseSOS, "<none/>") })
             {
                 if (content == null)
                     continue;
