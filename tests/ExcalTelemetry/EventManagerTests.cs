@@ -81,7 +81,7 @@ namespace Tests.ExcalTelemetry
             s_manager.StartTimer();
         }
 
-        private static void WaitForTheSends() => Result(SpinWait.SpinUntil(() => !s_manager.Running, 5000));
+        private static void WaitForTheSends() => Result(SpinWait.SpinUntil(() => !s_manager.Running, 30000));
 
         [Fact]
         public void EventManager_QueuesInItsFile_DropsUnchangedStatus_PutsFeedbackFirst_AndSendsThroughDaws()

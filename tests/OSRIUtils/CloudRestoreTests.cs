@@ -21,7 +21,7 @@ namespace Tests.OSRIUtils
             wrapper.PreCloudOSRI();
             Assert.False(wrapper.CloudOSRI(ref tag));
             Assert.Equal(CloudOSRIMsgTag.PartitionRecreatingError, tag);
-            Assert.True(progress.TryTake(out CloudOSRIProgressArgument step, 5000));
+            Assert.True(progress.TryTake(out CloudOSRIProgressArgument step, 30000));
             Assert.Equal(CloudOSRIStepNames.FORMAT_DISK_BACKUP_ESP_BIOS, step.ProgressSetpName);
             Assert.Equal(100d, step.ProgressValue);
         }

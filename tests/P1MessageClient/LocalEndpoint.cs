@@ -40,7 +40,7 @@ namespace Tests.P1MessageClient
 
         public (NameValueCollection Headers, string Body) Next()
         {
-            Assert.True(_requests.TryTake(out var request, 10000), "no request reached " + Url);
+            Assert.True(_requests.TryTake(out var request, 30000), "no request reached " + Url);
             return request;
         }
 

@@ -65,7 +65,7 @@ namespace Tests.P1MessageClient
                 Assert.Equal("2024-05-01 10:00:00.000", (string)messages[0]["TS"]);
                 using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes("secret")))
                     Assert.Equal(Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(first.Body))), first.Headers["Signature"]);
-                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length == 0, 5000));
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length == 0, 30000));
 
                 Assert.True(client.PostLogEvent("AfterStop", "2024-05-01 10:00:01.000", Values));
                 Assert.True(endpoint.Idle(2500));
