@@ -20,7 +20,7 @@ namespace Tests.SOSInstallerTool
     {
         public readonly string ResultFile = Path.Combine(TestDirs.Create(), "launch.json");
         public readonly int Port;
-        private readonly Process _process;
+        private Process _process;
 
         public RunningTool()
         {
@@ -29,6 +29,13 @@ namespace Tests.SOSInstallerTool
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
+            // Under load Xvfb now and then refuses the tool's display and the tool exits: start it again then.
+            for (int attempt = 0; attempt < 3 && !Start(); attempt++)
+                _process.WaitForExit();
+        }
+
+        private bool Start()
+        {
             File.WriteAllText(ResultFile, string.Empty);
             var start = new ProcessStartInfo("mono", $"\"{typeof(ServiceOSWcfService).Assembly.Location}\" /install \"{ResultFile}\"")
             {
@@ -37,8 +44,10 @@ namespace Tests.SOSInstallerTool
             start.EnvironmentVariables[ServiceUtils.NetTcpPortSetting] = Port.ToString();
             _process = Process.Start(start);
 
-            for (int i = 0; i < 600 && File.ReadAllText(ResultFile).Length == 0; i++)
+            for (int i = 0; i < 600 && File.ReadAllText(ResultFile).Length == 0 && !_process.HasExited; i++)
                 Thread.Sleep(100);
+            // The form runs after the result is written: give it a moment to come up or fail.
+            return !_process.WaitForExit(3000);
         }
 
         /// <summary>022's client of the service, started as SOSInstallSvc starts it: connected and registered.</summary>
@@ -52,7 +61,8 @@ namespace Tests.SOSInstallerTool
 
         public void Dispose()
         {
-            _process.Kill();
+            if (!_process.HasExited)
+                _process.Kill();
             _process.WaitForExit();
         }
     }
