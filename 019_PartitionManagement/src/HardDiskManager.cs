@@ -1187,7 +1187,7 @@ namespace PartitionManagement
             {
                 return DiskType.Virtual;
             }
-            bool isHddDisk = !IsSSDDisk(disk) && !IsVirtualDisk(disk) && ((int)DiskFlags.Hotplug != ((int)disk.Flags & (int)DiskFlags.Hotplug));
+            bool isHddDisk = !IsSSDDisk(disk) && !IsVirtualDisk(disk) && ((int)DiskFlags.Hotplug == ((int)disk.Flags & (int)DiskFlags.Hotplug));
             if (isHddDisk)
             {
                 return DiskType.HDD;
