@@ -6,6 +6,8 @@ namespace diskmgmt
     public enum FileSystem
     {
         Unknown,
+        /// <summary>No file system: a RAW partition.</summary>
+        None,
         FAT,
         FAT32,
         exFAT,

@@ -537,7 +537,7 @@ namespace OSRIUtils
                                 lngAllocatedSpace = 0;
                             }
 
-                            BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.Unknown), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, false);
+                            BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.None), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, false);
 
                             if (bAssignLetter)
                             {
@@ -618,7 +618,7 @@ namespace OSRIUtils
                             lngAllocatedSpace = DiskUtils.GetDiskFreeSizeInBytes((uint)diskNumber) - (ulong)lTotalSize;
                         }
 
-                        BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.Unknown), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, true, fixedPartitionLetters);
+                        BuildPartition(aPartitions[i], (aPartitions[i].FileSystem != FileSystem.None), bAssignLetter, lngAllocatedSpace, ref leftLetterInUse, true, fixedPartitionLetters);
 
                         if (bAssignLetter)
                         {
@@ -846,7 +846,7 @@ namespace OSRIUtils
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating recovery partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreateRecoveryPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
             }
-            else if (argPartition.FileSystem == FileSystem.Unknown) // Note! Raw Partition cloud has no GPT type. Here we use File system to distinguish Raw partition, that is a naive way. If Raw Partition moves GPT type(Ex:Basic Data), we cannot handle it.
+            else if (argPartition.FileSystem == FileSystem.None) // Note! Raw Partition cloud has no GPT type. Here we use File system to distinguish Raw partition, that is a naive way. If Raw Partition moves GPT type(Ex:Basic Data), we cannot handle it.
             {
                 LogWrapper.Logger.Info($"{LOG_CONTENT_PREFIX}Now creating primary (RAW) partition for {argPartition.Label}.");
                 winrePartition = PartitionUtils.CreatePrimaryPartition(Convert.ToUInt32(argPartition.DiskIndex), argAllocatedSpace, convertToGpt);
@@ -902,7 +902,7 @@ namespace OSRIUtils
                 case "NTFS":
                     return FileSystem.NTFS.ToString();
                 case "RAW":
-                    return FileSystem.Unknown.ToString();
+                    return FileSystem.None.ToString();
                 case "REFS":
                     return FileSystem.ReFS.ToString();
                 default:

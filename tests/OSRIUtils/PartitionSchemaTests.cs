@@ -77,7 +77,7 @@ namespace Tests.OSRIUtils
             Assert.Equal(sizes.Select((s, i) => sizes.Take(i).Sum()), partitions.Select(p => p.Offset));
             Assert.Equal(new[] { GptType.System_Partition, GptType.Microsoft_Reserved, GptType.Basic_data, GptType.Basic_data,
                 GptType.Microsoft_Recovery, GptType.Microsoft_Recovery, GptType.Basic_data }, partitions.Select(p => p.GptType).ToArray());
-            Assert.Equal(new[] { FileSystem.FAT32, FileSystem.Unknown, FileSystem.NTFS, FileSystem.NTFS, FileSystem.NTFS, FileSystem.NTFS, FileSystem.Unknown },
+            Assert.Equal(new[] { FileSystem.FAT32, FileSystem.None, FileSystem.NTFS, FileSystem.NTFS, FileSystem.NTFS, FileSystem.NTFS, FileSystem.None },
                 partitions.Select(p => p.FileSystem).ToArray());
             Assert.All(partitions, p => Assert.Equal(3, p.DiskIndex));
         }
