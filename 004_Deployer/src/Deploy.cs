@@ -187,30 +187,48 @@ namespace Deployer
                 return;
             }
             string wim = Path.Combine(partitionMP, relPath);
-            bool ok = FileUtils.CopyFileQuietly(wim, temp) && DismUtils.Instance.MountImage(temp, wimMP);
-            if (ok)
+            bool ok = false;
+            try
             {
-                foreach (InstallEntry entry in entries.Where(e => !e.DriverInject))
-                    Utils.copy_entry(entry.src, Path.Combine(wimMP, entry.dest.TrimStart('\\', '/')));
-                if (entries.Any(e => e.DriverInject))
+                ok = FileUtils.CopyFileQuietly(wim, temp) && DismUtils.Instance.MountImage(temp, wimMP);
+                if (ok)
                 {
-                    DismSession session = DismUtils.Instance.OpenSessionForWimImage(wimMP);
-                    ok = session != null && entries.Where(e => e.DriverInject).All(e => DismUtils.Instance.AddDriver(session, e.src, true));
-                    if (session != null)
-                        DismUtils.Instance.CloseSessionForWimImage(session);
+                    try
+                    {
+                        foreach (InstallEntry entry in entries.Where(e => !e.DriverInject))
+                            Utils.copy_entry(entry.src, Path.Combine(wimMP, entry.dest.TrimStart('\\', '/')));
+                        if (entries.Any(e => e.DriverInject))
+                        {
+                            DismSession session = DismUtils.Instance.OpenSessionForWimImage(wimMP);
+                            ok = session != null && entries.Where(e => e.DriverInject).All(e => DismUtils.Instance.AddDriver(session, e.src, true));
+                            if (session != null)
+                                DismUtils.Instance.CloseSessionForWimImage(session);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Deploy: the WIM update failed: " + ex.Message);
+                        ok = false;
+                    }
+                    ok = DismUtils.Instance.UnmountAndClean(wimMP, null, ok) && ok && FileUtils.CopyFileQuietly(temp, ready);
+                    // The ready copy stays when it can't be put back: WimHealthHelper restores the partition's WIM from it.
+                    ok = ok && FileUtils.CopyFileQuietly(ready, wim);
+                    if (ok)
+                        FileUtils.DeleteFileQuietly(ready);
                 }
-                ok = DismUtils.Instance.UnmountAndClean(wimMP, null, ok) && ok && FileUtils.CopyFileQuietly(temp, ready) && FileUtils.CopyFileQuietly(ready, wim);
-                FileUtils.DeleteFileQuietly(ready);
+                if (ok)
+                {
+                    Dictionary<string, List<string>> scanFiles = sos ? WimScanner.SoswimFiles : WimScanner.WrewimFiles;
+                    WimScanner.GetWimScanFile();
+                    WimScanner.ExtendScanFiles(scanFiles, entries);
+                    WimScanner.ScanWim(sos ? WimScanner.CompID.SOSWIM : WimScanner.CompID.WREWIM, partitionMP, relPath, wimMP, scanFiles);
+                }
             }
-            if (ok)
+            finally
             {
-                Dictionary<string, List<string>> scanFiles = sos ? WimScanner.SoswimFiles : WimScanner.WrewimFiles;
-                WimScanner.GetWimScanFile();
-                WimScanner.ExtendScanFiles(scanFiles, entries);
-                WimScanner.ScanWim(sos ? WimScanner.CompID.SOSWIM : WimScanner.CompID.WREWIM, partitionMP, relPath, wimMP, scanFiles);
+                WimScanner.TryUnmountPartition(partition, partitionMP);
+                FileUtils.DeleteFileQuietly(temp);
             }
-            WimScanner.TryUnmountPartition(partition, partitionMP);
-            FileUtils.DeleteFileQuietly(temp);
             ok = ok && (sos || WinreInstaller.SetSOSEntryInWinreForMainOS());
             _results.Add(Result(type, ok ? InstallResultCode.SUCCESS : InstallResultCode.FAIL_MOUNT_WIM));
         }
