@@ -1,57 +1,26 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using Torritix.ServiceOS;
 
 namespace WcfServiceHost
 {
     /// <summary>
-    /// Binding and lifetime of the service host. The host listens over named pipes (net.pipe), with the quotas and
-    /// timeouts of the client's binding (022 ServiceUtils.GetBinding). When the setting SAR_WCF_NETTCP_PORT
-    /// (environment variable) holds a port, it listens over NetTcp on that port of localhost instead, without
-    /// security: Mono's WCF can't hold a duplex session over named pipes.
+    /// Binding and lifetime of the service host. The host uses the binding and address form of the service's
+    /// clients (022 ServiceUtils): named pipes (net.pipe), or NetTcp without security on the port that the setting
+    /// SAR_WCF_NETTCP_PORT (environment variable) names, because Mono's WCF can't hold a duplex session over named pipes.
     /// </summary>
     public static class WcfServiceUtils
     {
-        public const string NetTcpPortSetting = "SAR_WCF_NETTCP_PORT";
-
-        private static int? NetTcpPort
-        {
-            get
-            {
-                int port;
-                return int.TryParse(Environment.GetEnvironmentVariable(NetTcpPortSetting), out port) ? port : (int?)null;
-            }
-        }
-
         public static Binding CreateDefaultBinding()
         {
-            Binding binding;
-            if (NetTcpPort.HasValue)
-            {
-                var tcp = new NetTcpBinding(SecurityMode.None) { TransferMode = TransferMode.Buffered, MaxReceivedMessageSize = int.MaxValue };
-                SetQuotas(tcp.ReaderQuotas);
-                binding = tcp;
-            }
-            else
-            {
-                var pipe = new NetNamedPipeBinding { TransferMode = TransferMode.Buffered, MaxReceivedMessageSize = int.MaxValue };
-                SetQuotas(pipe.ReaderQuotas);
-                binding = pipe;
-            }
-            binding.ReceiveTimeout = TimeSpan.MaxValue;
-            binding.OpenTimeout = TimeSpan.MaxValue;
-            binding.SendTimeout = TimeSpan.MaxValue;
-            return binding;
+            return ServiceUtils.GetBinding();
         }
 
         /// <summary>The address to listen at for a net.pipe address: itself, or its net.tcp form under the setting.</summary>
         public static Uri GetListenAddress(Uri pipeAddress)
         {
-            if (!NetTcpPort.HasValue)
-            {
-                return pipeAddress;
-            }
-            return new UriBuilder(pipeAddress) { Scheme = "net.tcp", Port = NetTcpPort.Value }.Uri;
+            return ServiceUtils.GetEndpointAddress(pipeAddress.ToString()).Uri;
         }
 
         public static void Stop(ServiceHost host)
@@ -65,14 +34,6 @@ namespace WcfServiceHost
                 LogWrapper.Logger.Warn("Closing the WCF service host failed, aborting it: " + ex.Message);
                 host.Abort();
             }
-        }
-
-        private static void SetQuotas(System.Xml.XmlDictionaryReaderQuotas quotas)
-        {
-            quotas.MaxDepth = 65535 * 100;
-            quotas.MaxBytesPerRead = 65535 * 100;
-            quotas.MaxNameTableCharCount = 65535 * 100;
-            quotas.MaxStringContentLength = int.MaxValue;
         }
     }
 }
