@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using Deployer;
-using global::PrisaRix;
-using Microsoft.Win32;
 using Tests.PrisaRix;
+using Tests.Xmlhelper;
 using utilities;
+using xmlhelper;
 using xmlhelper.Result;
 using Xunit;
 
@@ -14,32 +15,50 @@ namespace Tests.Deployer
 {
     // Deployer.exe's work without its windows (WPF does not run here): Deploy on a download folder that the plug-in prepared.
     [Collection(Tests.Xmlhelper.BackendState.Name)]
-    public class DeployTests : IDisposable
+    public class DeployTests
     {
-        public void Dispose() => UpdateSite.Restore();
-
         private static List<InstallResultInfo> DeployResult(string dl, out string retry)
         {
             Assert.True(new DeployResultWrapper().Parse(dl, out retry, out List<InstallResultInfo> results));
             return results;
         }
 
+        // Manifests travel with the plan only when signed with the production key: Deploy installs nothing from this one.
         [Fact]
-        public void ExecuteDeploy_InstallsThePlanRunsTheInstallerAndWritesDeployResult()
+        public void ExecuteDeploy_RefusesAPlanWhoseManifestsAreNotSigned()
         {
-            DUPlugin plugin = UpdateSite.Start(out string dl);
-            UpdateSite.Downloaded(plugin, dl, out string installed, out string marker);
+            try
+            {
+                string dl = TestDirs.Create();
+                UpdateSite.Plan(dl, out string marker);
 
-            new Deploy(new[] { "Deployer.exe", dl, "-m" }).ExecuteDeploy();
+                new Deploy(new[] { "Deployer.exe", dl, "-m" }).ExecuteDeploy();
 
-            Assert.True(File.Exists(installed));
-            Assert.Equal("/s", File.ReadAllText(marker).Trim());
-            List<InstallResultInfo> results = DeployResult(dl, out string retry);
-            Assert.Equal(new[] { ("TorritixSupport", InstallResultCode.SUCCESS), ("Windows", InstallResultCode.SUCCESS) },
-                results.Select(r => (r.ProgInfo.DisplayName, r.ResultCode)));
-            Assert.Null(retry);
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(UpdateSite.PluginKey))
-                Assert.Equal("SUCCESS", key.GetValue(ExcalDebugSwitcher.ErrorCodeName));
+                Assert.False(File.Exists(marker));
+                Assert.Equal(InstallResultCode.FAIL_LACK_FILE, DeployResult(dl, out _).Single().ResultCode);
+                Assert.Equal((int)InstallResultCode.FAIL_LACK_FILE, Environment.ExitCode);
+            }
+            finally
+            {
+                Environment.ExitCode = 0;
+            }
+        }
+
+        // The Windows installers run only once their downloaded files match the MD5 of the (signed) manifest's content.
+        [Fact]
+        public void WindowsFiles_MustMatchTheManifestsMd5()
+        {
+            string dl = TestDirs.Create();
+            string setup = Path.Combine(dl, "windows", "agent", "setup.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(setup));
+            File.WriteAllText(setup, "setup");
+            XmlNode windows = Utils.SelectSingleNode(Manifests.Content(UpdateSite.Windows(Utils.GenerateMD5FromFile(setup))), "windows");
+            Assert.True(Backend.PartitionConfig.GetPartitionConfig(PartitionType.Windows).ParseAllSubFiles(windows, out List<BackendFileInfo> files, out _, out _));
+            var plan = new XMLWrapper(dl);
+
+            Assert.True(plan.AreWindowsFilesSignatureMatched(files));
+            File.AppendAllText(setup, "# changed");
+            Assert.False(plan.AreWindowsFilesSignatureMatched(files));
         }
 
         [Theory]
@@ -50,31 +69,6 @@ namespace Tests.Deployer
         {
             string[] args = ("Deployer.exe " + commandLine).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Throws<WrongParameterException>(() => new Deploy(args));
-        }
-
-        [Fact]
-        public void ExecuteDeploy_ReportsAChangedInstallerAndAMissingPlan()
-        {
-            try
-            {
-                DUPlugin plugin = UpdateSite.Start(out string dl);
-                DownloadInfo download = UpdateSite.Downloaded(plugin, dl, out string installed, out string marker);
-                File.AppendAllText(download.listResources.Single(f => f.absolutePath.EndsWith("setup.exe")).absolutePath, "# changed");
-
-                new Deploy(new[] { "Deployer.exe", dl, "-m" }).ExecuteDeploy();
-
-                Assert.False(File.Exists(marker));
-                Assert.Equal(InstallResultCode.FAIL_CHECKSUM_ERROR, DeployResult(dl, out _).Single(r => r.ProgInfo.DisplayName == "Windows").ResultCode);
-                Assert.Equal((int)InstallResultCode.FAIL_CHECKSUM_ERROR, Environment.ExitCode);
-
-                string empty = TestDirs.Create();
-                new Deploy(new[] { "Deployer.exe", empty }).ExecuteDeploy();
-                Assert.Equal(InstallResultCode.FAIL_LACK_FILE, DeployResult(empty, out _).Single().ResultCode);
-            }
-            finally
-            {
-                Environment.ExitCode = 0;
-            }
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using PrisaRix;
-using utilities;
 using xmlhelper.Result;
 using Xunit;
 
@@ -13,35 +12,21 @@ namespace Tests.PrisaRix
     {
         public void Dispose() => UpdateSite.Restore();
 
-        [Fact]
-        public void InitiateUpdate_RunsDeployerExeAndReportsItsResult()
+        // Deployer.exe starts only for a plan whose manifests are signed with the production key and whose files are all there.
+        [Theory]
+        [InlineData("unsigned manifests", "FAIL_WRONG_PARAMETER")]
+        [InlineData("missing file", "FAIL_LACK_FILE")]
+        public void InitiateUpdate_StartsNoDeployerForUnsignedManifestsOrAMissingFile(string plan, string status)
         {
             DUPlugin plugin = UpdateSite.Start(out string dl);
-            DownloadInfo download = UpdateSite.Downloaded(plugin, dl, out string installed, out string marker);
-            // The plug-in names "<install folder>\Deployer.exe"; Mono starts it at "/" but takes the folder before the last
-            // "/" as the program's: MONO_PATH lets it find its assemblies (Deployer.exe is beside the tests).
-            Environment.SetEnvironmentVariable("MONO_PATH", Utils.GetInstallPath());
-
-            UpdateResult result = plugin.InitiateUpdate(download, null);
-
-            // Main-OS files only: Deployer.exe runs silently (-m), without windows here, and the download folder goes.
-            Assert.Equal(new[] { ("TorritixSupport", "SUCCESS"), ("Windows", "SUCCESS") }, result.installResults.Select(r => (r.appName, r.status)));
-            Assert.False(result.shouldRestartSystem);
-            Assert.True(File.Exists(installed));
-            Assert.True(File.Exists(marker));
-            Assert.False(Directory.Exists(dl));
-        }
-
-        [Fact]
-        public void InitiateUpdate_WithoutAllFilesStartsNothing()
-        {
-            DUPlugin plugin = UpdateSite.Start(out string dl);
-            DownloadInfo download = UpdateSite.Downloaded(plugin, dl, out string installed, out string marker);
-            File.Delete(download.listResources[0].absolutePath);
+            DownloadInfo download = UpdateSite.Plan(dl, out string marker);
+            if (plan == "missing file")
+                File.Delete(download.listResources[0].absolutePath);
 
             InstallResult result = plugin.InitiateUpdate(download, null).installResults.Single();
 
-            Assert.Equal(InstallResultCode.FAIL_LACK_FILE.ToString(), result.status);
+            Assert.Equal(("Service OS Installer", status), (result.appName, result.status));
+            Assert.False(File.Exists(Path.Combine(dl, "deploy_result.xml")));
             Assert.False(File.Exists(marker));
         }
     }

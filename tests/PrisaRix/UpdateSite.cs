@@ -7,6 +7,8 @@ using Microsoft.Win32;
 using PrisaRix;
 using Tests.Xmlhelper;
 using utilities;
+using xmlhelper;
+using xmlhelper.Win;
 using Xunit;
 using ManifestConfig = xmlhelper.Backend.ManifestConfig;
 using ManifestType = xmlhelper.Backend.ManifestType;
@@ -15,7 +17,7 @@ namespace Tests.PrisaRix
 {
     /// <summary>
     /// The update plug-in's machine and backend: Windows 10 22H2 in the registry, the plug-in's debug settings (backend on
-    /// 127.0.0.1), the local manifests, and backend manifests already in the download folder.
+    /// 127.0.0.1), the local manifests, backend manifests already in the download folder, and a deployment plan.
     /// </summary>
     internal static class UpdateSite
     {
@@ -30,11 +32,10 @@ namespace Tests.PrisaRix
         }
         public const string Backend = "http://127.0.0.1:8765/releases/latest";
 
-        public static string Sos(string version = "4.2.0.1", string minPlugin = "1.0.0", string osRange = "minosversion='rs5' maxosversion='any'",
-            string locale = "all", string moreFiles = "") =>
-            "<sos><ReqiredDUPVer MinVersion='" + minPlugin + "'/><app_version>" + version + "</app_version><build>57</build><date>20240506_1345</date>" +
-            "<supported_locales><locale>" + locale + "</locale></supported_locales><RequiredOSVersion " + osRange + "/>" +
-            "<filenode partition='TorritixSupport'><target_path>apps\\bin\\mainui.exe</target_path><md5>AA01</md5><url>sos/mainui.exe</url><size>10</size></filenode>" + moreFiles + "</sos>";
+        public static string Sos() =>
+            "<sos><ReqiredDUPVer MinVersion='1.0.0'/><app_version>4.2.0.1</app_version><build>57</build><date>20240506_1345</date>" +
+            "<supported_locales><locale>all</locale></supported_locales><RequiredOSVersion minosversion='rs5' maxosversion='any'/>" +
+            "<filenode partition='TorritixSupport'><target_path>apps\\bin\\mainui.exe</target_path><md5>AA01</md5><url>sos/mainui.exe</url><size>10</size></filenode></sos>";
 
         public static string Windows(string md5 = "EE05") =>
             "<windows><supported_locales><locale>all</locale></supported_locales><installer><program><DisplayName>SarTests Agent</DisplayName>" +
@@ -74,29 +75,25 @@ namespace Tests.PrisaRix
         }
 
         /// <summary>
-        /// An update as the host leaves it after downloading: the SOS manifest names a main-OS file (readme.txt, to be installed
-        /// at installed), the Windows manifest an installer (a shell script here, which writes its arguments to marker);
-        /// DoUpdateCheck's list of files is downloaded. Returns that list.
+        /// The deployment plan that DoUpdateCheck writes (Deployment.Build: the backend manifests travel with it, unsigned here)
+        /// and its downloaded file, a Windows installer (a shell script here, which writes its arguments to marker). Returns the
+        /// download list.
         /// </summary>
-        public static DownloadInfo Downloaded(DUPlugin plugin, string downloadFiles, out string installed, out string marker)
+        public static DownloadInfo Plan(string dl, out string marker)
         {
-            string id = Guid.NewGuid().ToString("N");
-            string target = "Program Files/Torritix/SARemediation/sartests/" + id + "/readme.txt";
-            installed = Path.Combine(ProgramFiles, "Torritix", "SARemediation", "sartests", id, "readme.txt");
             marker = Path.Combine(TestDirs.Create(), "installer-ran.txt");
-            string readme = "readme " + id, setup = "#!/bin/sh\necho \"$@\" > '" + marker + "'\n";
-            string Md5(string text) => Utils.GetMD5(System.Text.Encoding.UTF8.GetBytes(text));
-            DownloadInfo download = plugin.DoUpdateCheck(Manifests(downloadFiles,
-                Sos(moreFiles: "<filenode partition='MainOS'><target_path>" + target + "</target_path><md5>" + Md5(readme) + "</md5><url>sos/readme.txt</url></filenode>"),
-                Windows(Md5(setup))), new DownloadInfo());
-            Assert.Equal(2, download.listResources.Count);
-            foreach (ResourceInfo file in download.listResources)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file.absolutePath));
-                File.WriteAllText(file.absolutePath, file.absolutePath.EndsWith("setup.exe") ? setup : readme);
-            }
-            System.Diagnostics.Process.Start("chmod", "+x \"" + download.listResources.Single(f => f.absolutePath.EndsWith("setup.exe")).absolutePath + "\"").WaitForExit();
-            return download;
+            string setup = Path.Combine(dl, "windows", "agent", "setup.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(setup));
+            File.WriteAllText(setup, "#!/bin/sh\necho \"$@\" > '" + marker + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + setup + "\"").WaitForExit();
+            string md5 = Utils.GenerateMD5FromFile(setup);
+            Tests.Xmlhelper.Manifests.Write(ManifestConfig.GetLocalManifestName(ManifestType.SOS, dl), Sos());
+            Tests.Xmlhelper.Manifests.Write(ManifestConfig.GetLocalManifestName(ManifestType.Windows, dl), Windows(md5));
+            var installer = new InstallerInfo(new ProgramInfo("SarTests Agent", "5.1.0", "Torritix"),
+                new FullFileInfo("windows\\agent\\setup.exe", md5, "win/setup.exe", null, size: 42), "/s", 90, 1, true);
+            Assert.True(Deployment.Build(dl, "SOS\\", "SOS\\SOSWIM", "SOS\\WINREWIM", new List<InstallerInfo> { installer },
+                new List<SOSCopyItem>(), new List<DeleteNodeInfo>(), new List<RegistryChangeInfo>()));
+            return new DownloadInfo { listResources = new List<ResourceInfo> { new ResourceInfo { absolutePath = setup, resourceLocation = Backend + "/windows/win/setup.exe" } } };
         }
 
         /// <summary>The manifests as the host hands them over after downloading them into the folder.</summary>

@@ -135,12 +135,10 @@ namespace Tests.WinIso2Usb
             Assert.Equal(DownloadResult.Corrupted, Run(manager, manager.StartWithEsupport, started).Result);
         }
 
+        // The OSRI download style reads only settings and manifests signed with the production key.
         [Fact]
-        public void ExcalDownloadManager_FetchesTheBundleThatTheOsriManifestLists()
+        public void ExcalDownloadManager_RefusesUnsignedOsriSettingsAndManifest()
         {
-            byte[] sos = Bytes(40000, 11), driver = Bytes(2000, 13);
-            server.Files[Osri + "sos/sos.iso"] = sos;
-            server.Files[OsriMedia + "drv/net.cab"] = driver;
             server.Add(Osri + "config/sys_settings_sos.xml", FileServer.Settings("osritool.minversion", "1.0"));
             ExcalSystemInfo info = ExcalSystemInfo.Instance;
             ExcalSystemInfo.ExcalDownloadStyle style = info.ExcaliburDownloadStyle;
@@ -152,22 +150,37 @@ namespace Tests.WinIso2Usb
             var started = new List<ExcalFileType>();
             try
             {
-                server.Add(Osri + "config/osri_manifest-0A5C.xml", "<manifest/>");
                 Assert.Equal(DownloadResult.Corrupted, Run(manager, manager.Start, started).Result);
-
-                server.Add(Osri + "config/osri_manifest-0A5C.xml", "<manifest><system><serviceos><sospart sha256=\"" + Sha(sos) + "\">[cosri]sos/sos.iso</sospart></serviceos>"
-                    + "<drivers><driver category=\"network\" sha256=\"" + Sha(driver) + "\">drv/net.cab</driver></drivers></system></manifest>");
-                started.Clear();
-                Assert.Equal(DownloadResult.Success, Run(manager, manager.Start, started).Result);
             }
             finally
             {
                 info.ExcaliburDownloadStyle = style;
             }
 
-            Assert.Equal(new[] { ExcalFileType.SysSetting, ExcalFileType.Manifest, ExcalFileType.Drivers, ExcalFileType.ServiceOS }, started.ToArray());
-            Assert.Equal(sos, File.ReadAllBytes(Path.Combine(dir, "CloudOSRI", "ServiceOS", "sos.iso")));
-            Assert.Equal(driver, File.ReadAllBytes(Path.Combine(dir, "CloudOSRI", "Drivers", "net.cab")));
+            Assert.Equal(new[] { ExcalFileType.SysSetting }, started.ToArray());
+            string manifest = Path.Combine(dir, "osri_manifest.xml");
+            File.WriteAllText(manifest, "<manifest><system><serviceos><sospart>[cosri]sos/sos.iso</sospart></serviceos></system></manifest>");
+            Assert.Null(ExcalDownloadCheck.CheckOsriManifest(manifest));
+        }
+
+        // What the download fetches from a signed OSRI manifest's content: the Service OS and driver groups, with URLs and paths.
+        [Fact]
+        public void OsriManifestContent_GivesTheBundlesFiles()
+        {
+            ExcalDownloadSettings.RefreshDownloadSetting(dir);
+            var manifest = new System.Xml.XmlDocument();
+            manifest.LoadXml("<manifest><system><serviceos><sospart sha256='ab'>[cosri]sos/sos.iso</sospart></serviceos>" +
+                "<drivers><driver category='network' sha256='cd'>drv/net.cab</driver></drivers></system></manifest>");
+            Assert.True(xmlhelper.CloudOSRI.parse(manifest.DocumentElement, out xmlhelper.CloudOSRI.FileListInfo list));
+
+            ExcalDownloadInfo info = ExcalDownloadCheck.GenerateDownloadInfo(list);
+
+            string host = server.BaseUri.TrimEnd('/'), bundle = Path.Combine(dir, "CloudOSRI");
+            Assert.Equal(new[]
+            {
+                (ExcalFileType.ServiceOS, host + Osri + "sos/sos.iso", Path.Combine(bundle, "ServiceOS", "sos.iso"), "ab"),
+                (ExcalFileType.Drivers, host + OsriMedia + "drv/net.cab", Path.Combine(bundle, "Drivers", "net.cab"), "cd")
+            }, info.GroupList.SelectMany(g => g.FileList).Select(f => (f.Type, f.Url, f.DstFullPath, f.AttrList["sha256"])).OrderBy(f => f.Type == ExcalFileType.Drivers));
         }
 
         [Fact]

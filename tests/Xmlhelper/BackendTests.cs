@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Xml;
 using Microsoft.Win32;
 using utilities;
@@ -54,11 +56,32 @@ namespace Tests.Xmlhelper
         }
 
         [Fact]
-        public void SignedSosManifest_GivesFileDeleteAndRegistryListsVersionAndDate()
+        public void ManifestsNotSignedWithTheProductionKeyGiveNothing()
         {
-            string file = Manifests.Write(Path.Combine(TestDirs.Create(), "manifest_sos.xml"), Manifests.Sos);
+            string dir = TestDirs.Create();
+            string bare = Path.Combine(dir, "bare.xml");
+            File.WriteAllText(bare, Manifests.Sos);
+            X509Certificate2 testKey = TestCertificates.Create();
+            string signedWithTestKey = Manifests.WriteSignedWith(testKey, Path.Combine(dir, "manifest_sos.xml"), Manifests.Sos);
+            var signature = new XmlDocument { PreserveWhitespace = true };
+            signature.Load(signedWithTestKey);
+            var signedXml = new SignedXml(signature);
+            signedXml.LoadXml(signature.DocumentElement);
+            Assert.True(signedXml.CheckSignature(testKey.PublicKey.Key)); // a sound signature, by another key
 
-            XmlNode content = UpdateChecker.GetSignedManifestContentNode(file, false, false);
+            foreach (string file in new[] { bare, signedWithTestKey })
+            {
+                Assert.False(UpdateChecker.VerifyManifest(file));
+                Assert.Null(UpdateChecker.GetSignedManifestContentNode(file, false, false));
+                Assert.Null(ManifestConfig.GetBackendSOSVersion(file));
+            }
+        }
+
+        // What the backend manifests' parsers read from a manifest's content (the signed file's Object).
+        [Fact]
+        public void SosManifestContent_GivesFileDeleteAndRegistryListsVersionAndDate()
+        {
+            XmlNode content = Manifests.Content(Manifests.Sos);
             XmlNode sos = Utils.SelectNodes(content, "sos").Cast<XmlNode>().Single();
             Assert.True(Backend.PartitionConfig.GetPartitionConfig(PartitionType.TorritixSupport)
                 .ParseAllSubFiles(sos, out List<BackendFileInfo> files, out List<DeleteNodeInfo> deletes, out List<RegistryChangeInfo> changes));
@@ -79,8 +102,10 @@ namespace Tests.Xmlhelper
             Assert.True(Backend.PartitionConfig.GetPartitionConfig(PartitionType.SOSWIM).ParseAllSubFiles(sos, out files, out deletes, out changes));
             Assert.Equal("windows\\x.sys", files.Single().FileInfo.TargetPath);
 
-            Assert.Equal("4.2.0.1.57", ManifestConfig.GetBackendSOSVersion(file).ToString());
-            Assert.Equal(new DateTime(2024, 5, 6, 13, 45, 0), ManifestConfig.GetBackendSOSReleaseDate(file));
+            Assert.True(Backend.SOSVerConfig.Parse(sos, out ExcaliburVersion version));
+            Assert.Equal("4.2.0.1.57", version.ToString());
+            Assert.True(Backend.ReleaseDateConfig.Parse(sos, out DateTime date));
+            Assert.Equal(new DateTime(2024, 5, 6, 13, 45, 0), date);
         }
 
         [Fact]
@@ -90,7 +115,7 @@ namespace Tests.Xmlhelper
             string Installer(string name, string version) => "<installer><program><DisplayName>" + name + "</DisplayName><DisplayVersion>" + version +
                 "</DisplayVersion><Publisher>Torritix</Publisher></program><filenode><target_path>" + name + ".exe</target_path><md5>01</md5><url>w/" + name +
                 ".exe</url></filenode><arguments>/s</arguments><priority>3</priority></installer>";
-            string file = Manifests.Write(Path.Combine(TestDirs.Create(), "manifest_windows.xml"),
+            XmlNode content = Manifests.Content(
                 "<windows>" + Installer("SarTestsCurrent", "2.0.0") + Installer("SarTestsOlder", "2.1.0") + Installer("SarTestsNew", "1.0") + "</windows>");
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
@@ -102,7 +127,7 @@ namespace Tests.Xmlhelper
                     }
                 try
                 {
-                    XmlNode windows = Utils.SelectSingleNode(UpdateChecker.GetSignedManifestContentNode(file, false, false), "windows");
+                    XmlNode windows = Utils.SelectSingleNode(content, "windows");
                     Assert.True(Backend.PartitionConfig.GetPartitionConfig(PartitionType.Windows).ParseAllSubFiles(windows, out List<BackendFileInfo> files, out _, out _));
                     Assert.Equal(new[] { "SarTestsOlder.exe", "SarTestsNew.exe" }, files.Select(f => f.FileInfo.TargetPath));
                     var installer = (xmlhelper.Win.InstallerInfo)files[0].FileInfo;
@@ -116,19 +141,27 @@ namespace Tests.Xmlhelper
             }
         }
 
+        // The update plug-in's gates (DoUpdateCheck) read these from a manifest's content: OS range, locales, minimum plug-in version.
         [Fact]
-        public void ManifestsWithoutEnvelopeOrWithBadVersionsGiveNothing()
+        public void ManifestContent_GivesTheGatesOsRangeLocalesAndMinimumPluginVersion()
         {
-            string dir = TestDirs.Create();
-            string bare = Path.Combine(dir, "bare.xml");
-            File.WriteAllText(bare, Manifests.Sos);
-            Assert.Null(UpdateChecker.GetSignedManifestContentNode(bare, false, false));
-            Assert.Null(ManifestConfig.GetBackendSOSVersion(bare));
+            XmlNode sos = Utils.SelectSingleNode(Manifests.Content(Manifests.Sos.Replace("<app_version>",
+                "<RequiredOSVersion minosversion='RS5' maxosversion='Any'/><supported_locales><locale>fr</locale></supported_locales><app_version>")), "sos");
+            Assert.True(OsversionRange.GetVersionRange(sos, out string max, out string min));
+            Assert.Equal(("any", "rs5"), (max, min));
+            Assert.NotNull(SystemBuildInfo.GetInstace().GetBuildVersion(min));
+            SupportedLangFilter locales = null;
+            bool all = true;
+            Assert.True(Common.LocaleInfoWrapper.Parse(sos, Common.LocaleInfoWrapper.NodeTag_supported_locale, ref locales, ref all));
+            Assert.False(all);
+            Assert.True(locales.Qualify("fr-FR"));
+            Assert.False(locales.Qualify("de-DE"));
+            Assert.True(Backend.ReqiredDUPVerConfig.Parse(sos, out Version minPlugin));
+            Assert.Equal(new Version(3, 0, 0), minPlugin);
 
-            string badVersion = Manifests.Write(Path.Combine(dir, "bad.xml"), Manifests.Sos.Replace("4.2.0.1", "4.2.x"));
-            Assert.Null(ManifestConfig.GetBackendSOSVersion(badVersion));
-            string badDup = Manifests.Write(Path.Combine(dir, "dup.xml"), Manifests.Sos.Replace("'3.0.0'", "'three'"));
-            Assert.False(Backend.ReqiredDUPVerConfig.Parse(UpdateChecker.GetSignedManifestContentNode(badDup, false, false), out Version min));
+            XmlNode bad = Utils.SelectSingleNode(Manifests.Content(Manifests.Sos.Replace("4.2.0.1", "4.2.x").Replace("'3.0.0'", "'three'")), "sos");
+            Assert.False(Backend.SOSVerConfig.Parse(bad, out ExcaliburVersion version));
+            Assert.False(Backend.ReqiredDUPVerConfig.Parse(bad, out minPlugin));
         }
 
         [Fact]

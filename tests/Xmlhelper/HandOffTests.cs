@@ -34,7 +34,9 @@ namespace Tests.Xmlhelper
             Assert.True(Deployment.Build(dl, "SOS\\", "SOS\\SOSWIM", "SOS\\WINREWIM", new List<InstallerInfo> { installer },
                 copies, deletes, changes, 12, 34, 56));
             var p = new DUPluginParameters(dl);
-            Assert.True(Deployment.Parse(ref p));
+            // The backend manifests travel along; unsigned, they are refused (false, no partition files), the rest is read back.
+            Assert.False(Deployment.Parse(ref p));
+            Assert.Empty(p.PartitionFiles);
 
             Assert.Equal(new[] { "SOS\\", "SOS\\SOSWIM", "SOS\\WINREWIM" }, new[] { p.Sos_base_folder, p.Soswim_base_folder, p.Winre_base_folder });
             Assert.Equal(new[] { 12, 34, 56 }, new[] { p.SOSCopyEstimatedSeconds, p.SoswimCopyEstimatedSeconds, p.WinrewimCopyEstimatedSeconds });
@@ -49,9 +51,7 @@ namespace Tests.Xmlhelper
             RegObjectInfo value = p.RegistryChanges.Single().TargetInfos.Single().ActionInfos.Single().ObjInfos.Single();
             Assert.Equal(("Mode", "String", "1"), (value.Name, value.Kind, value.Value));
 
-            // The backend manifests travel along: their files per partition, and their SHA-256 for the deployer.
-            Assert.Equal(new[] { "apps\\bin\\mainui.exe", "EFI\\boot\\old.efi" }, p.PartitionFiles[PartitionType.TorritixSupport].Select(f => f.FileInfo.TargetPath));
-            Assert.Equal("4.2.0.1.57", BackendManifestsCopy.VerBuildName);
+            // Their SHA-256 counts the deployer's attempts.
             Assert.Equal(Utils.GenSHA256HashStringFromFile(winManifest) + ":" + Utils.GenSHA256HashStringFromFile(sosManifest),
                 BackendManifestsCopy.HashString);
         }

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using System.Xml.Linq;
 using xmlhelper;
 using Xunit;
@@ -18,14 +21,44 @@ namespace Tests.Xmlhelper
             "<registryChange partition='TorritixSupport'><target hive='HKLM' path='SOFTWARE\\Torritix'><action name='add'>" +
             "<object><name>Mode</name><kind>String</kind><value>1</value></object></action></target></registryChange></sos>";
 
-        /// <summary>Writes the manifest (SignatureHeader's envelope; the content in its namespace, as in a signed file).</summary>
-        public static string Write(string path, string content)
+        private static XDocument Envelope(string content)
         {
             XDocument doc = SignatureHeader.Build();
             XNamespace ds = doc.Root.Name.Namespace;
             doc.Root.Element(ds + "Object").Add(XElement.Parse("<w xmlns='" + ds + "'>" + content + "</w>").Elements());
+            return doc;
+        }
+
+        /// <summary>
+        /// Writes the manifest unsigned (SignatureHeader's envelope; the content in its namespace, as in a signed file):
+        /// only the production key signs manifests, so the suite refuses it.
+        /// </summary>
+        public static string Write(string path, string content)
+        {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            doc.Save(path);
+            Envelope(content).Save(path);
+            return path;
+        }
+
+        /// <summary>The content node that UpdateChecker.GetSignedManifestContentNode hands on for a signed manifest: its Object.</summary>
+        public static XmlNode Content(string content)
+        {
+            var doc = new XmlDocument();
+            using (XmlReader reader = Envelope(content).CreateReader())
+                doc.Load(reader);
+            return doc.GetElementsByTagName("Object", SignedXml.XmlDsigNamespaceUrl)[0];
+        }
+
+        /// <summary>Writes the manifest in an enveloping signature made with the key of a test certificate.</summary>
+        public static string WriteSignedWith(X509Certificate2 certificate, string path, string content)
+        {
+            var data = new XmlDocument();
+            data.LoadXml("<w>" + content + "</w>");
+            var signed = new SignedXml { SigningKey = certificate.PrivateKey };
+            signed.AddObject(new DataObject { Id = "WindowsManifest", Data = data.DocumentElement.ChildNodes });
+            signed.AddReference(new Reference("#WindowsManifest"));
+            signed.ComputeSignature();
+            File.WriteAllText(path, signed.GetXml().OuterXml);
             return path;
         }
     }

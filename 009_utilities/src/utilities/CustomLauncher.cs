@@ -8,8 +8,7 @@ namespace utilities
     public static class CustomLauncher
     {
         /// <summary>
-        /// True when the program exists and, in a Release build, is Authenticode-signed by Torritix (other builds run
-        /// unsigned programs, as they read unsigned settings).
+        /// True when the program exists and is Authenticode-signed by Torritix.
         /// </summary>
         public static bool IsCustomApplicationValid(string filePath)
         {
@@ -18,7 +17,7 @@ namespace utilities
                 Utils.Log.Error("IsCustomApplicationValid: " + filePath + " does not exist");
                 return false;
             }
-            return !Utils.IsReleaseBuild() || Utils.IsSignedByTorritix(filePath);
+            return Utils.IsSignedByTorritix(filePath);
         }
     }
 }

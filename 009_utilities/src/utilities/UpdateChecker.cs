@@ -27,21 +27,18 @@ namespace utilities
             return string.Empty;
         }
 
+        /// <summary>True when the manifest file is there and its signature verifies (verifyManifest).</summary>
+        public static bool VerifyManifest(string file)
+        {
+            return System.IO.File.Exists(file) && verifyManifest(file, false);
+        }
+
         /// <summary>
         /// True when the file carries one valid signature made with the manifest key, or with the legacy plugin key
         /// when useLegacyKey is set.
         /// </summary>
-        /// <summary>True when the manifest file is there and, in a Release build, its signature verifies.</summary>
-        public static bool VerifyManifest(string file)
-        {
-            return System.IO.File.Exists(file) && (!Utils.IsReleaseBuild() || verifyManifest(file, false));
-        }
-
         public static bool verifyManifest(string file, bool useLegacyKey)
         {
-            // Other builds than Release take the file as it is, as the settings parsers and GetSignedManifestContentNode do.
-            if (!Utils.IsReleaseBuild())
-                return System.IO.File.Exists(file);
             try
             {
                 var doc = new XmlDocument { PreserveWhitespace = true };
@@ -72,22 +69,21 @@ namespace utilities
         }
 
         /// <summary>
-        /// True when the BIOS supports the Service OS: its SMBIOS calling interface lists the Excalibur token 0x800F
-        /// (other builds than Release: or the debug switch DoNotCheckPlatformSupport is set).
+        /// True when the BIOS supports the Service OS: its SMBIOS calling interface lists the Excalibur token 0x800F.
         /// </summary>
         public static bool isSupported()
         {
-            return ExcalDebugSwitcher.DoNotCheckPlatformSupport(false) || SMbios_utils.isExcaliburCapableBIOS(NativeWrapper.WinAPI.Provider.RSMB, 0);
+            return SMbios_utils.isExcaliburCapableBIOS(NativeWrapper.WinAPI.Provider.RSMB, 0);
         }
 
         /// <summary>
         /// The content of a signed manifest: the signature's Object element, which holds the manifest's root node
         /// (sos, windows, action) or, in the driver-set and base-SOS manifests (objectIsRoot), is their root itself.
-        /// Null when the file can't be read or, in a Release build, when its signature does not verify (verifyManifest).
+        /// Null when the file can't be read or its signature does not verify (verifyManifest).
         /// </summary>
         public static XmlNode GetSignedManifestContentNode(string file, bool useLegacyKey, bool objectIsRoot)
         {
-            if (Utils.IsReleaseBuild() && !verifyManifest(file, useLegacyKey))
+            if (!verifyManifest(file, useLegacyKey))
                 return null;
             try
             {

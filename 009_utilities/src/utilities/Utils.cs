@@ -391,13 +391,18 @@ namespace utilities
         }
 
         /// <summary>
-        /// True when the file carries an Authenticode signature whose certificate is issued to Torritix and chains
-        /// to a root that this machine trusts.
+        /// True when Windows' trust check (WinVerifyTrust) accepts the file's Authenticode signature and its
+        /// certificate is issued to Torritix and chains to a root that this machine trusts. False without wintrust (Mono).
         /// </summary>
         public static bool IsSignedByTorritix(string filePath)
         {
             try
             {
+                if (!NativeWrapper.WinTrust.VerifyFile(filePath))
+                {
+                    Log.Error("IsSignedByTorritix(" + filePath + "): the Authenticode signature is not trusted");
+                    return false;
+                }
                 var signer = new X509Certificate2(X509Certificate.CreateFromSignedFile(filePath));
                 if (!signer.GetNameInfo(X509NameType.SimpleName, false).StartsWith("Torritix", StringComparison.OrdinalIgnoreCase))
                     return false;

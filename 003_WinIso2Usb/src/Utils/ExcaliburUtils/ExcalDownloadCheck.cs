@@ -11,7 +11,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
 {
     /// <summary>
     /// Checks of the Excalibur bundle download: which lists give its files, and the settings and OSRI manifest files
-    /// that the download fetches first (their signature is checked in Release builds).
+    /// that the download fetches first (their signature is checked).
     /// </summary>
     public static class ExcalDownloadCheck
     {
@@ -76,7 +76,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
         {
             try
             {
-                if (utilities.Utils.IsReleaseBuild() && !UpdateChecker.verifyManifest(file, false))
+                if (!UpdateChecker.verifyManifest(file, false))
                 {
                     LogWrapper.Logger.Error("Signature check failed: " + file);
                     return null;
