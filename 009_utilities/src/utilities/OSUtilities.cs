@@ -116,18 +116,10 @@ namespace utilities
 
         private static byte[] ReadImageSecurityDatabase(string name)
         {
-            var buffer = new byte[256 * 1024];
-            try
-            {
-                uint size = WinAPI.GetFirmwareEnvironmentVariable(name, ImageSecurityDatabaseGuid, buffer, (uint)buffer.Length);
-                Array.Resize(ref buffer, (int)size);
-                return buffer;
-            }
-            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
-            {
-                LogWrapper.Logger.Warn("GetSecureBootDatabaseInfo: UEFI variable " + name + " can't be read here: " + ex.Message);
-                return new byte[0];
-            }
+            byte[] buffer = null;
+            uint size = ReadUEFIVariable(name, ImageSecurityDatabaseGuid, 256 * 1024, ref buffer);
+            Array.Resize(ref buffer, (int)size);
+            return buffer;
         }
 
         /// <summary>

@@ -171,16 +171,8 @@ namespace utilities
 
         private static string ReadLocalMachine(string path, string name)
         {
-            try
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path))
-                    return key?.GetValue(name)?.ToString();
-            }
-            catch (Exception ex)
-            {
-                LogWrapper.Logger.Error("SystemInfo: " + path + " " + name + " can't be read: " + ex.Message);
-                return null;
-            }
+            object value;
+            return Utils.GetLocalMachineRegistryString(path, name, out value, RegistryView.Default) ? value.ToString() : null;
         }
 
         private static TorritixSystemInfo Smbios()

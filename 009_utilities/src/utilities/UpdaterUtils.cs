@@ -9,7 +9,7 @@ namespace utilities
     /// </summary>
     public static class UpdaterUtils
     {
-        private const string PluginKey = @"SOFTWARE\TORRITIX\SARemediation\Plugin";
+        internal const string PluginKey = @"SOFTWARE\TORRITIX\SARemediation\Plugin";
         private const string PluginDebugKey = PluginKey + @"\Debug";
         private const string PostInstallerKey = PluginKey + @"\PostInstaller";
         private const string BackendReleasePathValue = "BackendReleasePath";
@@ -84,21 +84,10 @@ namespace utilities
         /// </summary>
         public static Version GetLocalBaseSOSWimVersion()
         {
-            try
-            {
-                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-                using (RegistryKey key = baseKey.OpenSubKey(DorviNor.RegistryContents.SOS_HKLM_Regsitry_Entry))
-                {
-                    Version version;
-                    if (Version.TryParse(key?.GetValue(DorviNor.RegistryContents.SOSVersion) as string, out version))
-                        return version;
-                }
-            }
-            catch (Exception ex)
-            {
-                LogWrapper.Logger.Error("GetLocalBaseSOSWimVersion failed: " + ex.Message);
-            }
-            return null;
+            object value;
+            Version version;
+            Utils.GetLocalMachineRegistryString(DorviNor.RegistryContents.SOS_HKLM_Regsitry_Entry, DorviNor.RegistryContents.SOSVersion, out value, RegistryView.Registry32);
+            return Version.TryParse(value as string, out version) ? version : null;
         }
 
         /// <summary>Debug builds: the debug value AttachToDebugger makes the plug-in wait for a debugger.</summary>
@@ -144,11 +133,7 @@ namespace utilities
         public static string GetLastUpdateSignature() => GetPluginString(ExcalDebugSwitcher.ManiSignatureName);
 
         /// <summary>How many times in a row an update of the same manifests (the last signature) was attempted.</summary>
-        public static int GetCountOfUpdateAttempts()
-        {
-            object value;
-            return Utils.GetLocalMachineRegistryString(PluginKey, ExcalDebugSwitcher.ManiUpdateCountName, out value, RegistryView.Registry64) && value is int ? (int)value : 0;
-        }
+        public static int GetCountOfUpdateAttempts() => Utils.GetPluginCount(ExcalDebugSwitcher.ManiUpdateCountName);
 
         /// <summary>The build (version) and signature of the manifests of the last update attempt.</summary>
         public static void GetManyUpdateInfo(out string version, out string signature)

@@ -45,21 +45,12 @@ namespace utilities
         /// <summary>True on a Cyberel (formerly Alware) branded system: its BIOS version string says so.</summary>
         public static bool IsCyberel()
         {
-            try
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(SystemDescriptionKey))
-                {
-                    string[] systemBios = key?.GetValue(SystemBiosVersionValue) as string[];
-                    return systemBios != null && systemBios.Length > 0 &&
-                        (systemBios[0].StartsWith("ALWARE", StringComparison.CurrentCultureIgnoreCase) ||
-                         systemBios[0].StartsWith("CYBEREL", StringComparison.CurrentCultureIgnoreCase));
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Error("IsCyberel failed: " + ex.Message);
-                return false;
-            }
+            object value;
+            GetLocalMachineRegistryString(SystemDescriptionKey, SystemBiosVersionValue, out value, RegistryView.Default);
+            string[] systemBios = value as string[];
+            return systemBios != null && systemBios.Length > 0 &&
+                (systemBios[0].StartsWith("ALWARE", StringComparison.CurrentCultureIgnoreCase) ||
+                 systemBios[0].StartsWith("CYBEREL", StringComparison.CurrentCultureIgnoreCase));
         }
 
         /// <summary>MD5 of the data as an upper-case hex string.</summary>
@@ -346,18 +337,7 @@ namespace utilities
         /// <summary>Copies a file over any older one, creating the target folder; false on failure.</summary>
         public static bool CopyFile(string sourceFile, string targetFile)
         {
-            try
-            {
-                if (!CreateFileDirectory(targetFile))
-                    return false;
-                File.Copy(sourceFile, targetFile, true);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Log.Error(string.Format("CopyFile({0}, {1}) failed: {2}", sourceFile, targetFile, ex.Message));
-                return false;
-            }
+            return FileUtils.CopyFileQuietly(sourceFile, targetFile);
         }
 
         /// <summary>True for an absolute http or https URL.</summary>
@@ -491,23 +471,21 @@ namespace utilities
             return ExcalDebugSwitcher.GetDawsBackendType();
         }
 
-        /// <summary>Masks personal data before it is logged.</summary>
-        private const string PluginKey = @"SOFTWARE\TORRITIX\SARemediation\Plugin";
-
         /// <summary>How many update checks found the local manifests missing (value UpdateRequestCount of the plug-in's key).</summary>
         public static int GetUpdateRequestCount() => GetPluginCount("UpdateRequestCount");
 
-        public static void SetUpdateRequestCount(int count) => SetLocalMachineRegistryKey(PluginKey, "UpdateRequestCount", count, RegistryValueKind.DWord, RegistryView.Registry64);
+        public static void SetUpdateRequestCount(int count) => SetLocalMachineRegistryKey(UpdaterUtils.PluginKey, "UpdateRequestCount", count, RegistryValueKind.DWord, RegistryView.Registry64);
 
         /// <summary>How many update checks in a row failed to download the manifests (value DownloadFailCount).</summary>
         public static int GetDownloadFailCount() => GetPluginCount("DownloadFailCount");
 
-        public static void SetDownloadFailCount(int count) => SetLocalMachineRegistryKey(PluginKey, "DownloadFailCount", count, RegistryValueKind.DWord, RegistryView.Registry64);
+        public static void SetDownloadFailCount(int count) => SetLocalMachineRegistryKey(UpdaterUtils.PluginKey, "DownloadFailCount", count, RegistryValueKind.DWord, RegistryView.Registry64);
 
-        private static int GetPluginCount(string name)
+        /// <summary>A DWORD value of the plug-in's key; 0 when it is absent.</summary>
+        internal static int GetPluginCount(string name)
         {
             object value;
-            return GetLocalMachineRegistryString(PluginKey, name, out value, RegistryView.Registry64) && value is int ? (int)value : 0;
+            return GetLocalMachineRegistryString(UpdaterUtils.PluginKey, name, out value, RegistryView.Registry64) && value is int ? (int)value : 0;
         }
 
         /// <summary>The system setting plugin.spacecheck.minmb: when set, updates need a support partition of at least that many MB.</summary>
@@ -582,6 +560,7 @@ namespace utilities
             File.Copy(src, dest, true);
         }
 
+        /// <summary>Masks personal data before it is logged.</summary>
         public static class ObfuscateMsg
         {
             /// <summary>Keeps the first and last character of a user name and masks the rest.</summary>

@@ -109,9 +109,8 @@ namespace utilities
         {
             try
             {
-                string folder = Path.GetDirectoryName(file);
-                if (!string.IsNullOrEmpty(folder))
-                    Directory.CreateDirectory(folder);
+                if (!Utils.CreateFileDirectory(file))
+                    return false;
                 doc.Save(file);
                 return true;
             }
