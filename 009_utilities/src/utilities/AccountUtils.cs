@@ -31,7 +31,7 @@ namespace utilities
         private const int LOGON32_PROVIDER_DEFAULT = 0;
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        internal struct STARTUPINFO
+        private struct STARTUPINFO
         {
             public int cb;
             public string lpReserved, lpDesktop, lpTitle;
@@ -41,7 +41,7 @@ namespace utilities
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        internal struct PROCESS_INFORMATION
+        private struct PROCESS_INFORMATION
         {
             public IntPtr hProcess, hThread;
             public int dwProcessId, dwThreadId;
@@ -51,7 +51,7 @@ namespace utilities
         private static extern bool LogonUser(string userName, string domain, string password, int logonType, int logonProvider, out IntPtr token);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        internal static extern bool CreateProcessAsUser(IntPtr token, string applicationName, string commandLine, IntPtr processAttributes,
+        private static extern bool CreateProcessAsUser(IntPtr token, string applicationName, string commandLine, IntPtr processAttributes,
             IntPtr threadAttributes, bool inheritHandles, uint creationFlags, IntPtr environment, string currentDirectory,
             ref STARTUPINFO startupInfo, out PROCESS_INFORMATION processInformation);
 
@@ -132,16 +132,11 @@ namespace utilities
                     LogWrapper.Logger.Error("CreateProcessAsUserInWinRE: LogonUser failed, error " + Marshal.GetLastWin32Error());
                     return false;
                 }
-                var startupInfo = new STARTUPINFO { cb = Marshal.SizeOf(typeof(STARTUPINFO)), lpDesktop = @"winsta0\default" };
-                PROCESS_INFORMATION process;
-                if (!CreateProcessAsUser(token, null, commandLine, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, null,
-                    ref startupInfo, out process))
+                if (!CreateProcessOnUserDesktop(token, commandLine, null, false, null))
                 {
                     LogWrapper.Logger.Error("CreateProcessAsUserInWinRE: CreateProcessAsUser failed, error " + Marshal.GetLastWin32Error());
                     return false;
                 }
-                CloseHandle(process.hThread);
-                CloseHandle(process.hProcess);
                 return true;
             }
             catch (Exception ex)
@@ -154,6 +149,29 @@ namespace utilities
                 if (token != IntPtr.Zero)
                     CloseHandle(token);
             }
+        }
+
+        /// <summary>
+        /// Creates the process of the command line with the user's token on the interactive desktop (winsta0\default),
+        /// its first window not shown when hidden; hands the process handle to whileOpen (when given), then closes the
+        /// process's handles. False when CreateProcessAsUser fails (its error in Marshal.GetLastWin32Error).
+        /// </summary>
+        internal static bool CreateProcessOnUserDesktop(IntPtr token, string commandLine, string currentDirectory, bool hidden,
+            Action<IntPtr> whileOpen)
+        {
+            var startupInfo = new STARTUPINFO { cb = Marshal.SizeOf(typeof(STARTUPINFO)), lpDesktop = @"winsta0\default" };
+            if (hidden)
+            {
+                startupInfo.dwFlags = 1; // STARTF_USESHOWWINDOW, SW_HIDE
+            }
+            PROCESS_INFORMATION process;
+            if (!CreateProcessAsUser(token, null, commandLine, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, currentDirectory,
+                ref startupInfo, out process))
+                return false;
+            whileOpen?.Invoke(process.hProcess);
+            CloseHandle(process.hThread);
+            CloseHandle(process.hProcess);
+            return true;
         }
 
         private static string QuerySessionString(uint sessionId, int infoClass)

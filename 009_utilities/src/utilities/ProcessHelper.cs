@@ -86,23 +86,15 @@ namespace utilities
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "No user token of the console session");
             try
             {
-                var startupInfo = new AccountUtils.STARTUPINFO { cb = Marshal.SizeOf(typeof(AccountUtils.STARTUPINFO)), lpDesktop = @"winsta0\default" };
-                if (hidden)
-                {
-                    startupInfo.dwFlags = 1; // STARTF_USESHOWWINDOW, SW_HIDE
-                }
-                AccountUtils.PROCESS_INFORMATION process;
-                if (!AccountUtils.CreateProcessAsUser(token, null, "\"" + programFilePath + "\" " + arguments, IntPtr.Zero, IntPtr.Zero, false, 0,
-                    IntPtr.Zero, Path.GetDirectoryName(programFilePath), ref startupInfo, out process))
-                    throw new Win32Exception(Marshal.GetLastWin32Error(), "CreateProcessAsUser " + programFilePath);
                 int exitCode = 0;
-                if (waitForExit)
+                Action<IntPtr> waitForProcess = hProcess =>
                 {
-                    WaitForSingleObject(process.hProcess, 0xFFFFFFFF);
-                    GetExitCodeProcess(process.hProcess, out exitCode);
-                }
-                AccountUtils.CloseHandle(process.hThread);
-                AccountUtils.CloseHandle(process.hProcess);
+                    WaitForSingleObject(hProcess, 0xFFFFFFFF);
+                    GetExitCodeProcess(hProcess, out exitCode);
+                };
+                if (!AccountUtils.CreateProcessOnUserDesktop(token, "\"" + programFilePath + "\" " + arguments, Path.GetDirectoryName(programFilePath),
+                    hidden, waitForExit ? waitForProcess : null))
+                    throw new Win32Exception(Marshal.GetLastWin32Error(), "CreateProcessAsUser " + programFilePath);
                 return exitCode;
             }
             finally
