@@ -22,8 +22,6 @@ namespace utilities
             WINRE = WRE
         }
 
-        private const string StorageScope = @"\\.\root\Microsoft\Windows\Storage";
-
         private static readonly Dictionary<CompID, Guid> GptTypes = new Dictionary<CompID, Guid>
         {
             { CompID.SOS, SOSProfile.TORRITIX_SUPPORT_OEM_GUID },
@@ -83,8 +81,7 @@ namespace utilities
         /// <summary>Unmounts the WinRE tools partition from mountPoint; throws IOException when it stays mounted.</summary>
         public static void umount_wre(string mountPoint)
         {
-            if (!TryUnmountPartition(CompID.WRE, mountPoint))
-                throw new IOException("The WinRE tools partition can't be unmounted from " + mountPoint);
+            Unmount(CompID.WRE, "WinRE tools partition", mountPoint);
         }
 
         /// <summary>Mounts the WinRE tools partition at path when either of its key files (winre.wim, boot.sdi) is on it.</summary>
@@ -182,31 +179,34 @@ namespace utilities
             }
         }
 
+        private static void Unmount(CompID part, string name, string mountPoint)
+        {
+            if (!TryUnmountPartition(part, mountPoint))
+                throw new IOException("The " + name + " can't be unmounted from " + mountPoint);
+        }
+
         /// <summary>Mounts the EFI system partition at mountPoint; throws IOException when it can't.</summary>
         public static void mount_esp(string mountPoint)
         {
-            if (!TryMountPartition(CompID.ESP, mountPoint))
-                throw new IOException("The EFI system partition can't be mounted at " + mountPoint);
+            Mount(CompID.ESP, "EFI system partition", mountPoint, null, null);
         }
 
         /// <summary>Unmounts the support partition from mountPoint; throws IOException when it stays mounted.</summary>
         public static void umount_dellsupport(string mountPoint)
         {
-            if (!TryUnmountPartition(CompID.SOS, mountPoint))
-                throw new IOException("The support partition can't be unmounted from " + mountPoint);
+            Unmount(CompID.SOS, "support partition", mountPoint);
         }
 
         /// <summary>Unmounts the EFI system partition from mountPoint; throws IOException when it stays mounted.</summary>
         public static void umount_esp(string mountPoint)
         {
-            if (!TryUnmountPartition(CompID.ESP, mountPoint))
-                throw new IOException("The EFI system partition can't be unmounted from " + mountPoint);
+            Unmount(CompID.ESP, "EFI system partition", mountPoint);
         }
 
         private static ManagementObject FindPartition(CompID part)
         {
             string query = "SELECT * FROM MSFT_Partition WHERE GptType = '{" + GptTypes[part] + "}'";
-            using (var searcher = new ManagementObjectSearcher(new ManagementScope(StorageScope), new ObjectQuery(query)))
+            using (var searcher = new ManagementObjectSearcher(new ManagementScope(diskmgmt.PartitionUtils.StorageScope), new ObjectQuery(query)))
             {
                 foreach (ManagementObject partition in searcher.Get())
                     return partition;
