@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Management;
 
 namespace utilities
@@ -27,6 +28,22 @@ namespace utilities
             inParams["Type"] = type;
             var element = bcdObject.InvokeMethod("GetElement", inParams, null)["Element"] as ManagementBaseObject;
             return element == null ? null : new BCDObject(element, _storePath);
+        }
+
+        /// <summary>
+        /// The path of the device that the element names (its Device's Path, e.g. "\sources\sos.wim" of a RAM disk);
+        /// empty when it names none.
+        /// </summary>
+        public override string ToString()
+        {
+            var device = PropertyValue(_object, "Device") as ManagementBaseObject;
+            return device == null ? string.Empty : Convert.ToString(PropertyValue(device, "Path"));
+        }
+
+        // The indexer throws for a property that the object's class doesn't have.
+        private static object PropertyValue(ManagementBaseObject obj, string name)
+        {
+            return obj.Properties.Cast<PropertyData>().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))?.Value;
         }
     }
 }
