@@ -1,6 +1,6 @@
 using System;
-using System.Linq;
 using System.Text;
+using utilities;
 
 namespace Excal.Telemetry
 {
@@ -29,15 +29,8 @@ namespace Excal.Telemetry
                 return data;
             }
 
-            string hex = data.Substring(HexPrefix.Length);
-            try
-            {
-                return Encoding.UTF8.GetString(Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray());
-            }
-            catch (FormatException)
-            {
-                return data;
-            }
+            byte[] bytes = Utils.HexStrToByte(data.Substring(HexPrefix.Length));
+            return bytes == null ? data : Encoding.UTF8.GetString(bytes);
         }
     }
 }
