@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,8 +14,6 @@ namespace TelemetryWrapper
     /// <summary>The machine facts that every event of the suite carries (versions, partitions, BIOS, sender).</summary>
     public class TelemetryUtils
     {
-        private static readonly string ProbeFolder = Path.Combine(Path.GetTempPath(), "sar_dellsupport_probe");
-
         /// <summary>The version of the running program.</summary>
         public string GetRunningVersion()
         {
@@ -60,9 +59,8 @@ namespace TelemetryWrapper
                 return SOSEnums.PartitionStatus.Good.ToString();
             }
 
-            if (!Utils.IsSOSEnvironment() && PartitionHelper.TryMountPartition(PartitionHelper.CompID.SOS, ProbeFolder))
+            if (!Utils.IsSOSEnvironment() && PartitionHelper.IsTorritixSupportPartitionExist(new List<string>()))
             {
-                PartitionHelper.TryUnmountPartition(PartitionHelper.CompID.SOS, ProbeFolder);
                 return SOSEnums.PartitionStatus.Mountable.ToString();
             }
 
