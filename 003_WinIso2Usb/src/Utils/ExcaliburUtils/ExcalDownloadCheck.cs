@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -34,7 +33,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
         /// </summary>
         public static ExcalDownloadSourceGroup CheckOsriSysSettings(string sysSettingsFile)
         {
-            if (LoadSigned(sysSettingsFile) == null)
+            if (!UpdateChecker.verifyManifest(sysSettingsFile, false))
             {
                 return null;
             }
@@ -47,8 +46,8 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
         /// <summary>The file list of the OSRI manifest, or null when it can't be read or has no &lt;system&gt;.</summary>
         public static ExcalCloudOSRI.FileListInfo CheckOsriManifest(string manifestFile)
         {
-            XmlDocument manifest = LoadSigned(manifestFile);
-            return manifest != null && ExcalCloudOSRI.parse(manifest.DocumentElement, out ExcalCloudOSRI.FileListInfo info) ? info : null;
+            XmlNode content = UpdateChecker.GetSignedManifestContentNode(manifestFile, false, false);
+            return content != null && ExcalCloudOSRI.parse(content, out ExcalCloudOSRI.FileListInfo info) ? info : null;
         }
 
         /// <summary>The files of the manifest's groups that the download supports (Service OS and drivers), with their URLs and local paths.</summary>
@@ -70,27 +69,6 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
             }
 
             return info;
-        }
-
-        private static XmlDocument LoadSigned(string file)
-        {
-            try
-            {
-                if (!UpdateChecker.verifyManifest(file, false))
-                {
-                    LogWrapper.Logger.Error("Signature check failed: " + file);
-                    return null;
-                }
-
-                var document = new XmlDocument();
-                document.Load(file);
-                return document;
-            }
-            catch (Exception ex)
-            {
-                LogWrapper.Logger.Error("Can't read " + file + ": " + ex.Message);
-                return null;
-            }
         }
     }
 }
