@@ -18,9 +18,7 @@ namespace WinIso2Usb.Models
             DiskNumber = diskNumber;
             VolumeName = volumeName;
             Model = model;
-            VolumeSize = volumeSize / GB;
             DiskSize = diskSize / GB;
-            DriveType = type;
         }
 
         public string Letter { get; }
@@ -31,13 +29,8 @@ namespace WinIso2Usb.Models
 
         public string Model { get; }
 
-        /// <summary>Volume size in GB.</summary>
-        public float VolumeSize { get; }
-
         /// <summary>Disk size in GB.</summary>
         public float DiskSize { get; }
-
-        public RemovableDriveType DriveType { get; }
 
         /// <summary>e.g. "E: USB DISK (SanDisk Cruzer, 14.9 GB)".</summary>
         public string ToSimpleString()

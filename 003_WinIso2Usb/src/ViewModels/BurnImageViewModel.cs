@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Threading;
-using IMAPI2.Interop;
 using DiskPartWrapper = SoltaDor.DiskPartWrapper;
 using utilities;
 using WinIso2Usb.Constants;
@@ -39,7 +38,6 @@ namespace WinIso2Usb.ViewModels
         private bool _hasError;
         private int _burnProgress;
         private string _statusText;
-        private BURN_MEDIA_TASK _currentTask;
 
         public BurnImageViewModel(MainFrameViewModel parent) : base(parent, null)
         {
@@ -77,13 +75,6 @@ namespace WinIso2Usb.ViewModels
         {
             get { return _statusText; }
             set { Set(ref _statusText, value); }
-        }
-
-        /// <summary>Preparing the file system (partitioning, formatting) or writing the files.</summary>
-        public BURN_MEDIA_TASK CurrentTask
-        {
-            get { return _currentTask; }
-            set { Set(ref _currentTask, value); }
         }
 
         public string Destination => Host?.SelectedUSBInfo?.ToSimpleString();
@@ -257,7 +248,6 @@ namespace WinIso2Usb.ViewModels
         {
             bool excal = image.ImageFormat == ImageFormatType.EXCAL;
             string root = drive.Letter.TrimEnd('\\') + "\\";
-            CurrentTask = BURN_MEDIA_TASK.BURN_MEDIA_TASK_FILE_SYSTEM;
             StatusText = Resources.STR_BURN_PREPARING;
             BurnProgress = 0;
             long bootMB = excal ? new FileInfo(image.FullPath).Length / MB + 1024 : (drive.DiskSize > 32 ? 32000 : 0);
@@ -286,7 +276,6 @@ namespace WinIso2Usb.ViewModels
             }
 
             token.ThrowIfCancellationRequested();
-            CurrentTask = BURN_MEDIA_TASK.BURN_MEDIA_TASK_WRITING;
             StatusText = Resources.STR_BURN_WRITING;
             var files = new List<Tuple<string, string>>();
             string mounted = null;

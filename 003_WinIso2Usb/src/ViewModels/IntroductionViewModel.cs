@@ -2,7 +2,6 @@ using EsupportServiceClientLib;
 using GalaSoft.MvvmLight;
 using System.Windows;
 using WinIso2Usb.Models;
-using static WinIso2Usb.ViewModels.RecoveryOptionViewModel;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using WinIso2Usb.Resx;
