@@ -11,8 +11,12 @@ namespace WinIso2Usb.Utils
 
         public WaitCursor()
         {
-            _previous = OnUI(() => Mouse.OverrideCursor);
-            OnUI(() => Mouse.OverrideCursor = Cursors.Wait);
+            _previous = OnUI(() =>
+            {
+                Cursor previous = Mouse.OverrideCursor;
+                Mouse.OverrideCursor = Cursors.Wait;
+                return previous;
+            });
         }
 
         public void Dispose()
