@@ -9,17 +9,12 @@ namespace Deployer
     {
         private static bool WindowsRun => Type.GetType(Program.WpfApplicationType)?.GetProperty("Current")?.GetValue(null) != null;
 
-        /// <summary>The program's exit code becomes the first failure (WindowHelper.NotifyError where windows run).</summary>
+        /// <summary>The program's exit code becomes the first failure (the rule of WindowHelper.NotifyError).</summary>
         internal static void NotifyError(xmlhelper.Result.InstallResultCode code)
         {
-            if (WindowsRun)
-                NotifyErrorInWindows(code);
-            else if (code != xmlhelper.Result.InstallResultCode.SUCCESS && Environment.ExitCode == 0)
+            if (code != xmlhelper.Result.InstallResultCode.SUCCESS && Environment.ExitCode == 0)
                 Environment.ExitCode = (int)code;
         }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void NotifyErrorInWindows(xmlhelper.Result.InstallResultCode code) => WindowHelper.NotifyError(code);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool AskToContinueOnBattery() => new PowerCheckNotifyUI().ShowDialog() == true;

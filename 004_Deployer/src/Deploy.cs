@@ -40,8 +40,6 @@ namespace Deployer
         private InstallEntry[] _entries, _sosWimEntries, _winreWimEntries;
         private Dictionary<PartitionType, List<BackendFileInfo>> _partitionFiles;
         private List<DeleteNodeInfo> _delNodes;
-        private List<RegistryChangeInfo> _registryChanges;
-        private string _sosWimContainer, _winreWimContainer;
         private int _sosSeconds, _sosWimSeconds, _winreWimSeconds;
 
         /// <summary>args: the command line with the program first (Environment.GetCommandLineArgs()): "downloadDir" [-ubs] [-m].</summary>
@@ -71,7 +69,7 @@ namespace Deployer
             {
                 if (_planRead == null)
                     _planRead = _xmlWrapper.GetDeployInfo(out _installers, out _windowsFiles, out _entries, out _sosWimEntries, out _winreWimEntries,
-                        out _partitionFiles, out _delNodes, out _registryChanges, out _sosWimContainer, out _winreWimContainer,
+                        out _partitionFiles, out _delNodes, out _, out _, out _,
                         out _sosSeconds, out _sosWimSeconds, out _winreWimSeconds);
             }
             catch (Exception ex) // a plan without its manifests' copies
