@@ -19,9 +19,7 @@ namespace PartitionManagement
     {
         Windows = 0,
         Linux,
-        Unknown,
-        GPT,
-        Blank
+        Unknown
     }
 
     [Flags()]
