@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using static Jallero.DiskMgmt.HdmengineApi;
 using nint = System.IntPtr;
 
 #pragma warning disable CS1591

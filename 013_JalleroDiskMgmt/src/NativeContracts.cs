@@ -1,5 +1,4 @@
 using System;
-using static Jallero.DiskMgmt.HdmengineApi;
 using nint = System.IntPtr;
 
 #pragma warning disable CS1591

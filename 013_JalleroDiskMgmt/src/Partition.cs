@@ -864,7 +864,7 @@ namespace Jallero.DiskMgmt
 
                 m_logger.Info("Will get dependent partitions from last snapshot");
 
-                List<IDiskBlock> blocks = m_disk.GetAllBlocks();
+                List<Partition> partitions = m_disk.GetPartitions();
 
                 foreach (DiskInfoExtracted ifo in extrInfo)
                 {
@@ -872,7 +872,7 @@ namespace Jallero.DiskMgmt
                     {
                         Boolean hasFound = false;
 
-                        foreach (Partition partition in blocks.FindAll(b => b is Partition))
+                        foreach (Partition partition in partitions)
                         {
                             if (partition.DiskNumber == partInfo.DiskNumber && partition.PartitionNumber == partInfo.PartitionNumber)
                             {
