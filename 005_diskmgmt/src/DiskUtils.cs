@@ -19,8 +19,7 @@ namespace diskmgmt
         {
             try
             {
-                string query = $"SELECT * FROM MSFT_Disk WHERE Number = {diskNumber}";
-                using (var searcher = new ManagementObjectSearcher(new ManagementScope(PartitionUtils.StorageScope), new ObjectQuery(query)))
+                using (var searcher = DiskSearcher(diskNumber))
                 {
                     foreach (ManagementObject disk in searcher.Get())
                     {
@@ -81,6 +80,12 @@ namespace diskmgmt
         {
             MSFT_DISK disk = FindDisk(diskNumber);
             return disk == null ? 0 : disk.Size - disk.AllocatedSize;
+        }
+
+        // The search for the MSFT_Disk of that number (its methods are called on the object found).
+        internal static ManagementObjectSearcher DiskSearcher(long diskNumber)
+        {
+            return new ManagementObjectSearcher(new ManagementScope(PartitionUtils.StorageScope), new ObjectQuery($"SELECT * FROM MSFT_Disk WHERE Number = {diskNumber}"));
         }
 
         private static MSFT_DISK FindDisk(uint diskNumber)

@@ -111,7 +111,7 @@ namespace diskmgmt
         {
             try
             {
-                using (var searcher = new ManagementObjectSearcher(new ManagementScope(StorageScope), new ObjectQuery($"SELECT * FROM MSFT_Disk WHERE Number = {diskIndex}")))
+                using (var searcher = DiskUtils.DiskSearcher(diskIndex))
                 {
                     foreach (ManagementObject disk in searcher.Get())
                     {

@@ -64,14 +64,7 @@ namespace Microsoft.WMI.Storage
         }
 
         /// <summary>Adds a mount point or drive letter ("X:") to the partition; 0 on success, else the WMI error code.</summary>
-        public uint AddAccessPath(string AccessPath, bool AssignDriveLetter, out ManagementBaseObject ExtendedStatus)
-        {
-            ManagementBaseObject inParams = PrivateLateBoundObject.GetMethodParameters("AddAccessPath");
-            inParams["AccessPath"] = AccessPath;
-            inParams["AssignDriveLetter"] = AssignDriveLetter;
-            ManagementBaseObject outParams = PrivateLateBoundObject.InvokeMethod("AddAccessPath", inParams, null);
-            ExtendedStatus = outParams.Properties["ExtendedStatus"].Value as ManagementBaseObject;
-            return Convert.ToUInt32(outParams.Properties["ReturnValue"].Value);
-        }
+        public uint AddAccessPath(string AccessPath, bool AssignDriveLetter, out ManagementBaseObject ExtendedStatus) =>
+            Invoke("AddAccessPath", out ExtendedStatus, "AccessPath", AccessPath, "AssignDriveLetter", AssignDriveLetter);
     }
 }
