@@ -684,7 +684,7 @@ namespace OSRIUtils
                 {
                     if (label == string.Empty)
                     {
-                        if ((partitionSchemas[i].FSType ?? string.Empty).ToUpper(ENCULTURE) == "RAW")
+                        if (fileSystem == FileSystem.None.ToString())
                         {
                             lngSizeInBytes = (long)SystemInfo.GetTotalMemSize() * 1024 * 1024;
                         }
