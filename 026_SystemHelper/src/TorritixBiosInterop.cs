@@ -139,8 +139,10 @@ namespace SystemHelper
         private bool IsTokenActive(ushort tokenId)
         {
             SMBiosDAToken? token = smbReader.GetDATokenInstance(tokenId);
-            byte[] result = BiosCmds.ReadToken(tokenId);
-            if (!token.HasValue || result == null)
+            if (!token.HasValue)
+                return false;
+            byte[] result = BiosCmds.Invoke(TorritixBiosCommands.ClassTokenRead, TorritixBiosCommands.SelectTokenStd, token.Value.TokenLocation);
+            if (result == null)
                 return false;
             var props = new BIOSToolDACmdSosEnabledProps(result);
             return props.Result == DACmdStatus.Success && props.Value == token.Value.TokenValue;

@@ -65,33 +65,11 @@ namespace SystemHelper
             });
         }
 
-        /// <summary>Runs the lines as a diskpart script; the result is diskpart's output.</summary>
+        /// <summary>Runs the lines as a diskpart script (SoltaDor.DiskPartWrapper); the result is diskpart's output.</summary>
         public static Task<string> InvokeDiskPartScript(string[] lines)
         {
-            return Task.Run(() =>
-            {
-                string script = Path.GetTempFileName();
-                try
-                {
-                    File.WriteAllLines(script, lines);
-                    var info = new ProcessStartInfo("diskpart.exe", "/s \"" + script + "\"")
-                    {
-                        UseShellExecute = false,
-                        CreateNoWindow = true,
-                        RedirectStandardOutput = true
-                    };
-                    using (Process process = Process.Start(info))
-                    {
-                        string output = process.StandardOutput.ReadToEnd();
-                        process.WaitForExit();
-                        return process.ExitCode == 0 ? output + Environment.NewLine + ResultOK : output;
-                    }
-                }
-                finally
-                {
-                    File.Delete(script);
-                }
-            });
+            return Task.Run(() => SoltaDor.DiskPartWrapper.ExecuteCmd(lines, out int exitCode, out string output)
+                ? output + Environment.NewLine + ResultOK : output);
         }
 
         /// <summary>Enables SeCreateSymbolicLinkPrivilege in the process token.</summary>
