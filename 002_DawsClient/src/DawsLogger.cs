@@ -27,10 +27,11 @@ namespace DawsClient
         /// </summary>
         public static bool LogEvent(Event dawsEvent)
         {
-            string endPoint = Environment.GetEnvironmentVariable(UseTestBackend ? TestEndPointSetting : EndPointSetting);
+            string setting = UseTestBackend ? TestEndPointSetting : EndPointSetting;
+            string endPoint = Environment.GetEnvironmentVariable(setting);
             if (string.IsNullOrWhiteSpace(endPoint))
             {
-                LogWrapper.Logger.Warn("DawsLogger: no backend named (" + (UseTestBackend ? TestEndPointSetting : EndPointSetting) + ")");
+                LogWrapper.Logger.Warn("DawsLogger: no backend named (" + setting + ")");
                 return false;
             }
 
