@@ -108,9 +108,10 @@ namespace Torritix.Pla.P1.MessageClient
             {
                 lock (_storeLock)
                 {
-                    if (QueuedMessages().Length >= SettingHelper.GetMaxStoredMessages())
+                    int maxStoredMessages = SettingHelper.GetMaxStoredMessages();
+                    if (QueuedMessages().Length >= maxStoredMessages)
                     {
-                        Trace.TraceWarning("PostLogEvent {0}: {1} messages are queued already", eventName, SettingHelper.GetMaxStoredMessages());
+                        Trace.TraceWarning("PostLogEvent {0}: {1} messages are queued already", eventName, maxStoredMessages);
                         return false;
                     }
 
@@ -159,9 +160,7 @@ namespace Torritix.Pla.P1.MessageClient
 
         private string[] QueuedMessages()
         {
-            string[] files = Directory.GetFiles(_messageFolder, "*" + SettingHelper.GetApplicationFileExtention());
-            Array.Sort(files, StringComparer.Ordinal);
-            return files;
+            return Directory.GetFiles(_messageFolder, "*" + SettingHelper.GetApplicationFileExtention());
         }
 
         private void SendQueuedMessages()
@@ -178,8 +177,9 @@ namespace Torritix.Pla.P1.MessageClient
                     return;
                 }
 
+                int batchSize = SettingHelper.GetBatchSize();
                 string[] batch;
-                while (_scheduler != null && (batch = QueuedMessages().Take(SettingHelper.GetBatchSize()).ToArray()).Length > 0)
+                while (_scheduler != null && (batch = QueuedMessages().OrderBy(file => file, StringComparer.Ordinal).Take(batchSize).ToArray()).Length > 0)
                 {
                     if (!PostBatch(batch))
                     {
