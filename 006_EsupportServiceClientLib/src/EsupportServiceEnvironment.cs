@@ -33,7 +33,7 @@ namespace EsupportServiceClientLib
         {
         }
 
-        /// <param name="sosInfoBaseUri">the server of the SOS info resource when it is not the base address</param>
+        /// <param name="sosInfoBaseUri">not used (every caller passes null)</param>
         public EsupportServiceEnvironment(string baseUri, string imagesUri, string sosImagesUri, string osImagePartsUri
             , string sosInfoUri, string tokenType, WebApiAuthorizationType authorizationType, string accessTokenUri
             , string sosInfoBaseUri)
@@ -43,7 +43,7 @@ namespace EsupportServiceClientLib
             this.ImagesUri = imagesUri;
             this.SosImagesUri = sosImagesUri;
             this.OsImagePartsUri = osImagePartsUri;
-            this.SosInfoUri = sosInfoBaseUri == null ? sosInfoUri : sosInfoBaseUri.TrimEnd('/') + "/" + sosInfoUri;
+            this.SosInfoUri = sosInfoUri;
             this.TokenType = tokenType;
             this.AuthorizationType = authorizationType;
             if (!string.IsNullOrEmpty(accessTokenUri))
