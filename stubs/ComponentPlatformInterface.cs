@@ -29,7 +29,6 @@ namespace Microsoft.ComponentStudio.ComponentPlatformInterface
         {
             Name = name;
             PublicKeyToken = publicKeyToken;
-            Version = version;
             ProcessorArchitecture = processorArchitecture;
             Language = language;
             VersionScope = versionScope;
@@ -37,7 +36,6 @@ namespace Microsoft.ComponentStudio.ComponentPlatformInterface
 
         public string Name { get; }
         public string PublicKeyToken { get; }
-        public Version Version { get; }
         public string ProcessorArchitecture { get; }
         public string Language { get; }
         public string VersionScope { get; }
@@ -47,7 +45,7 @@ namespace Microsoft.ComponentStudio.ComponentPlatformInterface
     {
         public static Cpi Instance { get; } = new Cpi();
 
-        public OfflineImage OpenImageCatalog(string catalogPath) => new OfflineImage(catalogPath);
+        public OfflineImage OpenImageCatalog(string catalogPath) => new OfflineImage();
 
         public AnswerFile OpenAnswerFile(string answerFilePath) => new AnswerFile(XDocument.Load(answerFilePath));
 
@@ -85,13 +83,6 @@ namespace Microsoft.ComponentStudio.ComponentPlatformInterface
 
     public class OfflineImage
     {
-        internal OfflineImage(string catalogPath)
-        {
-            CatalogPath = catalogPath;
-        }
-
-        public string CatalogPath { get; }
-
         // The catalog's binary format is not read here: no component is found in it.
         public Identity FindComponentIdentity(string componentName) => null;
     }

@@ -10,7 +10,7 @@ using System.IO;
 
 namespace Microsoft.Dism
 {
-    public enum DismLogLevel { LogErrors = 0, LogErrorsWarnings = 1, LogErrorsWarningsInfo = 2 }
+    public enum DismLogLevel { LogErrors = 0 }
 
     public class DismException : Exception
     {
@@ -21,17 +21,15 @@ namespace Microsoft.Dism
 
     public sealed class DismImageInfo
     {
-        public int ImageIndex { get; set; }
         public Version ProductVersion { get; set; }
         public IList<CultureInfo> Languages { get; set; }
         public CultureInfo DefaultLanguage { get; set; }
     }
 
-    /// <summary>How far an operation has come: Current of Total.</summary>
+    /// <summary>How far an operation has come.</summary>
     public sealed class DismProgress
     {
         public int Current { get; set; }
-        public int Total { get; set; }
     }
 
     public delegate void DismProgressCallback(DismProgress progress);
@@ -39,13 +37,6 @@ namespace Microsoft.Dism
     /// <summary>A servicing session on an offline image (a mounted or applied Windows folder).</summary>
     public sealed class DismSession : IDisposable
     {
-        internal DismSession(string imagePath)
-        {
-            ImagePath = imagePath;
-        }
-
-        public string ImagePath { get; }
-
         public void Dispose()
         {
         }
@@ -104,9 +95,9 @@ namespace Microsoft.Dism
             session?.Dispose();
         }
 
-        /// <summary>Adds the drivers of the folder (and its subfolders when recursive) to the image.</summary>
         public static void CleanupMountpoints() => throw Unavailable();
 
+        /// <summary>Adds the drivers of the folder (and its subfolders when recursive) to the image.</summary>
         public static void AddDriversEx(DismSession session, string driverDirectory, bool forceUnsigned, bool recursive) => throw Unavailable();
 
         public static void SetProductKey(DismSession session, string productKey) => throw Unavailable();

@@ -8,16 +8,16 @@ using System.IO;
 
 namespace Microsoft.Wim
 {
-    public enum WimFileAccess : uint { Read = 0x80000000, Write = 0x40000000, Mount = 0x20000000 }
+    public enum WimFileAccess : uint { Read = 0x80000000 }
 
-    public enum WimCreationDisposition : uint { CreateNew = 1, OpenExisting = 3 }
+    public enum WimCreationDisposition : uint { OpenExisting = 3 }
 
     [Flags]
     public enum WimCreateFileOptions : uint { None = 0, Verify = 0x00000002 }
 
-    public enum WimCompressionType : uint { None = 0, Xpress = 1, Lzx = 2 }
+    public enum WimCompressionType : uint { None = 0 }
 
-    public enum WimSetReferenceMode : uint { Append = 0, Overwrite = 0x00010000 }
+    public enum WimSetReferenceMode : uint { Append = 0 }
 
     [Flags]
     public enum WimSetReferenceOptions : uint { None = 0 }
@@ -27,7 +27,7 @@ namespace Microsoft.Wim
 
     public enum WimMessageType : uint { Progress = 0x9476 }
 
-    public enum WimMessageResult : uint { Success = 0, Abort = 0xFFFFFFFF }
+    public enum WimMessageResult : uint { Success = 0 }
 
     /// <summary>The message of WimMessageType.Progress.</summary>
     public sealed class WimMessageProgress
@@ -40,13 +40,6 @@ namespace Microsoft.Wim
     /// <summary>An open image file, or an image loaded from one.</summary>
     public sealed class WimHandle : IDisposable
     {
-        internal WimHandle(string path)
-        {
-            Path = path;
-        }
-
-        public string Path { get; }
-
         public void Dispose()
         {
         }
@@ -65,7 +58,7 @@ namespace Microsoft.Wim
         {
             if (creationDisposition == WimCreationDisposition.OpenExisting && !File.Exists(path))
                 throw new Win32Exception(2, "The image file was not found: " + path);
-            return new WimHandle(path);
+            return new WimHandle();
         }
 
         public static void SetTemporaryPath(WimHandle wimHandle, string path)

@@ -1,6 +1,7 @@
 // Plain stand-in for the maker's update-host SDK (Torritix.Asimov.Update and Torritix.Asimov.Update.Custom): the
 // plug-in interface that the host loads (IUpdatePlugin), the context it hands in, and the request, response and
-// update types passed between them. Only the types and members that 021 PrisaRix uses; no host logic.
+// update types passed between them. Only the types and members that 021 PrisaRix uses; no host logic. Constructors
+// keep the SDK's parameters (UpdateHelper looks RequestItemInfo's up by reflection) but store only what 021 reads.
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;
@@ -38,27 +39,12 @@ namespace Torritix.Asimov.Update
 
     public class UpdateInfo
     {
-        public UpdateInfo(bool restartRequired, ReadOnlyCollection<UpdateItemInfo> updateItemList)
-        {
-            RestartRequired = restartRequired;
-            UpdateItemList = updateItemList;
-        }
-        public bool RestartRequired { get; }
-        public ReadOnlyCollection<UpdateItemInfo> UpdateItemList { get; }
+        public UpdateInfo(bool restartRequired, ReadOnlyCollection<UpdateItemInfo> updateItemList) { }
     }
 
     public class UpdateItemInfo
     {
-        public UpdateItemInfo(Guid uniqueID, UpdateState state, string name, Version version, string message, string logPath)
-        {
-            UniqueID = uniqueID; State = state; Name = name; Version = version; Message = message; LogPath = logPath;
-        }
-        public Guid UniqueID { get; }
-        public UpdateState State { get; }
-        public string Name { get; }
-        public Version Version { get; }
-        public string Message { get; }
-        public string LogPath { get; }
+        public UpdateItemInfo(Guid uniqueID, UpdateState state, string name, Version version, string message, string logPath) { }
     }
 
     public enum UpdateState { Succeeded, Cancelled, Failed }
@@ -72,44 +58,24 @@ namespace Torritix.Asimov.Update.Custom
 
     public class Hash
     {
-        public Hash(HashAlgorithmName algorithm, byte[] value) { Algorithm = algorithm; Value = value; }
-        public HashAlgorithmName Algorithm { get; }
-        public byte[] Value { get; }
+        public Hash(HashAlgorithmName algorithm, byte[] value) { }
     }
 
     public class WebCredential
     {
-        public WebCredential(string userName, string password) { UserName = userName; Password = password; }
-        public string UserName { get; }
-        public string Password { get; }
+        public WebCredential(string userName, string password) { }
     }
 
     /// <summary>What the host should download: one item per file.</summary>
     public class RequestInfo
     {
-        public RequestInfo(ReadOnlyCollection<RequestItemInfo> requestItemList, WebCredential credential)
-        {
-            RequestItemList = requestItemList;
-            Credential = credential;
-        }
-        public ReadOnlyCollection<RequestItemInfo> RequestItemList { get; }
-        public WebCredential Credential { get; }
+        public RequestInfo(ReadOnlyCollection<RequestItemInfo> requestItemList, WebCredential credential) { }
     }
 
     public class RequestItemInfo
     {
-        public RequestItemInfo(Uri requestUri, string filePathName, WebCredential credential, Hash hash, IRequestMetadata metadata, long fileSize)
-        {
-            RequestUri = requestUri; FilePathName = filePathName; Credential = credential; Hash = hash; Metadata = metadata;
-            FileSize = fileSize;
-        }
+        public RequestItemInfo(Uri requestUri, string filePathName, WebCredential credential, Hash hash, IRequestMetadata metadata, long fileSize) { }
         public Guid UniqueID { get; } = Guid.NewGuid();
-        public Uri RequestUri { get; }
-        public string FilePathName { get; }
-        public WebCredential Credential { get; }
-        public Hash Hash { get; }
-        public IRequestMetadata Metadata { get; }
-        public long FileSize { get; }
     }
 
     public class RequestProgressInfo
@@ -154,17 +120,6 @@ namespace Torritix.Asimov.Update.Custom
         public ComponentRequestMetadata(string releaseId, DateTime releaseDate, Version version, string name, long size,
             ComponentType type, Category category, Criticality criticality, string displayName)
         {
-            ReleaseId = releaseId; ReleaseDate = releaseDate; Version = version; Name = name; Size = size;
-            Type = type; Category = category; Criticality = criticality; DisplayName = displayName;
         }
-        public string ReleaseId { get; }
-        public DateTime ReleaseDate { get; }
-        public Version Version { get; }
-        public string Name { get; }
-        public long Size { get; }
-        public ComponentType Type { get; }
-        public Category Category { get; }
-        public Criticality Criticality { get; }
-        public string DisplayName { get; }
     }
 }

@@ -14,10 +14,7 @@ namespace Registry
         {
             if (!File.Exists(hivePath))
                 throw new FileNotFoundException("Hive file not found", hivePath);
-            HivePath = hivePath;
         }
-
-        public string HivePath { get; }
 
         /// <summary>Parses the hive; this stand-in parses nothing and returns false.</summary>
         public bool ParseHive() => false;

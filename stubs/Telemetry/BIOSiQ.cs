@@ -23,13 +23,7 @@ namespace BIOSiQ
     {
         public CBIOSiQTelemetryEventPosting(IBIOSiQTelemetryEventPosting sink, bool shouldSendEvents)
         {
-            Sink = sink;
-            ShouldSendEvents = shouldSendEvents;
         }
-
-        public IBIOSiQTelemetryEventPosting Sink { get; }
-
-        public bool ShouldSendEvents { get; }
     }
 
     public static class CBIQJSONParser
