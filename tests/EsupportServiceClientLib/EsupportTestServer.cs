@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using EsupportServiceClientLib;
 
@@ -31,10 +30,7 @@ namespace Tests.EsupportServiceClientLib
 
         private EsupportTestServer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = TestNet.FreePort();
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             _listener.Start();
             Environment.SetEnvironmentVariable(EsupportServiceEnvironment.BASE_URI_SETTING, $"http://127.0.0.1:{port}/");

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -17,10 +16,7 @@ namespace Tests.P1MessageClient
 
         public LocalEndpoint(int statusCode = 200)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/messages/";
-            probe.Stop();
+            Url = $"http://127.0.0.1:{TestNet.FreePort()}/messages/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
             Task.Run(async () =>

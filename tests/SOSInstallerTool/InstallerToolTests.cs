@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -24,10 +22,7 @@ namespace Tests.SOSInstallerTool
 
         public RunningTool()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = TestNet.FreePort();
 
             // Under load Xvfb now and then refuses the tool's display and the tool exits: start it again then.
             for (int attempt = 0; attempt < 3 && !Start(); attempt++)

@@ -49,10 +49,7 @@ namespace Tests.SOSInstallerTool
         {
             var service = new ServiceOSWcfService();
             var host = new ServiceHost(service);
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = TestNet.FreePort();
             host.AddServiceEndpoint(typeof(ISOSInstallWcfServiceV1), new NetTcpBinding(SecurityMode.None),
                 $"net.tcp://localhost:{port}/Torritix/ServiceOS/Install/");
             host.Open();

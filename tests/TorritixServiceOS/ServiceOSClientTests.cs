@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.ServiceModel.Description;
 using System.Text;
@@ -17,15 +15,6 @@ namespace Tests.TorritixServiceOS
     [Collection("Process-wide logger and settings")]
     public class ServiceOSClientTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void InstallClientAndToolService_AgreeOnTheWire()
         {
@@ -58,7 +47,7 @@ namespace Tests.TorritixServiceOS
         [Fact]
         public void InstallClient_Start_FailsWhenNoServiceListens()
         {
-            Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, FreePort().ToString());
+            Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, TestNet.FreePort().ToString());
 
             // EndpointNotFoundException on Windows (SOSInstallSvc retries until its timeout), a SocketException here.
             Assert.ThrowsAny<Exception>(() => new SOSInstalWcfClient(null, null).Start("4.0"));
@@ -67,7 +56,7 @@ namespace Tests.TorritixServiceOS
         [Fact]
         public void AgentClient_WithoutTheAgentService_KeepsNoServices()
         {
-            Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, FreePort().ToString());
+            Environment.SetEnvironmentVariable(ServiceUtils.NetTcpPortSetting, TestNet.FreePort().ToString());
             var client = new ServiceOSWcfClient(null, null, new DefaultLogger());
 
             client.Start("4.0");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 namespace Tests.WinIso2Usb
@@ -14,10 +13,7 @@ namespace Tests.WinIso2Usb
 
         public FileServer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            BaseUri = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            BaseUri = $"http://127.0.0.1:{TestNet.FreePort()}/";
             _listener.Prefixes.Add(BaseUri);
             _listener.Start();
             _listener.BeginGetContext(Answer, null);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using EsupportServiceClientLib;
@@ -71,10 +69,7 @@ namespace Tests.WinIso2Usb
         public void DelaySendQueue_HoldsEventsUntilPrivacyConsentThenLogsThem()
         {
             string folder = TestDirs.Create();
-            var closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            string endpoint = $"http://127.0.0.1:{((IPEndPoint)closed.LocalEndpoint).Port}/";
-            closed.Stop();
+            string endpoint = $"http://127.0.0.1:{TestNet.FreePort()}/";
             App.PlatinumService = new PlatinumService(new MessageClientConfiguration
             {
                 ApiKey = "osritool-" + Guid.NewGuid().ToString("N"), SecretKey = "secret", WebSvcEndPoint = endpoint, PlatinumFolderPath = folder
