@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Tests
 {
-    /// <summary>Scratch folders and shared reads for the tests.</summary>
+    /// <summary>Scratch folders, settings files and shared reads for the tests.</summary>
     internal static class TestDirs
     {
         public static string Create()
@@ -25,6 +25,22 @@ namespace Tests
                 File.WriteAllText(target, text);
             }
         }
+
+        /// <summary>Deletes both files that WriteWindowsPath writes.</summary>
+        public static void DeleteWindowsPath(string path)
+        {
+            File.Delete(path);
+            File.Delete(path.Replace('\\', '/'));
+        }
+
+        /// <summary>The Windows settings file (sys_settings_win.xml) under the common application data folder.</summary>
+        public static string SysWinSettingsPath =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), DorviNor.MainOSContents.SystemWinSettings);
+
+        /// <summary>The text of a settings file (sys_settings_*.xml): the settings inside its signature envelope.</summary>
+        public static string SettingsFile(string settings) =>
+            "<Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><Object Id=\"WindowsManifest\"><settings>"
+            + settings + "</settings></Object></Signature>";
 
         public static string ReadShared(string path)
         {

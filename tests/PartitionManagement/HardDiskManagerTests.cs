@@ -84,26 +84,22 @@ namespace Tests.PartitionManagement
         {
             TestMachine.EnsureSmbios();
             Initialized();
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                DorviNor.MainOSContents.SystemWinSettings);
-            TestDirs.WriteWindowsPath(file, "<Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><Object Id=\"WindowsManifest\"><settings>" +
-                "<platform name=\"any\"><setting name=\"feature.plugin.presetup.disable\">true</setting></platform>" +
-                "</settings></Object></Signature>");
+            string file = TestDirs.SysWinSettingsPath;
+            TestDirs.WriteWindowsPath(file, TestDirs.SettingsFile(
+                "<platform name=\"any\"><setting name=\"feature.plugin.presetup.disable\">true</setting></platform>"));
             try
             {
                 SysWinSettingsParser.GetInstace().Reload();
                 Assert.True(CallPrivate("isFeatureDisabledInSysWinSetting"));
 
-                TestDirs.WriteWindowsPath(file, "<Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><Object Id=\"WindowsManifest\">" +
-                    "<settings><platform name=\"any\"><setting name=\"feature.plugin.presetup.disable\">false</setting></platform>" +
-                    "</settings></Object></Signature>");
+                TestDirs.WriteWindowsPath(file, TestDirs.SettingsFile(
+                    "<platform name=\"any\"><setting name=\"feature.plugin.presetup.disable\">false</setting></platform>"));
                 SysWinSettingsParser.GetInstace().Reload();
                 Assert.False(CallPrivate("isFeatureDisabledInSysWinSetting"));
             }
             finally
             {
-                File.Delete(file);
-                File.Delete(file.Replace('\\', '/'));
+                TestDirs.DeleteWindowsPath(file);
             }
         }
     }

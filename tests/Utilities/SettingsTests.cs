@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using utilities;
 using Xunit;
 
@@ -12,16 +10,14 @@ namespace Tests.Utilities
 
         private static void WriteSettings(string path, string settings)
         {
-            TestDirs.WriteWindowsPath(path, "<Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><Object Id=\"WindowsManifest\"><settings>"
-                + settings + "</settings></Object></Signature>");
+            TestDirs.WriteWindowsPath(path, TestDirs.SettingsFile(settings));
         }
 
         [Fact]
         public void SysWinSettings_PlatformEntriesOverrideAnyAndValuesConvert()
         {
             TestMachine.EnsureSmbios();
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                DorviNor.MainOSContents.SystemWinSettings);
+            string file = TestDirs.SysWinSettingsPath;
             WriteSettings(file,
                 "<platform name=\"any\"><setting name=\"retry.count\">3</setting><setting name=\"feature.on\">true</setting>" +
                 "<setting name=\"download.style\">http</setting><setting name=\"bad.int\">x1</setting></platform>" +
@@ -42,8 +38,7 @@ namespace Tests.Utilities
             }
             finally
             {
-                File.Delete(file);
-                File.Delete(file.Replace('\\', '/'));
+                TestDirs.DeleteWindowsPath(file);
             }
         }
 

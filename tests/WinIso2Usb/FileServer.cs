@@ -25,8 +25,7 @@ namespace Tests.WinIso2Usb
 
         /// <summary>A sys_settings_sos.xml holding the setting for any platform.</summary>
         public static string Settings(string name, string value) =>
-            "<Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><Object Id=\"WindowsManifest\"><settings><platform name=\"any\">"
-            + $"<setting name=\"{name}\">{value}</setting></platform></settings></Object></Signature>";
+            TestDirs.SettingsFile($"<platform name=\"any\"><setting name=\"{name}\">{value}</setting></platform>");
 
         public void Dispose() => _listener.Close();
 

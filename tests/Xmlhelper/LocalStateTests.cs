@@ -50,8 +50,7 @@ namespace Tests.Xmlhelper
             }
             finally
             {
-                File.Delete(path);
-                File.Delete(path.Replace('\\', '/'));
+                TestDirs.DeleteWindowsPath(path);
             }
         }
     }
