@@ -16,18 +16,16 @@ namespace Tests.DiskMgmt
         }
 
         [Fact]
-        public void Partition_WorksOutTypeFileSystemAndClassFromWmiValues()
+        public void Partition_WorksOutTypeAndFileSystemFromWmiValues()
         {
             Partition os = Describe("NTFS", "{ebd0a0a2-b9e5-4433-87c0-68b6b72699c7}", "OS");
 
             Assert.Equal(GptType.Basic_data, os.GptType);
             Assert.Equal(FileSystem.NTFS, os.FileSystem);
-            Assert.Equal(PartitionClass.OS, os.PartitionClass);
 
             Partition other = Describe("CSVFS", "{00000000-0000-0000-0000-000000000001}", "OS");
             Assert.Equal(GptType.Unknown, other.GptType);
             Assert.Equal(FileSystem.Unknown, other.FileSystem);
-            Assert.Equal(PartitionClass.Other, other.PartitionClass);
         }
 
         [Theory]
@@ -39,6 +37,8 @@ namespace Tests.DiskMgmt
         [InlineData(Recovery, "DELLSUPPORT", PartitionClass.TorritixSupport)]
         [InlineData("{79ff1bc4-300c-4cea-9781-9c6f07b8f382}", "DellSupport", PartitionClass.TorritixSupport)]
         [InlineData("{ebd0a0a2-b9e5-4433-87c0-68b6b72699c7}", "DATA", PartitionClass.Other)]
+        [InlineData("{ebd0a0a2-b9e5-4433-87c0-68b6b72699c7}", "OS", PartitionClass.OS)]
+        [InlineData("{00000000-0000-0000-0000-000000000001}", "OS", PartitionClass.Other)]
         public void PartitionClass_FollowsTheGptTypeAndTheLabel(string gptType, string label, PartitionClass expected)
         {
             Assert.Equal(expected, Describe("FAT32", gptType, label).PartitionClass);
