@@ -17,7 +17,7 @@ namespace Tests.PrisaRix
         {
             DUPlugin plugin = UpdateSite.Start(out string dl);
 
-            DownloadInfo download = plugin.DoUpdateCheck(UpdateSite.Manifests(dl, UpdateSite.Sos(), UpdateSite.Windows()), new DownloadInfo());
+            DownloadInfo download = plugin.DoUpdateCheck(UpdateSite.Manifests(dl, Tests.Xmlhelper.Manifests.Sos, UpdateSite.Windows()), new DownloadInfo());
 
             Assert.False(download?.listResources?.Any() ?? false);
             Assert.False(File.Exists(Path.Combine(dl, "deploy_config.xml")));

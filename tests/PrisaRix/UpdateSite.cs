@@ -32,11 +32,6 @@ namespace Tests.PrisaRix
         }
         public const string Backend = "http://127.0.0.1:8765/releases/latest";
 
-        public static string Sos() =>
-            "<sos><ReqiredDUPVer MinVersion='1.0.0'/><app_version>4.2.0.1</app_version><build>57</build><date>20240506_1345</date>" +
-            "<supported_locales><locale>all</locale></supported_locales><RequiredOSVersion minosversion='rs5' maxosversion='any'/>" +
-            "<filenode partition='TorritixSupport'><target_path>apps\\bin\\mainui.exe</target_path><md5>AA01</md5><url>sos/mainui.exe</url><size>10</size></filenode></sos>";
-
         public static string Windows(string md5 = "EE05") =>
             "<windows><supported_locales><locale>all</locale></supported_locales><installer><program><DisplayName>SarTests Agent</DisplayName>" +
             "<DisplayVersion>5.1.0</DisplayVersion><Publisher>Torritix</Publisher></program><filenode><target_path>agent\\setup.exe</target_path>" +
@@ -87,7 +82,7 @@ namespace Tests.PrisaRix
             File.WriteAllText(setup, "#!/bin/sh\necho \"$@\" > '" + marker + "'\n");
             System.Diagnostics.Process.Start("chmod", "+x \"" + setup + "\"").WaitForExit();
             string md5 = Utils.GenerateMD5FromFile(setup);
-            Tests.Xmlhelper.Manifests.Write(ManifestConfig.GetLocalManifestName(ManifestType.SOS, dl), Sos());
+            Tests.Xmlhelper.Manifests.Write(ManifestConfig.GetLocalManifestName(ManifestType.SOS, dl), Tests.Xmlhelper.Manifests.Sos);
             Tests.Xmlhelper.Manifests.Write(ManifestConfig.GetLocalManifestName(ManifestType.Windows, dl), Windows(md5));
             var installer = new InstallerInfo(new ProgramInfo("SarTests Agent", "5.1.0", "Torritix"),
                 new FullFileInfo("windows\\agent\\setup.exe", md5, "win/setup.exe", null, size: 42), "/s", 90, 1, true);
