@@ -17,16 +17,10 @@ namespace Tests.WinIso2Usb
     [Collection("Process-wide logger and settings")]
     public class DownloadTests : IDisposable
     {
-        private const string Osri = "/non_du/supportassist/saremediation/releases/latest/osri/";
+        internal const string Osri = "/non_du/supportassist/saremediation/releases/latest/osri/";
         private const string OsriMedia = "/non_du/supportassist/saremediation/releases/osrimedia/";
-        private readonly FileServer server = new FileServer();
+        private readonly FileServer server = FileServer.RemoteHost();
         private readonly string dir = TestDirs.Create();
-
-        public DownloadTests()
-        {
-            Environment.SetEnvironmentVariable(ExcalDownloadSettings.REMOTE_HOST_SETTING, server.BaseUri);
-            ExcalDownloadSettings.IsStagingEnabled = false;
-        }
 
         public void Dispose() => server.Dispose();
 

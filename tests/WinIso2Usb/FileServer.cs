@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Text;
+using WinIso2Usb.Utils.ExcaliburUtils;
 
 namespace Tests.WinIso2Usb
 {
@@ -20,6 +21,15 @@ namespace Tests.WinIso2Usb
         }
 
         public string BaseUri { get; }
+
+        /// <summary>A server that the tool downloads its released files from: the remote host setting names it, staging is off.</summary>
+        public static FileServer RemoteHost()
+        {
+            var server = new FileServer();
+            Environment.SetEnvironmentVariable(ExcalDownloadSettings.REMOTE_HOST_SETTING, server.BaseUri);
+            ExcalDownloadSettings.IsStagingEnabled = false;
+            return server;
+        }
 
         public void Add(string path, string text) => Files[path] = Encoding.UTF8.GetBytes(text);
 

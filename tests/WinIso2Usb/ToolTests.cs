@@ -28,12 +28,10 @@ namespace Tests.WinIso2Usb
             TestMachine.EnsureSmbios();
             EsupportTestServer esupport = EsupportTestServer.Instance;
             esupport.Reset();
-            using (var files = new FileServer())
+            using (var files = FileServer.RemoteHost())
             {
-                Environment.SetEnvironmentVariable(ExcalDownloadSettings.REMOTE_HOST_SETTING, files.BaseUri);
-                ExcalDownloadSettings.IsStagingEnabled = false;
                 files.Files["/img/pc.png"] = new byte[] { 1, 2, 3 };
-                files.Add("/non_du/supportassist/saremediation/releases/latest/osri/config/sys_settings_sos.xml", FileServer.Settings("cosri.locales.excluded", "ja,ko"));
+                files.Add(DownloadTests.Osri + "config/sys_settings_sos.xml", FileServer.Settings("cosri.locales.excluded", "ja,ko"));
                 Func<string, string> reply = language => "{\"serviceTag\":\"" + Tag + "\",\"model\":\"Latitude 14\",\"biosId\":\"0A5C\",\"lob\":\"Latitude\","
                     + "\"isExcaliburCapable\":true,\"shippedOSLang\":[\"" + language + "\"],\"systemImagePath\":\"" + files.BaseUri + "img/pc.png\"}";
                 esupport.Replies["/PROD/serviceos/api/v1/osri/imageinfo/" + Tag] = Tuple.Create(200, reply("en"));
