@@ -144,8 +144,13 @@ namespace CryptoUtilities
 
         public static String GenSHA256HashStringFromFile(string path)
         {
+            byte[] sha256Bytes = GenerateSHA256HashFromFile(path);
+            if (sha256Bytes == null)
+            {
+                return null;
+            }
             return System.BitConverter.ToString(
-                            GenerateSHA256HashFromFile(path)
+                            sha256Bytes
                         ).Replace("-", "").ToUpper();
 
         }

@@ -57,6 +57,21 @@ namespace Tests.Xmlhelper
         }
 
         [Fact]
+        public void DeploymentParse_APlanWithOnlyTheSosManifestCopyIsRead()
+        {
+            string dl = TestDirs.Create();
+            string sosManifest = Manifests.Write(ManifestConfig.GetLocalManifestName(ManifestType.SOS, dl), Manifests.Sos);
+            Assert.True(Deployment.Build(dl, "SOS\\", "SOS\\SOSWIM", "SOS\\WINREWIM", new List<InstallerInfo>(),
+                new List<SOSCopyItem>(), new List<DeleteNodeInfo>(), new List<RegistryChangeInfo>()));
+            var p = new DUPluginParameters(dl);
+
+            // The missing Windows manifest copy has no hash (it threw before); the SOS one still counts.
+            Assert.False(Deployment.Parse(ref p));
+            Assert.Equal(":" + Utils.GenSHA256HashStringFromFile(sosManifest), BackendManifestsCopy.HashString);
+            Assert.Equal("SOS\\", p.Sos_base_folder);
+        }
+
+        [Fact]
         public void SosActionsParse_AMalformedDeleteNodeDropsTheDeletesButKeepsTheCopies()
         {
             string sos = TestDirs.Create();
