@@ -1,7 +1,8 @@
 // Plain stand-in for the maker's update-host SDK (Torritix.Asimov.Update and Torritix.Asimov.Update.Custom): the
 // plug-in interface that the host loads (IUpdatePlugin), the context it hands in, and the request, response and
-// update types passed between them. Only the types and members that 021 PrisaRix uses; no host logic. Constructors
-// keep the SDK's parameters (UpdateHelper looks RequestItemInfo's up by reflection) but store only what 021 reads.
+// update types passed between them. Only the types and members that 021 PrisaRix and the README's host part use; no
+// host logic. Constructors keep the SDK's parameters (UpdateHelper looks RequestItemInfo's up by reflection) but store
+// only what 021 and the host read.
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;
@@ -69,12 +70,18 @@ namespace Torritix.Asimov.Update.Custom
     /// <summary>What the host should download: one item per file.</summary>
     public class RequestInfo
     {
-        public RequestInfo(ReadOnlyCollection<RequestItemInfo> requestItemList, WebCredential credential) { }
+        public RequestInfo(ReadOnlyCollection<RequestItemInfo> requestItemList, WebCredential credential) { RequestItemList = requestItemList; }
+        public ReadOnlyCollection<RequestItemInfo> RequestItemList { get; }
     }
 
     public class RequestItemInfo
     {
-        public RequestItemInfo(Uri requestUri, string filePathName, WebCredential credential, Hash hash, IRequestMetadata metadata, long fileSize) { }
+        public RequestItemInfo(Uri requestUri, string filePathName, WebCredential credential, Hash hash, IRequestMetadata metadata, long fileSize)
+        {
+            RequestUri = requestUri; FilePathName = filePathName;
+        }
+        public Uri RequestUri { get; }
+        public string FilePathName { get; }
         public Guid UniqueID { get; } = Guid.NewGuid();
     }
 
