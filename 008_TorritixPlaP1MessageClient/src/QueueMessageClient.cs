@@ -145,16 +145,15 @@ namespace Torritix.Pla.P1.MessageClient
         }
 
         /// <summary>
-        /// Sends what is queued (when started), then stops sending; returns once a batch in flight is done. What
-        /// can't be sent stays queued.
+        /// Waits for a send in flight, sends what is still queued (when started), then stops sending. What can't be
+        /// sent stays queued.
         /// </summary>
         public void ScheduleStop()
         {
-            SendQueuedMessages();
-            Interlocked.Exchange(ref _scheduler, null)?.Dispose();
             lock (_sendLock)
             {
-                // waited for the batch in flight
+                SendQueuedMessages();
+                Interlocked.Exchange(ref _scheduler, null)?.Dispose();
             }
         }
 

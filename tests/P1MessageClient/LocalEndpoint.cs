@@ -8,13 +8,13 @@ using Xunit;
 
 namespace Tests.P1MessageClient
 {
-    /// <summary>An HTTP endpoint on 127.0.0.1 that keeps each request and answers with StatusCode.</summary>
+    /// <summary>An HTTP endpoint on 127.0.0.1 that keeps each request and answers with StatusCode, after answerDelay ms.</summary>
     internal sealed class LocalEndpoint : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly BlockingCollection<(NameValueCollection Headers, string Body)> _requests = new BlockingCollection<(NameValueCollection, string)>();
 
-        public LocalEndpoint(int statusCode = 200)
+        public LocalEndpoint(int statusCode = 200, int answerDelay = 0)
         {
             Url = $"http://127.0.0.1:{TestNet.FreePort()}/messages/";
             _listener.Prefixes.Add(Url);
@@ -26,6 +26,7 @@ namespace Tests.P1MessageClient
                     HttpListenerContext context = await _listener.GetContextAsync();
                     using (var reader = new StreamReader(context.Request.InputStream))
                         _requests.Add((context.Request.Headers, reader.ReadToEnd()));
+                    await Task.Delay(answerDelay);
                     context.Response.StatusCode = statusCode;
                     context.Response.Close();
                 }

@@ -74,6 +74,26 @@ namespace Tests.P1MessageClient
         }
 
         [Fact]
+        public void ScheduleStop_DuringASlowScheduledSend_SendsEverythingQueued()
+        {
+            WriteSettings("DelayedStartInSeconds", "0", "BatchSendIntervalInSeconds", "60", "BatchSize", "2");
+            string folder = TestDirs.Create();
+            using (var endpoint = new LocalEndpoint(answerDelay: 1500))
+            {
+                QueueMessageClient client = Client(endpoint.Url, folder);
+                for (int i = 0; i < 3; i++)
+                    Assert.True(client.PostLogEvent("Burn" + i, "", Values));
+
+                client.ScheduleStart();
+                Assert.Equal(2, JArray.Parse(endpoint.Next().Body).Count); // the first batch, not yet answered
+                client.ScheduleStop();
+
+                Assert.Equal("Burn2", (string)JArray.Parse(endpoint.Next().Body).Single()["ET"]);
+                Assert.Empty(Directory.GetFiles(folder, "*", SearchOption.AllDirectories));
+            }
+        }
+
+        [Fact]
         public void Settings_ComeFromPlatinumConfig_WithDefaultsAndTheBatchCap()
         {
             string folder = TestDirs.Create();
