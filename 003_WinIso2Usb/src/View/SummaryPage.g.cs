@@ -10,6 +10,7 @@ namespace WinIso2Usb.View {
         
         public SummaryPage() {
             InitializeComponent();
+            Loaded += (sender, e) => (DataContext as ViewModels.SummaryViewModel)?.LoadedCommand.Execute(null);
             utilities.UIHelper.UpdateLayoutFlowDirection(_SummaryPage);
             Instruct_QR_Feature.Inlines.Add(new System.Windows.Documents.Run(WinIso2Usb.Resx.Resources.STR_INSTRUCT_QR_FEATURE));
             Instruct_QR_Feature.Inlines.Add(new System.Windows.Documents.Bold(new System.Windows.Documents.Run("Restore_Instructions.rtf")));

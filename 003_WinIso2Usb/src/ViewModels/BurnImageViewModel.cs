@@ -36,6 +36,7 @@ namespace WinIso2Usb.ViewModels
         private CancellationTokenSource _cts;
         private bool _isBurning;
         private bool _hasError;
+        private bool _isDone;
         private int _burnProgress;
         private string _statusText;
 
@@ -44,6 +45,7 @@ namespace WinIso2Usb.ViewModels
             LoadedCommand = new RelayCommand(Loaded);
             CancelCommand = new RelayCommand(RequestCancel, () => IsBurning);
             BackCommand = new RelayCommand(() => Host.MovePrevious(), () => !IsBurning);
+            FinishCommand = new RelayCommand(() => Host.MoveToStart(null));
         }
 
         public RelayCommand LoadedCommand { get; private set; }
@@ -51,6 +53,9 @@ namespace WinIso2Usb.ViewModels
         public RelayCommand CancelCommand { get; private set; }
 
         public RelayCommand BackCommand { get; private set; }
+
+        /// <summary>Local mode's last page is this one: after a good burn it goes back to the start, as SummaryPage's Finish.</summary>
+        public RelayCommand FinishCommand { get; private set; }
 
         public bool IsBurning
         {
@@ -62,6 +67,13 @@ namespace WinIso2Usb.ViewModels
         {
             get { return _hasError; }
             set { Set(ref _hasError, value); }
+        }
+
+        /// <summary>A Local-mode burn is done: the key is ready and Finish is offered.</summary>
+        public bool IsDone
+        {
+            get { return _isDone; }
+            set { Set(ref _isDone, value); }
         }
 
         /// <summary>Percent of the bytes written.</summary>
@@ -119,6 +131,7 @@ namespace WinIso2Usb.ViewModels
             MainViewModelLocator.USBDriveViewModel.UserState = UserProgress.BURN_STARTED;
             _cts = new CancellationTokenSource();
             HasError = false;
+            IsDone = false;
             BurnProgress = 0;
             IsBurning = true;
             Task.Run(() => Burn(image, drive, style, osCode, _cts.Token));
@@ -195,7 +208,12 @@ namespace WinIso2Usb.ViewModels
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     CancelCommand.RaiseCanExecuteChanged();
-                    if (done)
+                    if (done && RunningMode == RunningMode.Local)
+                    {
+                        StatusText = Resources.STR_STEP_4_SUMMARY_CONTENT;
+                        IsDone = true;
+                    }
+                    else if (done)
                     {
                         Host.MoveForward();
                     }
