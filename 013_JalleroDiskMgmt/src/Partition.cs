@@ -864,7 +864,7 @@ namespace Jallero.DiskMgmt
 
                 m_logger.Info("Will get dependent partitions from last snapshot");
 
-                List<Partition> partitions = m_disk.GetPartitions();
+                List<IDiskBlock> blocks = m_disk.GetAllBlocks();
 
                 foreach (DiskInfoExtracted ifo in extrInfo)
                 {
@@ -872,7 +872,7 @@ namespace Jallero.DiskMgmt
                     {
                         Boolean hasFound = false;
 
-                        foreach (Partition partition in partitions)
+                        foreach (Partition partition in blocks.FindAll(b => b is Partition))
                         {
                             if (partition.DiskNumber == partInfo.DiskNumber && partition.PartitionNumber == partInfo.PartitionNumber)
                             {
