@@ -31,6 +31,7 @@ namespace Tests.TelemetryWrapper
             var leftOver = new PluginOperation(AppOperationBaseEvent.Operation.Uninstall);
             SpoolerLib.Instance.SpoolEvent(leftOver);
             LeftOverFile = Path.Combine(Folder, leftOver.EventId + "APP_UNINSTALL.xml");
+            LeftOverCreationTimeUTC = leftOver.CreationTimeUTC;
             MessageClientTests.WriteSettings("DelayedStartInSeconds", "0", "BatchSendIntervalInSeconds", "1");
             TelemetryService.Instance.Init(config);
             File.Delete("Platinum.config");
@@ -41,6 +42,8 @@ namespace Tests.TelemetryWrapper
         internal LocalEndpoint Endpoint { get; } = new LocalEndpoint();
 
         public string LeftOverFile { get; }
+
+        public string LeftOverCreationTimeUTC { get; }
 
         public void Dispose() => Endpoint.Dispose();
     }
@@ -65,6 +68,7 @@ namespace Tests.TelemetryWrapper
 
             Assert.Equal("APP_UNINSTALL", (string)posted["ET"]);
             Assert.Equal("PLUGIN", (string)posted["EV"]["app_name"]);
+            Assert.Equal(_start.LeftOverCreationTimeUTC, (string)posted["TS"]);
             Assert.False(File.Exists(_start.LeftOverFile));
         }
 

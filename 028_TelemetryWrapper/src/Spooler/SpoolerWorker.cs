@@ -199,6 +199,7 @@ namespace TelemetryWrapper.Spooler
                 eventModel = new GenericBaseEvent(eventData.EventName, eventData.SoftwareEventType);
                 eventModel.EventValue = eventData.EventValue;
                 eventModel.EventId = eventData.EventID;
+                eventModel.CreationTimeUTC = eventData.CreateUTCTime;
             }
             catch (Exception e)
             {
