@@ -99,6 +99,7 @@ namespace TelemetryWrapper
         private void OnProcessExit(object sender, EventArgs e)
         {
             SpoolerWorker.Instance.StopWorker();
+            SpoolerLib.Instance.SpoolerEventQueue.Clear();
             if (!(Utils.ShouldDisableTelemetryPosting() || Utils.IsAdaptCFIRestore || Utils.IsAdaptCFIRestoreInWin))
             {
                 foreach (EventModel spooled in SpoolerLib.Instance.GetAllEvents())

@@ -89,6 +89,17 @@ namespace Tests.PostOnce
             var fields = XDocument.Load(spooled).Descendants("Field").Select(field => (string)field.Element("Name") + "=" + (string)field.Element("Value"));
             Assert.Contains("app_name=AGENT", fields);
             Assert.Contains("EventType=Status", fields);
+
+            Run(null, "/v", "RMHELPAPP", "/d", supportPartition);
+            using (var endpoint = new LocalEndpoint())
+            {
+                Run(endpoint, "/v", "RMPLUGIN", "/d", supportPartition);
+
+                var apps = JArray.Parse(endpoint.Next().Body).Select(posted => (string)posted["EV"]["app_name"]).OrderBy(app => app);
+                Assert.Equal(new[] { "AGENT", "HELPAPP", "PLUGIN" }, apps);
+                Assert.True(endpoint.Idle(1000));
+                Assert.Empty(Directory.GetFiles(Path.Combine(supportPartition, "telemetry"), "*.xml"));
+            }
         }
 
         [Fact]

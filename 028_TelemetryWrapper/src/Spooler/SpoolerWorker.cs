@@ -32,6 +32,7 @@ namespace TelemetryWrapper.Spooler
         private string _eventFolder = String.Empty;
         public string EventPath { get => _eventFolder; }
         private CancellationTokenSource _cts = new CancellationTokenSource();
+        private Task _worker;
         int _waitTicks = 300000;
         SpoolerLib spoolerLib = SpoolerLib.Instance;
         public bool Init(IDictionary<string, string> configData)
@@ -96,7 +97,7 @@ namespace TelemetryWrapper.Spooler
             IsInPostWork = true;
             _cts = new CancellationTokenSource();
 
-            Task.Factory.StartNew(() =>
+            _worker = Task.Factory.StartNew(() =>
             {
                 while (!_cts.Token.IsCancellationRequested)
                 {
@@ -183,6 +184,7 @@ namespace TelemetryWrapper.Spooler
             LogWrapper.Logger.Info(string.Format("StopWorker: Stopped the spooler worker thread"));
             IsInPostWork = false;
             _cts.Cancel();
+            if (_worker != null) Task.WaitAny(_worker);
             return stoppedResult;
         }
 
