@@ -298,6 +298,7 @@ namespace CryptoUtilities
                 else
                 {
                     LogWrapper.Logger.Warn("DecryptFile()  failed, file:" + srcFile);
+                    return false;
                 }
 
                 if (fsRead != null)
@@ -372,6 +373,10 @@ namespace CryptoUtilities
         public virtual string GetSignatureOfFileAsString(string filePath)
         {
             byte[] outputBytes = this.GetSignatureOfFile(filePath);
+            if (outputBytes == null)
+            {
+                return null;
+            }
             return Convert.ToBase64String(outputBytes);
         }
 
