@@ -797,7 +797,7 @@ public class OperatingSystemInfo : ObservableObject
 			break;
 		case DownloadResult.FreeSpaceInsufficient:
 		{
-			Tuple<bool, string> tuple = this.IsFreeSpaceEnough();
+			Tuple<bool, string> tuple = this.m_downloadHandler != null ? this.IsFreeSpaceEnough() : new Tuple<bool, string>(false, string.Format(Resources.STR_INSUFFICIENT_HARDDISK_SPACE, Math.Round((double)this.m_totalDownloadSizeInBytes / 1024.0 / 1024.0 / 1024.0, 2)));
 			this.DownloadSizeProgress = tuple.Item2;
 			this.DownloadTimeRemaining = "";
 			break;
