@@ -173,7 +173,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
             }
 
             ExcalDownloadInfo info = ExcalDownloadCheck.GenerateDownloadInfo(osimage);
-            if (_downloadList == null)
+            if (info == null)
             {
                 LogWrapper.Logger.Error("Cloud osri download info generate failed.");
                 DownloadWorkFinished(DownloadResult.Corrupted);
