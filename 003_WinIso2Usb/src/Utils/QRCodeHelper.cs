@@ -171,7 +171,7 @@ namespace WinIso2Usb.Utils
         {
             try
             {
-                if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                 }
