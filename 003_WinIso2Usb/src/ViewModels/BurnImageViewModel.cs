@@ -370,7 +370,12 @@ namespace WinIso2Usb.ViewModels
                 foreach (ZipArchiveEntry entry in zip.Entries.Where(entry => !string.IsNullOrEmpty(entry.Name)))
                 {
                     token.ThrowIfCancellationRequested();
-                    string target = Path.Combine(root, entry.FullName.Replace('/', '\\'));
+                    string target = Path.GetFullPath(Path.Combine(root, entry.FullName.Replace('/', '\\')));
+                    if (!target.StartsWith(Path.GetFullPath(root), StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new IOException("The image has an entry outside the drive: " + entry.FullName);
+                    }
+
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     entry.ExtractToFile(target, true);
                     written.Add(Tuple.Create(entry.Length, target));
