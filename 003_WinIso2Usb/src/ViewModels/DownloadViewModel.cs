@@ -76,6 +76,7 @@ namespace WinIso2Usb.ViewModels
             if (CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
             {
                 FlowDirection = FlowDirection.RightToLeft;
+                RaisePropertyChanged(nameof(FlowDirection));
             }
 
             // Update Downloads folder permissions to 
@@ -88,7 +89,7 @@ namespace WinIso2Usb.ViewModels
 
             SelectedOSInfo = Host.SelectedOSInfo;
             SelectedOSInfo?.Reset();
-            SelectedOSInfo.DownloadCommand.Execute(null);
+            SelectedOSInfo?.DownloadCommand.Execute(null);
 
             SelectedUSBInfo = Host.SelectedUSBInfo;
         }
