@@ -646,7 +646,7 @@ namespace WinIso2Usb.ViewModels
         private void CheckUploadImage()
         {
             string ext = Path.GetExtension(UploadImagePath);
-            if (string.IsNullOrWhiteSpace(ext) || ext.ToLower() != ".iso")
+            if (string.IsNullOrWhiteSpace(ext) || ext.ToLowerInvariant() != ".iso")
             {
                 App.DownloadImage = null;
                 Host.SelectedOSInfo = null;
