@@ -174,7 +174,7 @@ namespace Deployer
                 if (item.IsDSPUpdate()) // deploy DSP package
                 {
                     // DSP and DSPWIM share same folder with BIOS from backend.
-                    List<BackendFileInfo> tempFiles = dePartition;
+                    List<BackendFileInfo> tempFiles = new List<BackendFileInfo>(dePartition);
                     tempFiles.AddRange(soswimPartition);
                     foundBF = tempFiles.Find(delegate(BackendFileInfo f) {
                         return f.FileInfo.TargetPath.Equals(targetPath);  // both use / as path separator
