@@ -329,6 +329,11 @@ namespace diskmgmt
 
             Microsoft.WMI.Storage.MSFT_PARTITION msftPartition = new Microsoft.WMI.Storage.MSFT_PARTITION (this._partitionObject);
 
+            if (string.IsNullOrEmpty (letter))
+            {
+                return msftPartition.AddAccessPath(null, true, out outObj);
+            }
+
             return msftPartition.AddAccessPath(letter + ":", false, out outObj);
         }
 
