@@ -114,12 +114,12 @@ namespace EsupportServiceClientLib
         {
             //Please note, this method will block caller thread
             if (this.isRefreshing) return false;
+            if (!this.refreshSyncSlim.Wait(this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT, token))
+            {
+                throw new TimeoutException(string.Format("Waiting for other OAuth2.0 access token acquire request has timed out(>= {0} seconds).", this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT.TotalSeconds));
+            }
             try
             {
-                if (!this.refreshSyncSlim.Wait(this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT, token))
-                {
-                    throw new TimeoutException(string.Format("Waiting for other OAuth2.0 access token acquire request has timed out(>= {0} seconds).", this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT.TotalSeconds));
-                }
                 if (this.isRefreshing) return false;
                 this.isRefreshing = true;
                 this._accessToken = this.GetOAuth2AccessToken();
@@ -135,12 +135,12 @@ namespace EsupportServiceClientLib
         private async Task<bool> RefreshAccessTokenAsync(CancellationToken token)
         {
             if (this.isRefreshing) return false;
+            if (!await this.refreshSyncSlim.WaitAsync(this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT, token))
+            {
+                throw new TimeoutException(string.Format("Waiting for other OAuth2.0 access token acquire request has timed out(>= {0} seconds).", this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT.TotalSeconds));
+            }
             try
             {
-                if (!await this.refreshSyncSlim.WaitAsync(this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT, token))
-                {
-                    throw new TimeoutException(string.Format("Waiting for other OAuth2.0 access token acquire request has timed out(>= {0} seconds).", this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT.TotalSeconds));
-                }
                 if (this.isRefreshing) return false;
                 this.isRefreshing = true;
                 this._refreshTask = this.GetOAuth2AccessTokenAsync(token);
@@ -222,9 +222,9 @@ namespace EsupportServiceClientLib
                 }
                 if (this._accessToken == null || this._accessToken.IsEmpty())
                 {
-                    Task.Run(() => { return this.RefreshAccessToken(CancellationToken.None); }).Wait();
+                    Task.Run(() => { if (!this.RefreshAccessToken(CancellationToken.None) && this.refreshSyncSlim.Wait(this.MAX_ACCESS_TOKEN_REFRESH_REQUEST_TIMEOUT)) { this.refreshSyncSlim.Release(); } }).Wait();
                 }
-                if (this._accessToken.IsEmpty())
+                if (this._accessToken == null || this._accessToken.IsEmpty())
                 {
                     result.errorCode = "ACCESS_TOKEN_ACQUIRE_FAILED";
                     return result;
@@ -285,9 +285,9 @@ namespace EsupportServiceClientLib
                 {
                     await this.RefreshAccessTokenAsync(token);
                 }
-                if (this._refreshTask != null)
+                if (this._refreshTask != null && !this._refreshTask.IsCompleted)
                     await this._refreshTask;
-                if (this._accessToken.IsEmpty())
+                if (this._accessToken == null || this._accessToken.IsEmpty())
                 {
                     result.errorCode = "ACCESS_TOKEN_ACQUIRE_FAILED";
                     return result;
