@@ -31,7 +31,8 @@ namespace SoltaDor
             string retFilePath = null;
 
             string partitionRoot = PartitionInfoMng.GetMountedDriveRoot(PartitionType.TorritixSupport);
-            retFilePath = Path.Combine(partitionRoot, local_mailbox_id_file);
+            if (partitionRoot != null)
+                retFilePath = Path.Combine(partitionRoot, local_mailbox_id_file);
 
             return retFilePath;
         }
