@@ -13,7 +13,7 @@ namespace utilities
             try
             {
                 using (Stream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
-                using (var reader = XmlDictionaryReader.CreateTextReader(stream, new XmlDictionaryReaderQuotas()))
+                using (var reader = XmlDictionaryReader.CreateTextReader(stream, XmlDictionaryReaderQuotas.Max))
                 {
                     var ser = new DataContractSerializer(type:typeof(T));
                     var retVal = ser.ReadObject(reader, true);
