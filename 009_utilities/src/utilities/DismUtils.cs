@@ -130,8 +130,7 @@ namespace utilities
                     LogWrapper.Logger.Error($"CompactWim({wimFile}): dism returned {exitCode}");
                     return false;
                 }
-                File.Delete(wimFile);
-                File.Move(compacted, wimFile);
+                File.Replace(compacted, wimFile, null);
                 return true;
             }
             catch (Exception ex)
