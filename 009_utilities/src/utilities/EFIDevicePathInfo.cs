@@ -53,7 +53,7 @@ namespace utilities
                     break;
 
                 case EFIMediaSubTypeEnum.FilePath:
-                    buffer[1] = 0xA4;
+                    buffer[1] = 0x04;
                     break;
 
                 default:
