@@ -88,6 +88,11 @@ namespace utilities
                 string full = Path.GetFullPath(entry);
                 if (string.Equals(full, keep, StringComparison.OrdinalIgnoreCase))
                     continue;
+                if (keep.StartsWith(full + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                {
+                    result &= DeleteDirByScript(full, keepDir);
+                    continue;
+                }
                 result &= Directory.Exists(full) ? DeleteDirQuietly(full, true) : DeleteFileQuietly(full);
             }
             return result;
