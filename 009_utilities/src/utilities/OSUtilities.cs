@@ -79,17 +79,19 @@ namespace utilities
 
         private static readonly object SystemChangedLock = new object();
         private static SystemChangedEventHandler s_systemChanged;
+        private static bool s_sessionEndingSubscribed;
 
         /// <summary>Calls the handler when Windows shuts down (the session ends for a shutdown).</summary>
         public static void RegisterSystemChangedEvent(SystemChangedEventHandler handler)
         {
             lock (SystemChangedLock)
             {
-                if (s_systemChanged == null)
+                if (!s_sessionEndingSubscribed)
                 {
                     try
                     {
                         SystemEvents.SessionEnding += OnSessionEnding;
+                        s_sessionEndingSubscribed = true;
                     }
                     catch (Exception ex)
                     {
