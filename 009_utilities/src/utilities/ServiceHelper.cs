@@ -47,7 +47,7 @@ namespace utilities
         public static int ChangeStartType(string serviceName, string startType)
         {
             string sc = Path.Combine(Environment.SystemDirectory, "sc.exe");
-            string start = startType.Equals("Automatic", StringComparison.OrdinalIgnoreCase) ? "auto" : startType.ToLowerInvariant();
+            string start = startType.Equals("Automatic", StringComparison.OrdinalIgnoreCase) ? "auto" : startType.Equals("Manual", StringComparison.OrdinalIgnoreCase) ? "demand" : startType.ToLowerInvariant();
             return ProcessHelper.LaunchApp(sc, "config \"" + serviceName + "\" start= " + start, 60);
         }
 
