@@ -41,8 +41,10 @@ namespace utilities
         {
             try
             {
-                var doc = new XmlDocument { PreserveWhitespace = true };
-                doc.Load(file);
+                var doc = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
+                var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+                using (XmlReader reader = XmlReader.Create(file, settings))
+                    doc.Load(reader);
                 XmlNodeList signatures = doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
                 if (signatures.Count != 1)
                 {
