@@ -27,7 +27,7 @@ namespace SOSCore
 
             string strData = Encoding.ASCII.GetString(data);
             int nzPos = strData.LastIndexOf((char)0);
-            string fstr = strData.Substring(0, nzPos);
+            string fstr = nzPos >= 0 ? strData.Substring(0, nzPos) : strData;
             string[] args = fstr.Split(new char[] { '\n' });
  
             Dictionary<string, string> tab = new Dictionary<string, string>();
