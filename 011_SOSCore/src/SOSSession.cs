@@ -226,7 +226,15 @@ namespace SOSCore
         {
             var doFilesExists = false;
 
-            var fileInfo = dirInfo.GetFiles();
+            FileInfo[] fileInfo;
+            try
+            {
+                fileInfo = dirInfo.GetFiles();
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
             foreach (var f in fileInfo)
             {
                 foreach (var fileExtension in lstOffileExtensions)
@@ -246,7 +254,14 @@ namespace SOSCore
 
             if (!doFilesExists) // Do not check other directory if the file is found in the current directory.
             {
-                var subDirInfo = dirInfo.GetDirectories();
+                DirectoryInfo[] subDirInfo = null;
+                try
+                {
+                    subDirInfo = dirInfo.GetDirectories();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
                 if (subDirInfo != null)
                 {
                     foreach (var subdir in subDirInfo)
