@@ -285,6 +285,10 @@ namespace SOSCore
                     var ret = AccountUtils.CreateProcessAsUserInWinRE(userName, passWordInBase64, cmdArg);
                     maskUserName = utilities.Utils.ObfuscateMsg.ObfuscateUsername(userName);
                     LogWrapper.Logger.Info(String.Format("LaunchSOSExplorer End CreateProcessAsUserInWinRE call{0},username={1},result={2}", file, maskUserName, ret));
+                    if (!ret)
+                    {
+                        return isSOSExplorerOpened;
+                    }
                 }
                 else
                 {
@@ -294,6 +298,7 @@ namespace SOSCore
                     if (p == null)
                     {
                         LogWrapper.Logger.Error("Start SOS explorer failed.");
+                        return isSOSExplorerOpened;
                     }
                 }
 
