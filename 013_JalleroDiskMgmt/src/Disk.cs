@@ -339,7 +339,7 @@ namespace Jallero.DiskMgmt
                 m_hdmApi.SetCallbacks(callbackReport);
                 hdRes = m_hdmApi.DiskCopyGetContext(sourceDisk.DiskNumber,
                                                         DiskNumber, out CopyContext,
-                                                        diskSizeBytes, DiskCopyLayoutStyle.Source,
+                                                        diskSizeBytes, diskLayoutStyle,
                                                         bResizeProportionally,
                                                         bSkipFreeSpaces, bKeepLayout,
                                                         bRawProcess,
