@@ -37,7 +37,7 @@ namespace Jallero.DiskMgmt
         {
             lock (sysinfoLock)
             {
-                return disks;
+                return new List<IDisk>(disks);
             }
         }
         /// <summary>
