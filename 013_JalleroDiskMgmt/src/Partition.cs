@@ -386,14 +386,14 @@ namespace Jallero.DiskMgmt
         }
         public DiskMgmtOperationStatus MoveResize(ICallbackReport callbackReport, UInt64 partStartBytes = 0, UInt64 partSizeBytes = 0, UInt64 partShrinkSizeToForceRestartBytes = 0, Boolean bSurfaceTest = false)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
+
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
-
                 UInt32 status = 0;
 
                 if (!isValid())
@@ -571,21 +571,21 @@ namespace Jallero.DiskMgmt
                 switch (fsType)
                 {
                     case PartitionFsType.Fat16:
-                        if ((FsTypeMaskFormat & PartitionFsTypeMask.Fat16) == 0)
+                        if ((FsTypeMaskConvert & PartitionFsTypeMask.Fat16) == 0)
                         {
                             m_logger.Error("Format to Fat16 is not enabled for selected partition");
                             return DiskMgmtOperationStatus.SERR_INCOMPATIBLEOP;
                         }
                         break;
                     case PartitionFsType.Fat32:
-                        if ((FsTypeMaskFormat & PartitionFsTypeMask.Fat32) == 0)
+                        if ((FsTypeMaskConvert & PartitionFsTypeMask.Fat32) == 0)
                         {
                             m_logger.Error("Format to Fat32 is not enabled for selected partition");
                             return DiskMgmtOperationStatus.SERR_INCOMPATIBLEOP;
                         }
                         break;
                     case PartitionFsType.Ntfs:
-                        if ((FsTypeMaskFormat & PartitionFsTypeMask.Ntfs) == 0)
+                        if ((FsTypeMaskConvert & PartitionFsTypeMask.Ntfs) == 0)
                         {
                             m_logger.Error("Format to Ntfs is not enabled for selected partition");
                             return DiskMgmtOperationStatus.SERR_INCOMPATIBLEOP;
