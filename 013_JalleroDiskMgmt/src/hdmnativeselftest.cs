@@ -316,10 +316,10 @@ namespace Jallero.DiskMgmt {
 
         	// Prepare WipeExInfo sample
 			const string exinfoName = "ExInfo name";
-        	GCHandle pExinfoName = GCHandle.Alloc(asciiEncoding.GetBytes(exinfoName), GCHandleType.Pinned);
+        	GCHandle pExinfoName = GCHandle.Alloc(asciiEncoding.GetBytes(exinfoName + "\0"), GCHandleType.Pinned);
 
 			const string exinfoDescription = "ExInfo Description";
-        	GCHandle pExinfoDescription = GCHandle.Alloc(asciiEncoding.GetBytes(exinfoDescription), GCHandleType.Pinned);
+        	GCHandle pExinfoDescription = GCHandle.Alloc(asciiEncoding.GetBytes(exinfoDescription + "\0"), GCHandleType.Pinned);
 
 			// Fill WipeReport structure with sample data
      		report2.bOperationWipe = true;
@@ -517,7 +517,7 @@ namespace Jallero.DiskMgmt {
 			PartitionInfo info2 = new PartitionInfo();
 			const string windowsDescriptionString = "System partiotion description";
 			ASCIIEncoding encoding= new ASCIIEncoding();
-        	GCHandle pWindowsDescriptionString = GCHandle.Alloc(encoding.GetBytes(windowsDescriptionString),
+        	GCHandle pWindowsDescriptionString = GCHandle.Alloc(encoding.GetBytes(windowsDescriptionString + "\0"),
         		GCHandleType.Pinned);
 
 			info2.ActFlags = (PartitionActFlags) 24576;
@@ -627,7 +627,7 @@ namespace Jallero.DiskMgmt {
 			RestartOperationInfo info2 = new RestartOperationInfo();
 			const string broknCodeRestoreDescriptionString = "Restart operation broken code move resize";
         	ASCIIEncoding encoding = new ASCIIEncoding();
-        	GCHandle pBrokenCodeRestoreDescriptionString = GCHandle.Alloc(encoding.GetBytes(broknCodeRestoreDescriptionString),
+        	GCHandle pBrokenCodeRestoreDescriptionString = GCHandle.Alloc(encoding.GetBytes(broknCodeRestoreDescriptionString + "\0"),
         		GCHandleType.Pinned);
 
 			info2.operationStatus = RestartOperationStatus.FoundCannotResume;
