@@ -200,7 +200,7 @@ namespace Mailbox
 
                 using (MemoryStream myData = new MemoryStream(DBInterop.SOSPageSize * DBInterop.SOSNumPages * 2))
                 {
-                    for (ushort ii = DBInterop.SOSPageIdxMin; ii < DBInterop.SOSNumPages; ++ii)
+                    for (ushort ii = DBInterop.SOSPageIdxMin; ii < DBInterop.SOSPageIdxMin + DBInterop.SOSNumPages; ++ii)
                     {
                         byte[] p = null;
 
@@ -548,7 +548,7 @@ namespace Mailbox
                 _mut.WaitOne();
                 bSetResult = factory?.BiosInterop?.SetBiosConnectedEnabled(enabled) ?? false;
                 LogWrapper.Logger.Debug(bSetResult ? "SetBiosConnectedEnabled success" : "SetBiosConnectedEnabled failure");
-                bSetResult = factory?.BiosInterop?.IsSosEnabled() ?? false;
+                bSetResult = bSetResult && ((factory?.BiosInterop?.IsBiosConnectedEnabled() ?? false) == enabled);
                 
                 LogWrapper.Logger.Info("BiosConnected status is set to:" + enabled.ToString());
             }
