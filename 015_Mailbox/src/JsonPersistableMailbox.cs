@@ -35,7 +35,7 @@ namespace Mailbox
         {
             if (ShouldExcludePrivateFieldsFromSave)
             {
-                data = ExcludeSensitiveInfo(data);
+                data = ExcludeSensitiveInfo(Utils.AsJSONObject(Utils.AsJSONBytes(data), typeof(MailboxData)) as IMailBox);
             }
             return Utils.AsJSONBytes(data);
         }
