@@ -2158,7 +2158,7 @@ namespace Mailbox
                 allInfo.Append("No NetWorkConfig.\n");
             }
 
-            allInfo.Append("\nChat config. ContinuityToken:" + _chatContinuityToken + ", ChatSpecURL:" + this.ChatSpecURL);
+            allInfo.Append("\nChat config. ContinuityToken length:" + (_chatContinuityToken?.Length ?? 0) + ", ChatSpecURL:" + this.ChatSpecURL);
 
             if (DDVAlterCodes != null && DDVAlterCodes.Count > 0)
             {
@@ -2170,7 +2170,7 @@ namespace Mailbox
             }
             if (_myAccountRefreshToken != null)
             {
-                allInfo.Append("MyAccountRefreshToken:").Append(_myAccountRefreshToken).Append("\n");
+                allInfo.Append("MyAccountRefreshToken length:").Append(_myAccountRefreshToken.Length).Append("\n");
             }
             else
             {
