@@ -51,8 +51,9 @@ namespace Mailbox
                     if (_mainmailbox == null)
                     {
                         LogWrapper.Logger.Info($"DiagDriverBridge initialized={DiagDriverBridge.Instance.Initialized}.");
-                        _mainmailbox = new MainMailBox();
-                        _mainmailbox.Init();
+                        MainMailBox instance = new MainMailBox();
+                        instance.Init();
+                        _mainmailbox = instance;
                     }
                 }
             }
@@ -584,10 +585,12 @@ namespace Mailbox
                 LogWrapper.Logger.Info("flushTargetData: mailbox" + _mailbox + ", updateCounter=" + _updateCounter);
                 if (_mailbox != null && 0 < _updateCounter)
                 {
-                    _updateCounter = 0;
                     try
                     {
-                        FlushData(_flushTargetStorage, _flushTargetFormatType);
+                        if (FlushData(_flushTargetStorage, _flushTargetFormatType))
+                        {
+                            _updateCounter = 0;
+                        }
                     }
                     catch (InvalidSecureNoException ie)
                     {
