@@ -135,6 +135,12 @@ namespace Mailbox
                 return false;
             }
 
+            if (bytes.Length < MailboxHeader.MAX_HEADER_BYTES)
+            {
+                LogWrapper.Logger.Error("Storage.DataCheck() bytes length is less than the max len of MailBox Header.");
+                return false;
+            }
+
             MailboxHeader mailBoxheader = new MailboxHeader();
             Byte[] head = new Byte[MailboxHeader.MAX_HEADER_BYTES];
             System.Array.Copy(bytes, head, MailboxHeader.MAX_HEADER_BYTES);
