@@ -186,7 +186,7 @@ namespace Torritix.RENLABEX.Client.Platinum
         public void OnStartPlugin()
         {
             _clientRequestHandler = CreateRemotePluginProxy();
-            CheckPlatinumClientRequestHandlerCondition();
+            CheckPlatinumClientRequestHandlerCondition().ContinueWith(t => _logger.Error(t.Exception, $"{GetType().Name} failed to check plugin condition"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void OnStopPlugin()
@@ -547,13 +547,13 @@ namespace Torritix.RENLABEX.Client.Platinum
         {
             if (e.ChangedPlugins.OfType<IPlatinumClientRequestHandler>().Any())
             {
-                CheckPlatinumClientRequestHandlerCondition().ConfigureAwait(false);
+                CheckPlatinumClientRequestHandlerCondition().ContinueWith(t => _logger.Error(t.Exception, $"{GetType().Name} failed to check plugin condition"), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
         private void PlatinumClientRequestHandlerPluginConditionChangeHandler(object sender, EventArgs e)
         {
-            CheckPlatinumClientRequestHandlerCondition().ConfigureAwait(false);
+            CheckPlatinumClientRequestHandlerCondition().ContinueWith(t => _logger.Error(t.Exception, $"{GetType().Name} failed to check plugin condition"), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private async Task CheckPlatinumClientRequestHandlerCondition()
