@@ -1488,11 +1488,21 @@ namespace OSRIUtils
                 String[] filter = new string[] { @"Microsoft\Boot\BCD", @"Boot\BCD" };
                 result = FileUtils.CopyDirectory(srcUsbPath, srcEfiPath, filter);
                 LogWrapper.Logger.Info(String.Format("copy boot loader from {0} to {1}", srcUsbPath, srcEfiPath));
+                if (!result)
+                {
+                    LogWrapper.Logger.Error("SetupSOSBCD copy boot loader failed");
+                    return false;
+                }
 
                 srcEfiPath = Path.Combine(efiDiskLetterPar, @"EFI\Torritix\SOS\");
                 srcUsbPath = Path.Combine(targetDiskLetterPar, @"EFI\Boot\");
                 result = FileUtils.CopyDirectory(srcUsbPath, srcEfiPath, null);
                 LogWrapper.Logger.Info(String.Format("copy torritix boot loader from {0} to {1}", srcUsbPath, srcEfiPath));
+                if (!result)
+                {
+                    LogWrapper.Logger.Error("SetupSOSBCD copy torritix boot loader failed");
+                    return false;
+                }
 
                 srcEfiPath = Path.Combine(efiDiskLetterPar, @"EFI\Torritix\SOS\bootmgfw.efi");
                 srcUsbPath = Path.Combine(efiDiskLetterPar, @"EFI\Microsoft\boot\bootmgfw.efi");
