@@ -116,13 +116,13 @@ namespace OSRIUtils
             if (DataMigration.Instance.IsUSMT && DataMigration.Instance.GetAdminUsers().Count > 0)
             {
 				unattendEle.OobeBehavior = new UnattendUtils.Components.OobeBehavior();
+				PrepareOobeBehavior(unattendEle);
 				PrepareUserAccountOOBE(unattendEle);
                 PrepareAuditSystemAutoLogon(unattendEle);
                 if (unattendEle.OobeBehavior.HideLocalAccountScreen && unattendEle.OobeBehavior.HideOnlineAccountScreens)
                 {
 					PrepareOobeSystemAutoLogon(unattendEle);
 				}
-				PrepareOobeBehavior(unattendEle);
             }
 
             PrepareAuditInstallation(unattendEle, InstallerSourceDir, OSDriveName, UnattendXMLSource, out ErrorMessage);
@@ -755,6 +755,7 @@ namespace OSRIUtils
                 }
                 #endregion
                 unattendEle.RunSynchronousCommandList = runSyncCommads;
+                bFlag = true;
             }
             catch (Exception ex)
             {
