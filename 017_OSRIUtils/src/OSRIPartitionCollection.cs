@@ -153,8 +153,10 @@ namespace OSRIUtils
                     firstHiddenPartitionOffset = s_partitions[name].Offset;
             }
             LogWrapper.Logger.Info($"The first hidden partition's offset is {firstHiddenPartitionOffset} ({FileUtils.GetFileSizeDisplayName(firstHiddenPartitionOffset)}).");
-            if (lastUserCreatedPartitionName == string.Empty) //No user created partition
+            if (lastUserCreatedPartitionName == string.Empty && s_userCreatedPartitions.Count == 0) //No user created partition
             {
+                if (firstHiddenPartitionOffset == Int64.MaxValue)
+                    firstHiddenPartitionOffset = (long)s_targetDiskSize;
                 if (s_partitions.ContainsKey(ReservedPartitionNames.ESP))
                     return firstHiddenPartitionOffset - s_partitions[ReservedPartitionNames.ESP].Offset - s_partitions[ReservedPartitionNames.ESP].Size;
                 return firstHiddenPartitionOffset;
