@@ -931,7 +931,7 @@ namespace OSRIUtils
             long lngSizeInBytes = 0;
             try
             {
-                Regex rex = new Regex("[^\\d]");
+                Regex rex = new Regex("[^\\d.]");
                 Match match = rex.Match(argSizeName);
                 int index = match.Success ? match.Index : -1;
                 if (index < 0)
@@ -942,7 +942,7 @@ namespace OSRIUtils
                 {
                     string strValue = argSizeName.Substring(0, index);
                     string strUnit = argSizeName.Substring(index);
-                    double dblRtnValue = Convert.ToDouble(strValue);
+                    double dblRtnValue = Convert.ToDouble(strValue, ENCULTURE);
                     switch (strUnit.ToUpper(ENCULTURE))
                     {
                         case "GB":
