@@ -380,6 +380,8 @@ namespace OSRIUtils
                     if (!FileUtils.CopyDirectory(winreUtilPath, wimMountPath))
                     {
                         log.Logger.Error("Failed to copy winre stuffs.");
+                        DismUtils.Instance.UnmountImage(wimMountPath, false);
+                        FileUtils.DeleteDirQuietly(companionBaseFullPath, true);
                         return false;
                     }
 
@@ -461,6 +463,10 @@ namespace OSRIUtils
                     log.Logger.Info("[WinRE_Builder]: WinRE redireciton utility related entry is not added to WinRE Reset and Restore page in the boot menu.");
                 }
 
+                if (String.IsNullOrWhiteSpace(sExefindWinloadEntry))
+                {
+                    return false;
+                }
                 sArgsSetreimage = "/enable /osguid " + sExefindWinloadEntry;
                 ProcessHelper.LaunchApp(sExeSetreimage, sArgsSetreimage, 0, null, ".", ProcessWindowStyle.Hidden, true);
 
