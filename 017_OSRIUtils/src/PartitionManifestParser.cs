@@ -35,6 +35,7 @@ namespace OSRIUtils
                 {
                     FilePath = file;
                 }
+                file = FilePath;
 
                 LogWrapper.Logger.Info("PartitionManifestParser file: " + file);
                 if (!File.Exists(file))
