@@ -402,7 +402,7 @@ namespace Jallero.DiskMgmt
                 m_hdmApi.SetCallbacks(callbackReport);
                 {
                     status = m_hdmApi.DiskCopyGetContext(sourceDisk.DiskNumber, m_info.DiskNumber, out context,
-                                                           diskSizeBytes, DiskCopyLayoutStyle.Source, bResizeProportionally, bSkipFreeSpaces, bKeepLayout,
+                                                           diskSizeBytes, diskLayoutStyle, bResizeProportionally, bSkipFreeSpaces, bKeepLayout,
                                                            bRawProcess, bSurfaceTest, bAddCopyToEfiMenu, ExcludeList);
                     if (status != 0)
                     {
