@@ -44,7 +44,7 @@ namespace Jallero.DiskMgmt
         {
             lock (sysinfoLock)
             {
-                return disks;
+                return new List<IDisk>(disks);
             }
         }
 
