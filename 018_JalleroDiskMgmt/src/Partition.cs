@@ -98,13 +98,13 @@ namespace Jallero.DiskMgmt
             ulong partStartBytes = 0, ulong partSizeBytes = 0, ulong partShrinkSizeToForceRestartBytes = 0,
             bool bSurfaceTest = false)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -147,13 +147,13 @@ namespace Jallero.DiskMgmt
 
         public DiskMgmtOperationStatus Delete(ICallbackReport callbackReport)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -189,13 +189,13 @@ namespace Jallero.DiskMgmt
             PartitionFsType fsType, string label = null, UInt32 clusterSizeSectors = 0,
             bool bBuildInFormat = true, bool bSurfaceTest = false)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -262,13 +262,13 @@ namespace Jallero.DiskMgmt
             PartitionFsType fsType, UInt32 clusterSizeSectors = 0,
             String[] ExcludeList = null)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -284,7 +284,7 @@ namespace Jallero.DiskMgmt
 
                 if (fsType == PartitionFsType.Fat16)
                 {
-                    if (!FsTypeMaskFormat.HasFlag(PartitionFsTypeMask.Fat16))
+                    if (!FsTypeMaskConvert.HasFlag(PartitionFsTypeMask.Fat16))
                     {
                         m_logger.Error("Format to Fat16 is not enabled for selected partition");
                         return DiskMgmtOperationStatus.SERR_INCOMPATIBLEOP;
@@ -292,7 +292,7 @@ namespace Jallero.DiskMgmt
                 }
                 else if (fsType == PartitionFsType.Fat32)
                 {
-                    if (!FsTypeMaskFormat.HasFlag(PartitionFsTypeMask.Fat32))
+                    if (!FsTypeMaskConvert.HasFlag(PartitionFsTypeMask.Fat32))
                     {
                         m_logger.Error("Format to Fat32 is not enabled for selected partition");
                         return DiskMgmtOperationStatus.SERR_INCOMPATIBLEOP;
@@ -300,7 +300,7 @@ namespace Jallero.DiskMgmt
                 }
                 else if (fsType == PartitionFsType.Ntfs)
                 {
-                    if (!FsTypeMaskFormat.HasFlag(PartitionFsTypeMask.Ntfs))
+                    if (!FsTypeMaskConvert.HasFlag(PartitionFsTypeMask.Ntfs))
                     {
                         m_logger.Error("Format to Ntfs is not enabled for selected partition");
                         return DiskMgmtOperationStatus.SERR_INCOMPATIBLEOP;
@@ -332,13 +332,13 @@ namespace Jallero.DiskMgmt
         }
         public DiskMgmtOperationStatus MergeFs(ICallbackReport callbackReport, String DirectoryName = null, String[] ExcludeList = null)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -372,13 +372,13 @@ namespace Jallero.DiskMgmt
         public DiskMgmtOperationStatus SplitFs(ICallbackReport callbackReport, UInt64 parentSizeBytes, Char childLetter = '\0', 
             String ChildLabel = null, String[] ExcludeList = null, String[] SpFilesList = null)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -423,13 +423,13 @@ namespace Jallero.DiskMgmt
         public DiskMgmtOperationStatus FixFs(ICallbackReport callbackReport,
             bool bFixErrors = false, bool bCheckForBads = false)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -483,13 +483,13 @@ namespace Jallero.DiskMgmt
         public DiskMgmtOperationStatus SetFlags(ICallbackReport callbackReport,
             SetFlagType setActive = SetFlagType.Unchanged, SetFlagType setHidden = SetFlagType.Unchanged)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -528,14 +528,14 @@ namespace Jallero.DiskMgmt
 
         public DiskMgmtOperationStatus GetDependOnPartitions(out List<IDiskBlock> dependPartitions)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                dependPartitions = null;
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    dependPartitions = null;
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 if (!isValid())
                 {
                     m_logger.Error("Partition became invalid");
@@ -595,13 +595,13 @@ namespace Jallero.DiskMgmt
 
         public DiskMgmtOperationStatus SetLabel(ICallbackReport callbackReport, String str)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -634,19 +634,19 @@ namespace Jallero.DiskMgmt
         }
         public DiskMgmtOperationStatus SetMbrType(ICallbackReport callbackReport, Byte mbrId)
         {
+            if (mbrId == 0)
+            {
+                m_logger.Error("Empty Mbr Id");
+                return DiskMgmtOperationStatus.SERR_BADPARAM;
+            }
+
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (mbrId == 0)
-                {
-                    m_logger.Error("Empty Mbr Id");
-                    return DiskMgmtOperationStatus.SERR_BADPARAM;
-                }
-
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -680,19 +680,19 @@ namespace Jallero.DiskMgmt
 
         public DiskMgmtOperationStatus SetGptType(ICallbackReport callbackReport, Guid gptType)
         {
+            if (gptType == Guid.Empty)
+            {
+                m_logger.Error("Empty GPT type");
+                return DiskMgmtOperationStatus.SERR_BADPARAM;
+            }
+
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (gptType == Guid.Empty)
-                {
-                    m_logger.Error("Empty GPT type");
-                    return DiskMgmtOperationStatus.SERR_BADPARAM;
-                }
-
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -725,13 +725,13 @@ namespace Jallero.DiskMgmt
         }
         public DiskMgmtOperationStatus SetReadonly(ICallbackReport callbackReport, ChangeReadonlyType type)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -772,13 +772,13 @@ namespace Jallero.DiskMgmt
 
         public DiskMgmtOperationStatus MountLetter(ICallbackReport callbackReport, Char Letter = '\0', Boolean bForce = false)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -821,13 +821,13 @@ namespace Jallero.DiskMgmt
         }
         public DiskMgmtOperationStatus MountToPath(ICallbackReport callbackReport, String path = null, Boolean bUmount = true)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -876,13 +876,13 @@ namespace Jallero.DiskMgmt
             Boolean bWipeFree = false, Byte wipeMask = 0, Byte passCount = 1, Byte verifyPercent = 0,
             Guid reportID = default(Guid), String customAlgorithmName = null)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
@@ -923,13 +923,13 @@ namespace Jallero.DiskMgmt
             WipeExMethod wipeMethod = WipeExMethod.USDoD, Byte verifyPercent = 0,
             Guid reportId = default(Guid), String customAlgorithmName = null)
         {
+            if (!m_SvcSync.TryAqquireEngine())
+            {
+                m_logger.Debug("Hdmengine is busy");
+                return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
+            }
             try
             {
-                if (!m_SvcSync.TryAqquireEngine())
-                {
-                    m_logger.Debug("Hdmengine is busy");
-                    return DiskMgmtOperationStatus.SERR_ENGINE_BUSY;
-                }
                 UInt32 status = 0;
                 if (!isValid())
                 {
