@@ -727,6 +727,7 @@ namespace PartitionManagement
                 s_logger.Info("Build OS recovery partitioning actions starts.");
                 bool isSuccessful = true;
 
+                SOSInstallerPartitioning = SOSInstallerPartitioning ?? new utilities.SOSInstallerPartitioning();
                 PartitionPrecheckResult precheckResult = PreCheck();
                 s_logger.Info("Partition precheck result:" + precheckResult);
 
@@ -1263,12 +1264,12 @@ namespace PartitionManagement
             uint emptyBlockToUsePartition = partitionToExtractSpace.PartitionNumber + 1;
             var emptyBlockToUse = s_mainDisk.GetUnallocatedBlocks().FirstOrDefault(b => b.PartitionNumber == emptyBlockToUsePartition);
 
-            if (emptyBlockToUsePartition != s_mainDisk.GetAllBlocks().Count - 1)
+            if (emptyBlockToUsePartition < s_mainDisk.GetAllBlocks().Count - 1)
             {
                 SOSInstallerPartitioning.RequireMovingPartitions = true;
                 opCount++;
             }
-            while (emptyBlockToUsePartition != (s_mainDisk.GetAllBlocks().Count - 1))
+            while (emptyBlockToUsePartition < (s_mainDisk.GetAllBlocks().Count - 1))
             {
                 success = success && MoveUnallocatedBlockToRight(emptyBlockToUse, s_applyChangeAfterEachOperation);
                 emptyBlockToUsePartition++;
