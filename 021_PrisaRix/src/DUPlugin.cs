@@ -1142,7 +1142,7 @@ namespace PrisaRix
 
             var sourceFile = GetManifestResource(manifestList, ManifestType.Windows, isPrevious);
             var destFile = GetManifestResource(manifestList, ManifestType.SOS, isPrevious);
-            curSignature = BackendManifestsCopy.GenCombinedFilesHash(sourceFile.absolutePath, destFile.absolutePath);
+            curSignature = BackendManifestsCopy.GenCombinedFilesHash(sourceFile?.absolutePath, destFile?.absolutePath);
 
             string signature = UpdaterUtils.GetLastUpdateSignature();
             if (!string.IsNullOrEmpty(curSignature) && string.Equals(signature, curSignature))
@@ -1625,9 +1625,15 @@ namespace PrisaRix
                     lock (_mutex)
                     {
                         _genManifestInProgress = true;
-                        exitCode = ProcessHelper.CreateUIProcessFromLocalSystem(ProgramName, str, true, false);
-                        deployerRet = true;
-                        _genManifestInProgress = false;
+                        try
+                        {
+                            exitCode = ProcessHelper.CreateUIProcessFromLocalSystem(ProgramName, str, true, false);
+                            deployerRet = true;
+                        }
+                        finally
+                        {
+                            _genManifestInProgress = false;
+                        }
                     }
                 }
                 LogWrapper.Logger.Info("Deployer existed : exitCode" + exitCode);
@@ -1977,8 +1983,10 @@ namespace PrisaRix
 
                     if (File.Exists(packageResoure.absolutePath))
                     {
-                        md5 = Utils.GenerateMD5FromFile(packageResoure.absolutePath);
-                        if(!string.IsNullOrWhiteSpace(md5) && md5.Equals(packageResoure.signature))
+                        md5 = packageResoure.signature?.Length == 64
+                            ? Utils.GenSHA256HashStringFromFile(packageResoure.absolutePath)
+                            : Utils.GenerateMD5FromFile(packageResoure.absolutePath);
+                        if(!string.IsNullOrWhiteSpace(md5) && md5.Equals(packageResoure.signature, StringComparison.OrdinalIgnoreCase))
                         {
                             checkResult = true;
                         }
@@ -1993,6 +2001,8 @@ namespace PrisaRix
                         resource.absolutePath = packageResoure.absolutePath;
                         resource.resourceLocation = packageResoure.resourceLocation;
                         resource.signature = packageResoure.signature;
+                        resource.hashAlgorithmType = packageResoure.hashAlgorithmType;
+                        resource.resourceSize = packageResoure.resourceSize;
                         resourceList.Add(resource);
                     }
                 }
