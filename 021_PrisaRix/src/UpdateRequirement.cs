@@ -99,7 +99,7 @@ namespace PrisaRix
                         foreach (var prop in
                             propertiesInAnyNode)
                         {
-                            if(((XmlNode)prop).Attributes[iSexcludedAttributeName] != null)
+                            if(((XmlNode)prop).Attributes["key"] != null && ((XmlNode)prop).Attributes["key"].Value == iSexcludedAttributeName)
                             {
                                 anyNodeBiosId = node;
                                 break;
