@@ -98,6 +98,8 @@ namespace Torritix.ServiceOS
         public void OnServiceNotifyResult(object context, string result)
         {
             // call all handlers registered in event
+            if (_notifyResultHandler == null)
+                return;
             foreach (Delegate del in _notifyResultHandler.GetInvocationList())
             {
                 object[] args = new object[2];
@@ -110,6 +112,8 @@ namespace Torritix.ServiceOS
         public void OnServiceNotifyProgression(string operation, int progress)
         {
             // call all handlers registered in event
+            if (_notifyProgressHandler == null)
+                return;
             foreach (Delegate del in _notifyProgressHandler.GetInvocationList())
             {
                 object[] args = new object[2];
