@@ -73,6 +73,7 @@ namespace Torritix.ServiceOS
         public async void GetServiceVersion(object context, ServiceOSResultCallback resultCallback, 
             ServiceOSExceptionCallback exceptionCallback)
         {
+            var wasInited = inited;
             var initResult = await InitAsync(context, exceptionCallback);
             if (initResult == true)
             {
@@ -87,7 +88,7 @@ namespace Torritix.ServiceOS
 
                     resultCallback?.Invoke(context, response);
                 }
-                catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+                catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
                 {
                     MethodCommException();
                     GetServiceVersion(context, resultCallback, exceptionCallback);
@@ -108,6 +109,7 @@ namespace Torritix.ServiceOS
         /// </summary>
         public async Task<String> GetServiceVersionAsync()
         {
+            var wasInited = inited;
             var initResult = await InitAsync();
             if (initResult == false)
             {
@@ -123,7 +125,7 @@ namespace Torritix.ServiceOS
 
                 _logger.Info($"[SOSSDK] GetServiceVersion: {response}");
             }
-            catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+            catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
             {
                 MethodCommException();
                 response = await GetServiceVersionAsync();
@@ -140,6 +142,7 @@ namespace Torritix.ServiceOS
         /// </summary>
         public String GetServiceVersion()
         {
+            var wasInited = inited;
             var initResult = Init();
             if (initResult == false)
             {
@@ -155,7 +158,7 @@ namespace Torritix.ServiceOS
 
                 _logger.Info($"[SOSSDK] GetServiceVersion: {response}");
             }
-            catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+            catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
             {
                 MethodCommException();
                 response = GetServiceVersion();
@@ -187,6 +190,7 @@ namespace Torritix.ServiceOS
         {
             ProgressionHandler = progressCallback;
 
+            var wasInited = inited;
             var initResult = await InitAsync(context, exceptionCallback);
             if (initResult == true)
             {
@@ -201,7 +205,7 @@ namespace Torritix.ServiceOS
                     _logger.Info($"[SOSSDK] OSRecoveryPreSetup: {status}");
                     resultCallback?.Invoke(context, status.Value);
                 }
-                catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+                catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
                 {
                     MethodCommException();
                     OSRecoveryPreSetup(userConsent, context, resultCallback, progressCallback, exceptionCallback);
@@ -209,7 +213,7 @@ namespace Torritix.ServiceOS
                 catch (Exception ex)
                 {
                     _logger.Error(ex.ToString());
-                    exceptionCallback.Invoke(context, ex);
+                    HandleOperationExceptions(ex, context, exceptionCallback);
                 }
             }   
             else
@@ -232,6 +236,7 @@ namespace Torritix.ServiceOS
             ProgressionHandler = progressCallback;
 
             OSRecoveryPreSetupStatus? response = new OSRecoveryPreSetupStatus?(OSRecoveryPreSetupStatus.PRESETUP_FAILED);
+            var wasInited = inited;
             var initResult = await InitAsync();
 
             if (initResult == false)
@@ -247,7 +252,7 @@ namespace Torritix.ServiceOS
                     throw new CommunicationException();
                 _logger.Info($"[SOSSDK] OSRecoveryPreSetup: {response}");
             }
-            catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+            catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
             {
                 MethodCommException();
                 OSRecoveryPreSetupStatus status = await OSRecoveryPreSetupAsync(userConsent, progressCallback);
@@ -275,6 +280,7 @@ namespace Torritix.ServiceOS
             ProgressionHandler = progressCallback;
 
             OSRecoveryPreSetupStatus? response = new OSRecoveryPreSetupStatus?(OSRecoveryPreSetupStatus.PRESETUP_FAILED);
+            var wasInited = inited;
             var initResult = Init();
 
             if (initResult == false)
@@ -290,7 +296,7 @@ namespace Torritix.ServiceOS
                     throw new CommunicationException();
                 _logger.Info($"[SOSSDK] OSRecoveryPreSetup: {response}");
             }
-            catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+            catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
             {
                 MethodCommException();
                 response = OSRecoveryPreSetup(userConsent, progressCallback);
@@ -310,6 +316,7 @@ namespace Torritix.ServiceOS
         /// <param name="exceptionCallback"></param>
         public async void CleanupRepairOperationStatus(object context, ServiceOSResultCallback resultCallback, ServiceOSExceptionCallback exceptionCallback)
         {
+            var wasInited = inited;
             var initResult = await InitAsync(context, exceptionCallback);
             if (initResult == true)
             {
@@ -324,7 +331,7 @@ namespace Torritix.ServiceOS
                     _logger.Info($"[SOSSDK] CleanupRepairOperationStatus: {status}");
                     resultCallback?.Invoke(context, status);
                 }
-                catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+                catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
                 {
                     MethodCommException();
                     CleanupRepairOperationStatus(context, resultCallback, exceptionCallback);
@@ -345,6 +352,7 @@ namespace Torritix.ServiceOS
         /// </summary>
         public async Task<bool> CleanupRepairOperationStatusAsync()
         {
+            var wasInited = inited;
             var initResult = await InitAsync();
             if (initResult == false)
             {
@@ -362,7 +370,7 @@ namespace Torritix.ServiceOS
 
                 _logger.Info($"[SOSSDK] CleanupRepairOperationStatusAsync: {response}");
             }
-            catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+            catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
             {
                 MethodCommException();
                 bool status = await CleanupRepairOperationStatusAsync();
@@ -381,6 +389,7 @@ namespace Torritix.ServiceOS
         /// </summary>
         public bool CleanupRepairOperationStatus()
         {
+            var wasInited = inited;
             var initResult = Init();
             if (initResult == false)
             {
@@ -397,7 +406,7 @@ namespace Torritix.ServiceOS
 
                 _logger.Info($"[SOSSDK] CleanupRepairOperationStatus: {response}");
             }
-            catch (CommunicationException ex) when (!(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
+            catch (CommunicationException ex) when (wasInited && !(ex is ActionNotSupportedException || ex is System.ServiceModel.FaultException))
             {
                 MethodCommException();
                 response = CleanupRepairOperationStatus();
