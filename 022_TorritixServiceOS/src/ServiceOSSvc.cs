@@ -3244,6 +3244,7 @@ namespace Torritix.ServiceOS
         /// </summary>
         public void GenerateOTPTelemetryEvent()
         {
+            Init();
             try
             {
                 wcfClient.InstantRestoreSvc.GenerateOTPTelemetryEvent();
