@@ -50,7 +50,7 @@ namespace SOSDataContract.CommonEvent
 		/// </summary>
 		private List<KeyValuePair<string, string>> GetMemberDataList(CollectDataTpe collectDataTpe)
 		{
-			List<KeyValuePair<string, string>> memberDataList = (CollectDataTpe.ActionData == collectDataTpe) ? AuditStatusEvents : new List<KeyValuePair<string, string>>();
+			List<KeyValuePair<string, string>> memberDataList = (CollectDataTpe.ActionData == collectDataTpe) ? AuditStatusEvents?.ToList() : new List<KeyValuePair<string, string>>();
 			try
 			{
 				foreach (var member in this.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance).Where(p => p is System.Reflection.PropertyInfo || p is System.Reflection.FieldInfo))
