@@ -80,7 +80,7 @@ namespace SOSDataContract.CommonEvent
 
         private List<KeyValuePair<string, string>> GetMemberDataList(CollectDataTpe collectDataTpe)
         {
-            List<KeyValuePair<string, string>> GetKeyValuePairs = (collectDataTpe == CollectDataTpe.ActionData) ? BIOSIQEvents : new List<KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> GetKeyValuePairs = (collectDataTpe == CollectDataTpe.ActionData) ? BIOSIQEvents?.ToList() : new List<KeyValuePair<string, string>>();
 
             var thisClass = this;
             try
@@ -213,12 +213,13 @@ namespace SOSDataContract.CommonEvent
                                     {
                                         index = 0;
                                     }
-                                    pool.Add(new KeyValuePair<string, string>(@"MultiTriad", sRC));
                                 }
                             }
                         }
                     }
                 }
+                if (bFound)
+                    pool.Add(new KeyValuePair<string, string>(@"MultiTriad", sRC));
             }
             catch (Exception)
             {
