@@ -267,7 +267,14 @@ namespace PrisaRix
 
                 if (Directory.Exists(wimMP))
                 {
-                    Directory.Delete(wimMP, true);
+                    try
+                    {
+                        Directory.Delete(wimMP, true);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Error("Failed to remove WIM mount point {0}: {1}", wimMP, e.Message);
+                    }
                 }
                 return;
             }
@@ -296,7 +303,14 @@ namespace PrisaRix
             
             if (Directory.Exists(wimMP))
             {
-                Directory.Delete(wimMP);            
+                try
+                {
+                    Directory.Delete(wimMP);            
+                }
+                catch (Exception e)
+                {
+                    Logger.Error("Failed to remove WIM mount point {0}: {1}", wimMP, e.Message);
+                }
             }
         }
         public static void ScanWreWim()
