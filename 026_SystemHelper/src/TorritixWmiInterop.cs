@@ -97,7 +97,8 @@ namespace SystemHelper
                     if (objsQry.Count == 1)
                         objQry = objsQry.OfType<ManagementObject>().First();
                     else
-                        throw new TorritixBiosInteropException("ConnectToBios: More than one WMI_Query inst on system");
+                        objQry = objsQry.OfType<ManagementObject>()
+                            .Where(p => p[instanceQry].ToString().Contains(instanceName)).FirstOrDefault();
                     SystemHelperFactory.Log($"{nameof(TorritixWmiInterop)}.{nameof(Initializer)} get objQry:{objQry}");
                     if (objQry != null)
                     {
@@ -120,7 +121,8 @@ namespace SystemHelper
                     if (collBFns.Count == 1)
                         objBFnInst = collBFns.OfType<ManagementObject>().First();
                     else
-                        throw new TorritixBiosInteropException("ConnectToBios: More than one BFn inst on system");
+                        objBFnInst = collBFns.OfType<ManagementObject>()
+                            .Where(p => p[instanceQry].ToString().Contains(instanceName)).FirstOrDefault();
                     clsBDat = new ManagementClass(mgmtScope, mpathBDat, optsGet);
                 }
             }
