@@ -86,7 +86,10 @@ namespace Excal.Telemetry
         public override void BuildXmlFromEvent(ref XmlDocument doc)
         {
             if (doc == null)
+            {
                 doc = new XmlDocument();
+                doc.AppendChild(doc.CreateElement("Telemetry"));
+            }
             XmlElement eveNode = doc.CreateElement("Event");
 
             foreach (var key in UriParams.Keys)
