@@ -111,16 +111,19 @@ namespace TelemetryWrapper.CoreData
                 {
                     dynamic member = memberInfo;
                     string parType = string.Empty;
+                    Type valueType = null;
 
                     switch (memberInfo.MemberType)
                     {
                         case MemberTypes.Field:
                         member = (FieldInfo)memberInfo;
-                        parType = member.PropertyType.Name;
+                        valueType = member.FieldType;
+                        parType = valueType.Name;
                         break;
                         case MemberTypes.Property:
                         member = (PropertyInfo)memberInfo;
-                        parType = member.PropertyType.Name;
+                        valueType = member.PropertyType;
+                        parType = valueType.Name;
                         break;                    
                         default:
                         break;
@@ -131,7 +134,7 @@ namespace TelemetryWrapper.CoreData
                     var parValueToString = parValue?.ToString();
 
                     if (String.IsNullOrWhiteSpace(parValueToString) ||
-                        (member.PropertyType.IsGenericType && (Nullable.GetUnderlyingType(member.PropertyType) == null)))
+                        (valueType.IsGenericType && (Nullable.GetUnderlyingType(valueType) == null)))
                     {
                         LogWrapper.Logger.Debug($"GetMemberCollectionData:Ignore {parType} data, parName={parName} and ToString()={parValueToString}");
                         continue;
