@@ -203,8 +203,9 @@ namespace TelemetryWrapper.PlatinumWrapper
             {
                 if (!System.IO.Directory.Exists(evetPath))
                 {
-                    _eventFolder = evetPath;
+                    System.IO.Directory.CreateDirectory(evetPath);
                 }
+                _eventFolder = evetPath;
                 movePath = true;
             }
             catch (Exception e)
