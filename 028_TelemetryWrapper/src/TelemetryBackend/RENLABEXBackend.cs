@@ -179,8 +179,9 @@ namespace TelemetryWrapper.TelemetryBackend
             {
                 if (!System.IO.Directory.Exists(path))
                 {
-                    _eventFolder = path;
+                    System.IO.Directory.CreateDirectory(path);
                 }
+                _eventFolder = path;
                 ret = true;
             }
             catch (Exception ex)
@@ -208,7 +209,7 @@ namespace TelemetryWrapper.TelemetryBackend
             {
                 eventData.EventValue = internalKvList;
             }
-            if (eventData.CreationTimeUTC == null)
+            if (eventData.CreationTimeUTC != null)
             {
                 eventData.EventValue.Add(new KeyValuePair<string, string>("CreationTimeUTC", eventData.CreationTimeUTC));
             }
@@ -225,6 +226,10 @@ namespace TelemetryWrapper.TelemetryBackend
                     {
                         transmissionState = TransmissionState.Sent;
                         LogWrapper.Logger.Info(string.Format("RENLABEXLite SendEvent is successful with transmission status {0}", transmissionState));
+                    }
+                    else
+                    {
+                        transmissionState = TransmissionState.Failed;
                     }
                 }
                 if (transmissionState == TransmissionState.Failed)
