@@ -19,6 +19,7 @@ namespace TelemetryWrapper
         private static readonly TelemetryService s_instance = new TelemetryService();
         private readonly object _mutex = new object();
         private ITelemetryBackend _backend;
+        private bool _ready;
 
         private TelemetryService()
         {
@@ -46,7 +47,7 @@ namespace TelemetryWrapper
                 if (_backend != null)
                 {
                     LogWrapper.Logger.Warn("TelemetryService.Init(): initialized already");
-                    return true;
+                    return _ready;
                 }
 
                 string value;
@@ -64,6 +65,7 @@ namespace TelemetryWrapper
                 SpoolerLib.Instance.Init(configData);
                 _backend = TelemetryBackendFactory.Instance.CreateTelemetryBackend(agent);
                 bool ready = _backend.Init(configData);
+                _ready = ready;
                 LogWrapper.Logger.Info(string.Format("TelemetryService.Init(): app={0} backend={1} ready={2}", CurrentApp, agent, ready));
                 if (ready && SpoolerWorker.Instance.Init(configData))
                 {
