@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -9,6 +10,8 @@ namespace UnattendUtils.Helper
     public class SerializerHelper
     {
         public const string Replace_Component_Node_Name = "ComponentBases";
+
+        private static readonly ConcurrentDictionary<Tuple<Type, ComponentType, string>, XmlSerializer> serializerCache = new ConcurrentDictionary<Tuple<Type, ComponentType, string>, XmlSerializer>();
 
         /// <summary>
         /// serialize input value to XElement
@@ -31,12 +34,15 @@ namespace UnattendUtils.Helper
             MemoryStream datastream = new MemoryStream();
             try
             {
-                XmlAttributeOverrides xOverrides = new XmlAttributeOverrides();
-                XmlAttributes xAttr = new XmlAttributes();
-                xAttr.XmlElements.Add(new XmlElementAttribute("component", getComponentType(componentType)));
+                XmlSerializer xSer = serializerCache.GetOrAdd(Tuple.Create(typeof(T), componentType, defaultNamespace), key =>
+                {
+                    XmlAttributeOverrides xOverrides = new XmlAttributeOverrides();
+                    XmlAttributes xAttr = new XmlAttributes();
+                    xAttr.XmlElements.Add(new XmlElementAttribute("component", getComponentType(componentType)));
 
-                xOverrides.Add(typeof(Settings), Replace_Component_Node_Name, xAttr);
-                XmlSerializer xSer = new XmlSerializer(typeof(T), xOverrides, null, null, defaultNamespace);
+                    xOverrides.Add(typeof(Settings), Replace_Component_Node_Name, xAttr);
+                    return new XmlSerializer(typeof(T), xOverrides, null, null, defaultNamespace);
+                });
 
                 xSer.Serialize(datastream, input, ns);
                 datastream.Position = 0;
