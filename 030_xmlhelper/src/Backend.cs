@@ -858,7 +858,7 @@ namespace xmlhelper
                             {
                                 try
                                 {
-                                    releaseDate = DateTime.ParseExact(strDate, DATE_TIME_FORMAT, CultureInfo.CurrentUICulture);
+                                    releaseDate = DateTime.ParseExact(strDate, DATE_TIME_FORMAT, CultureInfo.InvariantCulture);
                                     res = true;
                                 }
                                 catch (Exception ex)
