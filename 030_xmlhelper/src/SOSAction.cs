@@ -192,6 +192,7 @@ namespace xmlhelper
                 }
                 catch (System.Exception ex)//it will generate dirs by itself, but if the directory contains the file not accessable, will get exception.
                 {
+                    isSuccess = false;
                     Logger.Fatal("doc.Save exception:" + ex?.ToString());
                 }
             }
@@ -278,7 +279,7 @@ namespace xmlhelper
                 if (delNodeElement != null)
                 {
                     var nodes = delNodeElement.Elements(NodeTag_delete_node);
-                    isSuccess = true;
+                    isSuccess = copiesElement == null || isSuccess;
                     if (nodes != null)
                     {
                         List<XElement> nodesList = nodes.ToList();
@@ -320,7 +321,7 @@ namespace xmlhelper
                 if (regChangesElement != null)
                 {
                     var regChangesRootNodes = regChangesElement.Elements(NodeTag_registry_change_node);
-                    isSuccess = true;
+                    isSuccess = (copiesElement == null && delNodeElement == null) || isSuccess;
                     if (regChangesRootNodes != null)
                     {
                         List<XElement> regRootList = regChangesRootNodes.ToList();
