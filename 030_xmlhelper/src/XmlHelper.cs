@@ -251,6 +251,7 @@ namespace xmlhelper
                 //one node name supporteed support-release, 1 means good
                 if ((null != nl) && (1 == nl.Count))
                 {
+                    bRet = true;
                     //get Current "support-release" node
                     nl = Utils.SelectNodes(nl[0], VerNodeTag);
                     if ((null != nl) && (0 != nl.Count))
@@ -296,7 +297,6 @@ namespace xmlhelper
                             upList.Add(up);
                         }
                     }
-                    bRet = true;
                 }
             }
             catch (System.Exception e)
@@ -319,11 +319,11 @@ namespace xmlhelper
                         XmlDocument xDoc = new XmlDocument();
                         xDoc.Load(filenName);
                         XmlNodeList xlist = xDoc.GetElementsByTagName(RelExceptNodeTag);
+                        bRet = true;
                         if ((null != xlist) && (1 == xlist.Count))
                         {
-                        ParseBackendExceptionInfo(xlist[0], out reList);                            
+                        bRet = ParseBackendExceptionInfo(xlist[0], out reList);                            
                         }
-                        bRet = true;
                     }
                     catch (System.Exception e)
                     {
