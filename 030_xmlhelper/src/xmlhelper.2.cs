@@ -286,7 +286,7 @@ namespace xmlhelper
                                         mediaFile.SizeString = fileSizeXML.Value;
                                         mediaFile.Sha256 = fileSha2XML.Value;
 
-                                        mediaFile.VendorVersionString = versionXML.Attribute(xNameSpace + XML_ATTRIBUTE_VENDOR_VERSION).Value;
+                                        mediaFile.VendorVersionString = versionXML.Attribute(XML_ATTRIBUTE_VENDOR_VERSION).Value;
 
                                         listMediaFiles.Add(mediaFile);
                                     }
