@@ -6,6 +6,7 @@ namespace Jallero.DiskMgmt
         public delegate DiskMgmtOperationStatus ApplyChangesType(bool bRebootForce = false);
 
         private bool busy;
+        private int owner;
         private readonly object operationLock = new object();
 
         private UpdateConfigurationType m_update;
@@ -33,6 +34,7 @@ namespace Jallero.DiskMgmt
             {
                 if (busy) return false;
                 busy = true;
+                owner = System.Threading.Thread.CurrentThread.ManagedThreadId;
                 return true;
             }
         }
@@ -41,7 +43,8 @@ namespace Jallero.DiskMgmt
         {
             lock(operationLock)
             {
-                busy = false;
+                if (owner == System.Threading.Thread.CurrentThread.ManagedThreadId)
+                    busy = false;
             }
         }
     }

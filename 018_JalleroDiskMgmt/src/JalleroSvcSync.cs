@@ -7,6 +7,7 @@ namespace Jallero.DiskMgmt
 
         private readonly object operationLock = new object();
         private bool busy = false;
+        private int owner;
 
         //instead of ref
         private UpdateConfigurationType m_update;
@@ -38,6 +39,7 @@ namespace Jallero.DiskMgmt
                 else
                 {
                     busy = true;
+                    owner = System.Threading.Thread.CurrentThread.ManagedThreadId;
                     return true;
                 }
             }
@@ -46,7 +48,8 @@ namespace Jallero.DiskMgmt
         {
             lock (operationLock)
             {
-                busy = false;
+                if (owner == System.Threading.Thread.CurrentThread.ManagedThreadId)
+                    busy = false;
             }
         }
     }
