@@ -164,6 +164,8 @@ namespace TelemetryWrapper.TelemetryBackend
         {
             string torritixSupportDriveRoot = PartitionInfoMng.GetMountedDriveRoot(SOSSession.IsBootDriveLocal ? PartitionType.TorritixSupport : PartitionType.HDDTorritixSupport); ;
             LogWrapper.Logger.Info("GetRENLABEXLiteConfigDir: DSP partition drive is: " + torritixSupportDriveRoot);
+            if (torritixSupportDriveRoot == null)
+                return null;
             return System.IO.Path.Combine(torritixSupportDriveRoot, _telemetryDirectory, _renlabexLiteHelperDataDirectory);
         }
 
