@@ -1156,7 +1156,7 @@ public class OperatingSystemInfo : ObservableObject
 		string result = "";
 		foreach (KeyValuePair<BitmapImage, List<string>> keyValuePair in logoMapping)
 		{
-			if (image.osCodes.Exists((string c) => keyValuePair.Value.Contains(c.ToUpper())))
+			if (image.osCodes.Exists((string c) => keyValuePair.Value.Contains(c.ToUpperInvariant())))
 			{
 				return keyValuePair.Key?.ToString();
 			}

@@ -26,7 +26,7 @@ namespace WinIso2Usb.ViewModels
 
             AppTheme = App.s_appTheme.ToString();
 
-            if (AppTheme.ToUpper().Equals("TORRITIX"))
+            if (AppTheme.ToUpperInvariant().Equals("TORRITIX"))
             {
                 s_titleText = Resources.STR_TORRITIX_OS_RECOVERY_TOOL;
                 _imgLogoVisibility = Visibility.Hidden;

@@ -16,7 +16,7 @@ namespace WinIso2Usb.ViewModels
         {
             RestartBtnCommand = new RelayCommand(OnRestart, false);
             AppTheme = App.s_appTheme.ToString();
-            if (AppTheme.ToUpper().Equals("TORRITIX"))
+            if (AppTheme.ToUpperInvariant().Equals("TORRITIX"))
             {
                 _imgLogoVisibility = Visibility.Hidden;
             }

@@ -21,7 +21,7 @@ namespace WinIso2Usb.ViewModels
             CloseBtnCommand = new RelayCommand(OnClose, false);
             MinimizeBtnCommand = new RelayCommand(OnMinimize, false);
             AppTheme = App.s_appTheme.ToString();
-            if (AppTheme.ToUpper().Equals("TORRITIX"))
+            if (AppTheme.ToUpperInvariant().Equals("TORRITIX"))
             {
                 _imgLogoVisibility = Visibility.Hidden;
             }

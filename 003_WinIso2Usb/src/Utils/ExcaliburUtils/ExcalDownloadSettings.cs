@@ -248,7 +248,7 @@ namespace WinIso2Usb.Utils.ExcaliburUtils
                 {
                     if (!string.IsNullOrWhiteSpace(s))
                     {
-                        exclucedSubCodes.Add(s.Trim().ToUpper());
+                        exclucedSubCodes.Add(s.Trim().ToUpperInvariant());
                     }
                 });
                 var excludedSwbs = swbs.FindAll(x => !exclucedSubCodes.Any(e => string.Equals(e, x.subSystem?.Trim(), StringComparison.OrdinalIgnoreCase)));
