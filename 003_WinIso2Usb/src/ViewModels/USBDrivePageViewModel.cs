@@ -524,6 +524,8 @@ namespace WinIso2Usb.ViewModels
         {
             if (Host.NavigationService.CurrentRunningMode != RunningMode.Local)
             {
+                if (Host.SelectedOSInfo == null)
+                    return;
                 IsExcalibur = Host.SelectedOSInfo.IsExcaliburCapable;
                 OSDescription = Host.SelectedOSInfo.OSDescription;
                 SystemIcon = Host.SelectedOSInfo.OSLogo;
