@@ -2485,9 +2485,9 @@ namespace PrisaRix
                         if (!string.IsNullOrEmpty(resendDate))
                         {
                             LogWrapper.Logger.Info("Telemetry resend enable, resend date: " + resendDate);
-                            DateTime resendt = DateTime.ParseExact(resendDate, "yyyy/MM/dd", CultureInfo.CurrentUICulture);
+                            DateTime resendt = DateTime.ParseExact(resendDate, "yyyy/MM/dd", CultureInfo.InvariantCulture);
                             string bakTelemetryFile = Path.Combine(TelemetryPathInfo.LocalTelemetryFolderInMainOS,
-                                "Last_Posted_" + resendt.ToString("yyyyMMdd") + ".bak");
+                                "Last_Posted_" + resendt.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".bak");
 
                             if (!File.Exists(bakTelemetryFile))
                             {
