@@ -25,6 +25,7 @@ namespace Tests.CryptoUtilities
             File.AppendAllText(file, " ");
             Assert.False(privateCipher.VerifySignature(file, signature));
             Assert.False(privateCipher.VerifySignature(file, "not base64!"));
+            Assert.Null(publicCipher.GetSignatureOfFileAsString(file + ".missing"));
         }
 
         [Fact]
@@ -56,6 +57,10 @@ namespace Tests.CryptoUtilities
             Assert.NotEqual("{\"Users\":[]}", File.ReadAllText(Path.Combine(dir, "mailbox.data")));
             Assert.True(cipher.DecryptFile(Path.Combine(dir, "mailbox.data"), Path.Combine(dir, "back.json")));
             Assert.Equal("{\"Users\":[]}", File.ReadAllText(Path.Combine(dir, "back.json")));
+
+            // a file that is not encrypted with this key: no output, and the call says so
+            Assert.False(cipher.DecryptFile(Path.Combine(dir, "plain.json"), Path.Combine(dir, "wrong.json")));
+            Assert.False(File.Exists(Path.Combine(dir, "wrong.json")));
         }
 
         /// <summary>The cipher that a machine with the given service tag and this board and platform would derive.</summary>

@@ -44,6 +44,16 @@ namespace Tests.EsupportServiceClientLib
         }
 
         [Fact]
+        public async Task ACancelledFirstCall_IsCancelledAndLeavesTheRefreshLockFree()
+        {
+            server.Replies["/SIT/v1/osri/images"] = Tuple.Create(200, "{\"serviceTag\":\"" + Tag + "\"}");
+            var client = new EsupportServiceOAuth2Client(EsupportServiceClientFactory.ESUPPORT_SIT_OAUTH2_ENV, "YOUR_SIT_APP_ID", "serviceos", "YOUR_SIT_CONSUMER_KEY", "YOUR_SIT_CONSUMER_SECRET");
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.GetImagesV1Async(Tag, new CancellationToken(true)));
+            Assert.Equal("200", (await client.GetImagesV1Async(Tag, CancellationToken.None)).errorCode);
+        }
+
+        [Fact]
         public async Task ExpiredToken_IsRefreshedAndTheCallRetried()
         {
             EsupportServiceOAuth2Client client = EsupportServiceClientFactory.ESUPPORT_SIT_OAUTH2_CLIENT;

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Jallero.DiskMgmt;
 using Xunit;
 
@@ -6,6 +7,22 @@ namespace Tests.JalleroDiskMgmt
 {
     public class StatusAndSelfTestTests
     {
+        private sealed class SilentLogger : IHdmEngineLogger
+        {
+            public string LogPath { get; set; }
+            public string BluescreenLogDir { get; set; }
+            public void Debug(string format, params object[] args) { }
+            public void DebugIf(bool condition, string format, params object[] args) { }
+            public void Error(string format, params object[] args) { }
+            public void ErrorIf(bool condition, string format, params object[] args) { }
+            public void Fatal(string format, params object[] args) { }
+            public void FatalIf(bool condition, string format, params object[] args) { }
+            public void Info(string format, params object[] args) { }
+            public void InfoIf(bool condition, string format, params object[] args) { }
+            public void Warn(string format, params object[] args) { }
+            public void WarnIf(bool condition, string format, params object[] args) { }
+        }
+
         [Fact]
         public void EngineStatusCodes_MapToTheirNamesAndDescriptions()
         {
@@ -19,6 +36,20 @@ namespace Tests.JalleroDiskMgmt
         {
             Assert.Equal(0, HdmnativeSelftest.TestStringsArrayToByteArray());
             Assert.Throws<DllNotFoundException>(() => HdmnativeSelftest.TestDiskInfo());
+        }
+
+        [Fact]
+        public void AnEngineCallThatFindsTheEngineBusy_LeavesItToItsHolder()
+        {
+            var sync = new JalleroSvcSync(null, null);
+            var partition = new Partition(default(PartitionInfoExtracted), null, sync, null, new SilentLogger());
+            Assert.True(sync.TryAqquireEngine());
+
+            Assert.Equal(DiskMgmtOperationStatus.SERR_ENGINE_BUSY, Task.Run(() => partition.Delete(null)).Result);
+            Assert.Equal(DiskMgmtOperationStatus.SERR_BADPARAM, Task.Run(() => partition.SetMbrType(null, 0)).Result);
+            Assert.False(sync.TryAqquireEngine());
+            sync.ReleaseEngine();
+            Assert.True(sync.TryAqquireEngine());
         }
     }
 }

@@ -53,6 +53,7 @@ namespace Tests.Mailbox
             Assert.Equal(DiagDriverBridge.BiosCapsLevel.UnsupportedPrebootFlows, bridge.GetBiosCapsLevel());
             Assert.False(bridge.GetMailboxSize(out int size));
             Assert.False(bridge.TryDumpMailboxToFlash(new byte[] { 1 }));
+            Assert.Equal(Results.Failure, MailboxProvider.CreateMailboxStorage(new FlashStorageDestination()).Save(MailboxStoreTests.FilledMailbox()));
         }
 
         private static byte[] Concat(params byte[][] parts)

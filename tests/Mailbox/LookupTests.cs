@@ -11,6 +11,8 @@ namespace Tests.Mailbox
             Assert.Equal("German_#1031", KeyboardInfo.ID2DisplayName(1031));
             Assert.Equal(1031, KeyboardInfo.DisplayName2ID(" German_#1031 "));
             Assert.Equal(66567, KeyboardInfo.DisplayName2ID("German (IBM)"));
+            Assert.Equal(66688, KeyboardInfo.DisplayName2ID("Uyghur"));
+            Assert.Equal(1079, KeyboardInfo.DisplayName2ID("Georgian"));
             Assert.Equal(1036, KeyboardInfo.DisplayName2ID("1036"));
             Assert.Equal(KeyboardInfo.Invalid_Keyboard, KeyboardInfo.DisplayName2ID("Klingon"));
             Assert.Equal("99999", KeyboardInfo.ID2DisplayName(99999));

@@ -166,6 +166,7 @@ namespace Tests.Mailbox
 
             IMailBox loaded = new JsonPersistableMailbox().InitFromByteArray(json.AsByteArray(data));
             Assert.True(string.IsNullOrEmpty(((WinAcctLocal)Assert.Single(loaded.GetWindowsUsers()).AccountInfo).Password));
+            Assert.Equal("s3cret", ((WinAcctLocal)Assert.Single(data.GetWindowsUsers()).AccountInfo).Password); // the mailbox itself keeps it
 
             data.SetWindowsUsers(null);
             Assert.Null(new JsonPersistableMailbox().InitFromByteArray(json.AsByteArray(data)).GetWindowsUsers());

@@ -103,6 +103,9 @@ namespace Tests.OSRIUtils
                 OSRIPartitionWrapper.SetOnboxCloudRestoreRequitedSize(0);
             }
 
+            var half = new List<PartitionSchema> { new PartitionSchema { Label = "X", Size = "1.5G", FSType = "NTFS", Type = "PRIMARY" } };
+            Assert.Equal(3 * GB / 2, (long)Call(wrapper, "FormatPartitionSchemas", half, null));
+
             var noGuid = new List<PartitionSchema> { new PartitionSchema { Label = "X", Size = "1G", FSType = "NTFS", Type = "UNKNOWN" } };
             Assert.Equal("GUID", Assert.Throws<OSRIBlankSchemaException>(() => Call(wrapper, "FormatPartitionSchemas", noGuid, null)).ParameterName);
             var noLabel = new List<PartitionSchema> { new PartitionSchema { Kind = "CALCULATE", FSType = "NTFS", Type = "PRIMARY" } };

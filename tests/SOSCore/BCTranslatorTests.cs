@@ -28,6 +28,9 @@ namespace Tests.SOSCore
             Assert.Equal("Café Net", network.SSID);
             Assert.Equal("p@ss word", CryptoUtils.SecureStringToString(network.Passphrase));
             Assert.Equal("WPA", network.Type);
+
+            // a record that fills the whole variable has no NUL at its end
+            Assert.Equal("OPEN", BCTranslator.extractNetwork(BCTranslator.parseBcInfo(Encoding.ASCII.GetBytes("network.ssid=" + B64("Net") + "\nnetwork.type=OPEN"))).Type);
         }
 
         [Fact]

@@ -88,6 +88,25 @@ namespace Tests.TelemetryWrapper
         }
 
         [Fact]
+        public void EventsOfListedFields_CollectEachFieldOnce_AndLeaveTheListAlone()
+        {
+            KeyValuePair<string, string> Pair(string key, string value) => new KeyValuePair<string, string>(key, value);
+            var audit = new List<KeyValuePair<string, string>> { Pair("Installer", "x") };
+            var auditEvent = new AuditStatusEvent(audit);
+            Assert.Equal(auditEvent.GetFieldCollection(), auditEvent.GetFieldCollection());
+            Assert.Single(audit);
+
+            var biosIq = new BIOSiQEvent(new List<KeyValuePair<string, string>>
+            {
+                Pair("EventName", "BIOSIQ_INFO"), Pair("EventType", "Action"), Pair("Time Stamp", "1"),
+                Pair("Name", "Boot Order"), Pair("OldVal", "1"), Pair("NewVal", "2"),
+                Pair("Name", "Sec Boot"), Pair("OldVal", "0"), Pair("NewVal", "1"),
+            });
+            Assert.Equal(@"BootOrder_OldVal\1\BootOrder_NewVal\2\SecBoot_OldVal\0\SecBoot_NewVal\1\",
+                Assert.Single(biosIq.GetFieldCollection(), field => field.Key == "MultiTriad").Value);
+        }
+
+        [Fact]
         public void SpoolerLib_StoresLoadsAndDeletesEvents_SkippingWhatIsNoEvent()
         {
             var repair = new OSRepairCompleteEvent { Status = OSRepairCompleteEvent.Result.Failed.ToString() };

@@ -174,6 +174,11 @@ namespace Tests.Xmlhelper
             Assert.True(SOSRelException.ParseSOSBackendFileException(file, out List<BackendUpInfo> ups));
             Assert.Equal(new[] { "4.1.0", "4.0.2" }, ups.Select(u => u.Version));
             Assert.Equal(new[] { new Version(3, 1, 0), null }, ups.Select(u => u.MinDUPVer));
+
+            // a version without its number fails the whole list
+            File.WriteAllText(file, "<sos><upgradeexceptions><supported_release><version><sos_version>4.1.0</sos_version></version>" +
+                "<version><ReqiredDUPVer MinVersion='3.1.0'/></version></supported_release></upgradeexceptions></sos>");
+            Assert.False(SOSRelException.ParseSOSBackendFileException(file, out _));
         }
     }
 }

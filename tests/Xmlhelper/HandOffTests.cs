@@ -86,6 +86,24 @@ namespace Tests.Xmlhelper
         }
 
         [Fact]
+        public void SosActions_AMalformedCopyOrAFailedSaveIsReported()
+        {
+            string sos = TestDirs.Create();
+            Assert.True(SOSAction.Build(sos, new List<SOSCopyItem> { new SOSCopyItem("a", "ESP", "b", "", false) },
+                new List<DeleteNodeInfo> { new DeleteNodeInfo(PartitionType.ESP, false, "c", "") }, null));
+            string file = Path.Combine(sos, "actions.xml");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<container></container>", ""));
+
+            Assert.False(SOSAction.Parse(sos, out List<SOSCopyItem> copies, out List<DeleteNodeInfo> deletes, out List<RegistryChangeInfo> changes));
+            Assert.Null(copies);
+            Assert.Equal("c", deletes.Single().TargetPath);
+
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            Assert.False(SOSAction.Build(sos, new List<SOSCopyItem>(), null, null));
+        }
+
+        [Fact]
         public void ResultFiles_BuildParseAndClean()
         {
             string dir = TestDirs.Create();
