@@ -432,14 +432,14 @@ namespace PrisaRix
             string downloadFailedUrl = string.Empty;
             if (manifestsFailed?.listResources != null && manifestsFailed != null && manifestsFailed.listResources.Count > 0)
             {
-                var m1 = ManifestConfig.GetBackendManifestName(ManifestType.SOS, false);
-                var m2 = ManifestConfig.GetBackendManifestName(ManifestType.Windows, false);
+                var sosManifestName = ManifestConfig.GetBackendManifestName(ManifestType.SOS, false);
+                var windowsManifestName = ManifestConfig.GetBackendManifestName(ManifestType.Windows, false);
 
                 foreach (var resource in manifestsFailed.listResources)
                 {
                     // check only for baseos and win app update manifests
-                    if (string.Compare(resource.resourceLocation, m1, true) == 0
-                        || string.Compare(resource.resourceLocation, m2, true) == 0)
+                    if (string.Compare(resource.resourceLocation, sosManifestName, true) == 0
+                        || string.Compare(resource.resourceLocation, windowsManifestName, true) == 0)
                     {
                         hasFailedManifests = true;
                         downloadFailedUrl += resource.resourceLocation;
@@ -1966,7 +1966,7 @@ namespace PrisaRix
         {
             LogWrapper.Logger.Info("RefreshDownloadList Enter: " + packages);
             LogWrapper.Logger.Info("RefreshDownloadList: updated files:" + getFilesCount(packages)); 
-            string md5 = null;
+            string hash = null;
             List<ResourceInfo> packagesList = packages.listResources;
 
             ResourceInfo resource, packageResoure;
@@ -1983,16 +1983,16 @@ namespace PrisaRix
 
                     if (File.Exists(packageResoure.absolutePath))
                     {
-                        md5 = packageResoure.signature?.Length == 64
+                        hash = packageResoure.signature?.Length == 64
                             ? Utils.GenSHA256HashStringFromFile(packageResoure.absolutePath)
                             : Utils.GenerateMD5FromFile(packageResoure.absolutePath);
-                        if(!string.IsNullOrWhiteSpace(md5) && md5.Equals(packageResoure.signature, StringComparison.OrdinalIgnoreCase))
+                        if(!string.IsNullOrWhiteSpace(hash) && hash.Equals(packageResoure.signature, StringComparison.OrdinalIgnoreCase))
                         {
                             checkResult = true;
                         }
 
                         LogWrapper.Logger.Info("RefreshDownloadList MD5 matched?:" + checkResult +", back:" 
-                            + packageResoure.absolutePath + ", local:" + md5);
+                            + packageResoure.absolutePath + ", local:" + hash);
                     }
 
                     if (!checkResult)
