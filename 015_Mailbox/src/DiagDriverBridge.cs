@@ -350,7 +350,7 @@ namespace Mailbox
                 }
                 
                 //check modified pages in flash, write only modified pages.
-                SortedDictionary<int, List<byte>> SortedModifiedPages = utilities.Utils.GetModifiedBytePages(dataToWrite, mailboxBeforesSave, (int)DBInterop.SOSPageSize, (byte)0);
+                SortedDictionary<int, List<byte>> SortedModifiedPages = utilities.Utils.GetModifiedBytePages(dataToWrite, mailboxBeforesSave, DBInterop.SOSPageSize, 0);
 
                 if ((null == SortedModifiedPages) || (0 >= SortedModifiedPages.Count))
                 {
