@@ -95,7 +95,7 @@ namespace utilities
         {
             try
             {
-                return new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory)).AvailableFreeSpace / (1024L * 1024 * 1024);
+                return new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory)).AvailableFreeSpace / Utils.SIZE_GB;
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace utilities
             try
             {
                 var status = new MemoryStatusEx();
-                return GlobalMemoryStatusEx(status) ? (long)(status.TotalPhys / (1024 * 1024)) : 0;
+                return GlobalMemoryStatusEx(status) ? (long)(status.TotalPhys / Utils.SIZE_MB) : 0;
             }
             catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
             {
