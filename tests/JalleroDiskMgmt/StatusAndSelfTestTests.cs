@@ -1,5 +1,5 @@
 using System;
-using System.Threading.Tasks;
+using System.Threading;
 using Jallero.DiskMgmt;
 using Xunit;
 
@@ -45,11 +45,21 @@ namespace Tests.JalleroDiskMgmt
             var partition = new Partition(default(PartitionInfoExtracted), null, sync, null, new SilentLogger());
             Assert.True(sync.TryAqquireEngine());
 
-            Assert.Equal(DiskMgmtOperationStatus.SERR_ENGINE_BUSY, Task.Run(() => partition.Delete(null)).Result);
-            Assert.Equal(DiskMgmtOperationStatus.SERR_BADPARAM, Task.Run(() => partition.SetMbrType(null, 0)).Result);
+            Assert.Equal(DiskMgmtOperationStatus.SERR_ENGINE_BUSY, OnAnotherThread(() => partition.Delete(null)));
+            Assert.Equal(DiskMgmtOperationStatus.SERR_BADPARAM, OnAnotherThread(() => partition.SetMbrType(null, 0)));
             Assert.False(sync.TryAqquireEngine());
             sync.ReleaseEngine();
             Assert.True(sync.TryAqquireEngine());
+        }
+
+        // Task.Run(...).Result may run the call inline on the waiting thread, the engine's holder.
+        private static DiskMgmtOperationStatus OnAnotherThread(Func<DiskMgmtOperationStatus> call)
+        {
+            var result = default(DiskMgmtOperationStatus);
+            var thread = new Thread(() => result = call());
+            thread.Start();
+            thread.Join();
+            return result;
         }
     }
 }
