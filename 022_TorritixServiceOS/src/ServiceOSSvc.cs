@@ -35,6 +35,8 @@ namespace Torritix.ServiceOS
 
         /// Service OS service client. 
         private ServiceOSWcfClient wcfClient;
+        /// Connections reset by failed calls in a row: a call reconnects once, then reports the service not available.
+        private int reconnects;
         private readonly object initLock = new object();
         private ISDKLogger _logger;
         private string agentServiceName = string.Empty;
@@ -3339,6 +3341,15 @@ namespace Torritix.ServiceOS
                     InitHandledException(context, exceptionCallback, sanre);
                     return false;
                 }
+                if (wcfClient != null)
+                    reconnects = 0;
+                else if (reconnects > 1)
+                {
+                    reconnects = 0;
+                    ServiceNotAvailableException snae = new ServiceNotAvailableException(EX_SERVICE_NOT_AVAILABLE);
+                    InitHandledException(context, exceptionCallback, snae);
+                    return false;
+                }
                 try
                 {
                     // Pipe connection if not already connected
@@ -3492,6 +3503,7 @@ namespace Torritix.ServiceOS
         {
             _logger.Warn("[SOSSDK] Current connection not valid, will try to reconnect to server");
             wcfClient = null; // will reset connection
+            reconnects++;
         }
 
         private void ServiceOSNotifyResult(object context, string result)
