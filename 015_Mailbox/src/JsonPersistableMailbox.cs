@@ -61,6 +61,10 @@ namespace Mailbox
                     WindowsUserSettings exludedUserInfo = new WindowsUserSettings(user.SID, user.DisplayName, user.LocalUserName, user.SOSRole, user.KeyBoard, user.Language, localWinAcct);
                     exclueuserinfo.Add(exludedUserInfo);
                 }
+                else
+                {
+                    exclueuserinfo.Add(user);
+                }
             }
             data.SetWindowsUsers(exclueuserinfo);
             return data;

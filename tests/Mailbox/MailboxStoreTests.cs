@@ -168,6 +168,13 @@ namespace Tests.Mailbox
             Assert.True(string.IsNullOrEmpty(((WinAcctLocal)Assert.Single(loaded.GetWindowsUsers()).AccountInfo).Password));
             Assert.Equal("s3cret", ((WinAcctLocal)Assert.Single(data.GetWindowsUsers()).AccountInfo).Password); // the mailbox itself keeps it
 
+            data.SetWindowsUsers(new List<WindowsUserSettings>
+            {
+                new WindowsUserSettings("S-1-5-21-100-1002", "Ben", "ben", UserRole.User, 1031, 1031, new WinAcctMSA("ben@outlook.com", "42")),
+            });
+            WindowsUserSettings msaUser = Assert.Single(new JsonPersistableMailbox().InitFromByteArray(json.AsByteArray(data)).GetWindowsUsers());
+            Assert.Equal("ben@outlook.com", ((WinAcctMSA)msaUser.AccountInfo).Email);
+
             data.SetWindowsUsers(null);
             Assert.Null(new JsonPersistableMailbox().InitFromByteArray(json.AsByteArray(data)).GetWindowsUsers());
         }
