@@ -228,7 +228,10 @@ namespace Mailbox
             if(proxyCfg.authFlag)
             {
                 proxyBld.SetUserName(proxyCfg.loginName);
-                proxyBld.SetPasswd(proxyCfg.passwd);
+                if (false == ShouldExcludePrivateFieldsFromSave)
+                {
+                    proxyBld.SetPasswd(proxyCfg.passwd);
+                }
             }
 
             proxyConfig = proxyBld.Build();

@@ -125,6 +125,10 @@ namespace Tests.Mailbox
             Assert.Equal(3128, proxy.port);
             Assert.Equal("proxypass", proxy.passwd);
             Assert.DoesNotContain("wifi-pass", File.ReadAllText(path));
+
+            Assert.Equal(Results.Success, LocalFile(path).Save(FilledMailbox(), MailboxType.ProtoBuffer, excludePrivateFields: true));
+            Assert.Contains("proxyuser", File.ReadAllText(path));
+            Assert.DoesNotContain("proxypass", File.ReadAllText(path));
         }
 
         [Fact]
