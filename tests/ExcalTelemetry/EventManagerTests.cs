@@ -107,6 +107,20 @@ namespace Tests.ExcalTelemetry
             }
         }
 
+        private static void InitWithoutPaths()
+        {
+            var manager = new EventManager();
+            manager.Init();
+            Result(manager.Running);
+            manager.Clear();
+        }
+
+        [Fact]
+        public void EventManager_InitWithoutPaths_StartsItsQueues()
+        {
+            Assert.True((bool)Run(InitWithoutPaths));
+        }
+
         private static void SendOne()
         {
             DawsLogger.UseTestBackend = true;

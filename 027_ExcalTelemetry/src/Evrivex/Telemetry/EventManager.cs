@@ -75,7 +75,8 @@ namespace Excal.Telemetry
             lastStautsCompare = new LastStatus(last_event_path);
 
             Utils.Log.Info(String.Format("EventManager.Init(): EventPath={0} last_event_path={1}", EventPath, last_event_path));
-            Directory.CreateDirectory(Path.GetDirectoryName(EventPath));
+            if (!string.IsNullOrWhiteSpace(EventPath))
+                Directory.CreateDirectory(Path.GetDirectoryName(EventPath));
             _events = new EventQueue();
             _feedbackevents = new EventQueue();
             InitTimer(PostInterval);
