@@ -18,7 +18,7 @@ namespace SOSDataContract.CommonEvent
         public PluginUpdateTooManyAttempts(string build, string count, string errCode)
         {
             this.EventName = _evtName;
-            this.EventType = TelemetryWrapper.CoreData.EventTypeEnum.Success;
+            this.EventType = TelemetryWrapper.CoreData.EventTypeEnum.Error;
 
             this.Version = build;
             this.DownloadCount = count;
