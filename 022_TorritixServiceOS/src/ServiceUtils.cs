@@ -264,7 +264,7 @@ namespace Torritix.ServiceOS
         }
 
         /// <summary>
-        /// Get WCF Binding channel: named pipes, or NetTcp without security when the setting SAR_WCF_NETTCP_PORT
+        /// Get WCF Binding channel: named pipes, or NetTcp with transport security when the setting SAR_WCF_NETTCP_PORT
         /// (environment variable) holds a port (Mono's WCF can't hold a duplex session over named pipes)
         /// </summary>
         /// <returns></returns>
@@ -284,7 +284,7 @@ namespace Torritix.ServiceOS
             {
                 // Mono waits with WaitHandle.WaitOne, which takes at most int.MaxValue milliseconds (about 24 days).
                 TimeSpan longest = TimeSpan.FromMilliseconds(int.MaxValue);
-                return new NetTcpBinding(SecurityMode.None) { TransferMode = binding.TransferMode, MaxReceivedMessageSize = binding.MaxReceivedMessageSize,
+                return new NetTcpBinding(SecurityMode.Transport) { TransferMode = binding.TransferMode, MaxReceivedMessageSize = binding.MaxReceivedMessageSize,
                     ReaderQuotas = binding.ReaderQuotas, ReceiveTimeout = longest, OpenTimeout = longest, SendTimeout = longest };
             }
             return binding;

@@ -7,7 +7,7 @@ namespace WcfServiceHost
 {
     /// <summary>
     /// Binding and lifetime of the service host. The host uses the binding and address form of the service's
-    /// clients (022 ServiceUtils): named pipes (net.pipe), or NetTcp without security on the port that the setting
+    /// clients (022 ServiceUtils): named pipes (net.pipe), or NetTcp with transport security on the port that the setting
     /// SAR_WCF_NETTCP_PORT (environment variable) names, because Mono's WCF can't hold a duplex session over named pipes.
     /// </summary>
     public static class WcfServiceUtils
