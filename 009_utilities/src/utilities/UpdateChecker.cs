@@ -39,9 +39,17 @@ namespace utilities
         /// </summary>
         public static bool verifyManifest(string file, bool useLegacyKey)
         {
+            XmlDocument verified;
+            return verifyManifest(file, useLegacyKey, out verified);
+        }
+
+        /// <summary>verifyManifest, handing on the document that was read and checked.</summary>
+        private static bool verifyManifest(string file, bool useLegacyKey, out XmlDocument doc)
+        {
+            doc = null;
             try
             {
-                var doc = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
+                doc = new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
                 var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                 using (XmlReader reader = XmlReader.Create(file, settings))
                     doc.Load(reader);
@@ -85,17 +93,13 @@ namespace utilities
         /// </summary>
         public static XmlNode GetSignedManifestContentNode(string file, bool useLegacyKey, bool objectIsRoot)
         {
-            if (!verifyManifest(file, useLegacyKey))
+            XmlDocument verified;
+            if (!verifyManifest(file, useLegacyKey, out verified))
                 return null;
             try
             {
-                var doc = new XmlDocument();
-                using (XmlReader reader = XMLHelper.DisableExternalEntityExpansion(ref doc, file))
-                {
-                    if (reader == null)
-                        return null;
-                    doc.Load(reader);
-                }
+                var doc = new XmlDocument { XmlResolver = null };
+                doc.LoadXml(verified.OuterXml); // the content that was verified, not the file read again
                 XmlNode obj = doc.GetElementsByTagName("Object", SignedXml.XmlDsigNamespaceUrl)[0];
                 if (obj == null)
                     LogWrapper.Logger.Error("GetSignedManifestContentNode: no signature Object in " + file);
